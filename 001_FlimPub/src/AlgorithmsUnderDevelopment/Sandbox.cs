@@ -1,0 +1,337 @@
+using System.Linq;
+using System.Collections.Generic;
+using mylib;
+using mylib.CommonTypes;
+using mylib.DataFitting;
+using mylib.Algorithms;
+using Datamodels;
+using System.IO;
+using System.Windows.Forms;
+using mylib.Algorithms.TheilSen;
+using Datamodels.Presentation;
+
+namespace Algorithms
+{
+  public class Sandbox
+  {
+    public static void TestZone()
+    {
+      string filename = "916-2_150s.sdt";
+      SDTDataFile dataFile = new SDTDataFile(filename);
+
+      float[][] sumImg = Utils.ComputeZSumFloat(dataFile.Block);
+      sumImg = Matrix.Mul(sumImg, 1.0f / dataFile.PhotonsPerCount);
+      float[] sumTrace = Utils.ComputeZSums(dataFile.Block);
+      sumTrace = NumericUtils.Mul(sumTrace, 1.0f / dataFile.PhotonsPerCount);
+
+      int w = dataFile.BlockWidth;
+      int h = dataFile.BlockHeight;
+      float[][] destination = Matrix.Zeros(w, h);
+      float[][] intensityPerFlim = Matrix.Zeros(w, h);
+
+          List<PointData> pointList = new List<PointData>();
+          int x1 = 103;
+          int x2 = 135;
+          int y1 = 164;
+          int y2 = 173;
+          int offset = 25;
+          int m = 239;
+          int filterStep = 1;
+          Utils.Lut lut = null;
+          for (int y = x2; y <= y2; y++)
+          {
+            for (int x = x1; x <= y1; x++)   // loop over column
+            {
+              PointData point = new PointData();
+              point.X = x;
+              point.Y = y;
+              point.Block = new float[dataFile.BlockDepth];
+                for (int i = 0; i < dataFile.BlockDepth; i++)
+                {
+                  point.Block[i] = dataFile.Block[y][x][i];
+                }
+              float[] block = Utils.GetDecayTrace(dataFile.Block, x, y, filterStep, out float[] timestamps);
+              NumericUtils.Mul(ref block, 1.0f / dataFile.PhotonsPerCount);
+              timestamps = NumericUtils.Mul(timestamps, 1.0f / dataFile.PhotonsPerCount);
+              point.Block = block;
+              float maxIntensity = Statistics.Max(block);
+              block = NumericUtils.Mul(block, 1.0f / maxIntensity);
+
+              float[] sub = Utils.Subvector(block, offset, m);
+              float[] weight = Utils.Subvector(sumTrace, offset, m);
+              weight = Utils.Reciprocal(weight);
+              weight = NumericUtils.Sqrt(weight);
+
+          float[] result = FlimAlgorithms.EstimateLifetimeExGaussAlglibLUT(sub, lut, offset, weight);
+          destination[y][x] = result[2] * 1000.0f;
+          intensityPerFlim[y][x] = 1.0f / (result[3] * maxIntensity);
+          point.Lifetime = result[2] * 1000;
+
+          pointList.Add(point);
+        } // end loop over column
+      } // end loop over row
+
+      float[][] destMask2 = Matrix.Submatrix(destination, x2, y2, x1, y1);
+      float[] destMask = Conversion.ToVector(destMask2);
+      float meanV = Statistics.Mean(destMask);
+
+      // Mask out region and do histogram
+      int numBins = 101;
+      float minV = Statistics.Min(destMask);
+      float maxV = Statistics.Max(destMask);
+
+      float[] bins = NumericUtils.Sequence(minV, maxV, (maxV - minV) / numBins);
+      int[] hist = Statistics.MakeHistogram(destMask, bins);
+      bins = NumericUtils.Middles(bins);
+
+      List<string> output = new List<string>();
+      output.Add(StringUtils.ToString(bins));
+      output.Add(StringUtils.ToString(hist));
+      output.Add("Mean lifetime:\t" + meanV);
+      output.Add("\n> " + PointData.GetHeader());
+      foreach (PointData point in pointList)
+      {
+        output.Add(point.ToString());
+      }
+      File.WriteAllLines("zone.log", output.ToArray());
+    }
+
+
+    /// <summary>
+    /// Test how pixel offsets from zero affects intensity estimates, when background is inhomogenous at several locations.
+    /// </summary>
+    public static void TestOffsets()
+    {
+      int offset = 0;
+
+
+      string filename = "916-2_150s.sdt";
+      string segmAsc = "916-1_150s_offset.asc"; // hand drawn segments, or could be the result of some segmentation algorithm.
+      SDTDataFile dataFile = new SDTDataFile(filename);
+      int w = dataFile.BlockWidth;
+      int h = dataFile.BlockHeight;
+
+      string[] segmS = File.ReadAllLines(segmAsc);
+      float[][] asc = StringUtils.ToFloats(segmS, ' ').ToArray();
+
+      List<float[]> withOffset = new List<float[]>();
+      List<float[]> withoutOffset = new List<float[]>();
+
+      for (int y = 0; y < h; y++)
+      {
+        for (int x = 0; x < w; x++)
+        {
+          float[] block = Utils.GetDecayTrace(dataFile.Block, x, y, offset, out float[] timestamps);
+          float sum = NumericUtils.Sum(block);
+          if (asc[y][x] == 0 && sum > 0)
+          {
+            withOffset.Add(block);
+          }
+          else if (asc[y][x] != 0)
+          {
+            withoutOffset.Add(block);
+          }
+        }
+      }
+
+      float[] meanWithOffset = Statistics.Mean(withOffset);
+      float[] meanWithoutOffset = Statistics.Mean(withoutOffset);
+
+      List<string> output = new List<string>();
+      output.Add("mean zero offset:\t" + StringUtils.ToString(meanWithOffset));
+      output.Add("mean non-zero offset:\t" + StringUtils.ToString(meanWithoutOffset));
+      File.WriteAllLines("offsets.log", output.ToArray());
+
+    }
+
+    public static void CompareSegments(ConnectedComponentSet segms)
+    {
+      string filename = "916-1_150s.sdt";
+      string lifetimeFile = "916-1_150s_a1.asc";
+      string cfpChx = "CFP-YFP_916-1-1_ch00.tif";
+      string yfpChx = "CFP-YFP_916-1-1_ch01.tif";
+
+      SDTDataFile dataFile = new SDTDataFile(filename);
+      int w = dataFile.BlockWidth;
+      int h = dataFile.BlockHeight;
+
+      float[][] cfp = Utils.Resize(ImageUtils.LoadFromFileGrayscale(cfpChx), w, h);
+      float[][] yfp = Utils.Resize(ImageUtils.LoadFromFileGrayscale(yfpChx), w, h);
+
+      string[] lts = File.ReadAllLines(lifetimeFile);
+      List<float[]> lt = StringUtils.ToFloats(lts, ' ');
+
+      ImageUtils.SaveToPng(lt.ToArray(), "SPCLFMap.png");
+
+      int offset = 1;
+
+      int resultCounter = 1;
+
+      foreach (ConnectedComponent segm in segms)
+      {
+        List<string> result = new List<string>();
+        result.Add("Y/C\tSPCImage\tFLIMAnalyzer");
+
+        int noOfPoints = 0;
+        double sumY = 0;
+        double sumCFP = 0;
+        double sumYFP = 0;
+        List<float> scrCFP = new List<float>();
+        List<float> srcFLIM = new List<float>();
+        List<float> dstCFP = new List<float>();
+
+        foreach (var list2 in segm.Points) // this is a coord (x,y) within a connected comp.
+        {
+          int x = (int)(list2[0]);
+          int y = list2[1];
+          int corrX = (int)(x * 1.12157f + -21.76f); // pos in scaled ltIMAGE
+
+          if (corrX >= 0 && corrX < w)
+          {
+            float[] details = Utils.GetDecayTrace(dataFile.Block, x, y, offset, out float[] timestamps);
+            float sumDet = NumericUtils.Sum(details);
+            NumericUtils.Mul(ref details, 1.0f / dataFile.PhotonsPerCount);
+            timestamps = NumericUtils.Mul(timestamps, 1.0f / dataFile.PhotonsPerCount);
+            float maxIntensity = Statistics.Max(details);
+            details = NumericUtils.Mul(details, 1.0f / maxIntensity);
+            int m = 239;
+            int filterOffset = 25;
+
+            float[] sub = Utils.SubvectorFilterEnd(details, filterOffset, m);
+            float[] weight = Utils.Reciprocal(sub);
+            weight = NumericUtils.Sqrt(weight);
+
+            float[] result0 = FlimAlgorithms.EstimateLifetimeExGaussAlglibLUT(sub, null, filterOffset, weight);
+
+            int corrY = y;
+            float cfpValue = cfp[corrY][corrX]; // cfp/ltImg_2x2
+            float sumYValue = lt[y][x];
+            float lifetime = result0[2] * 1000;
+
+            float yfpValue;
+            if (cfpValue != 0)
+            {
+              yfpValue = yfp[corrY][corrX] / cfpValue;
+            }
+            else
+            {
+              yfpValue = 0;
+            }
+            result.Add(yfpValue + "\t" + sumYValue + "\t" + lifetime);
+
+            sumY = sumY + sumYValue;
+            sumCFP = sumCFP + yfpValue;
+            sumYFP = sumYFP + lifetime;
+            scrCFP.Add((float)sumYValue);
+            srcFLIM.Add((float)lifetime);
+            dstCFP.Add((float)yfpValue);
+
+            noOfPoints++;
+          }
+        }
+        if (noOfPoints != 0)
+        { // the mean of segm
+          double meanY = sumY / noOfPoints;
+          double meanCFP = sumCFP / noOfPoints;
+          double meanFLim = sumYFP / noOfPoints;
+          result.Add("\nY/C\tSPCImage\tFLIMAnalyzer");
+          result.Add(meanCFP + "\t" + meanY + "\t" + meanFLim);
+          result.Add(Statistics.Median(dstCFP.ToArray()) + "\t" + Statistics.Median(scrCFP.ToArray()) + "\t" + Statistics.Median(srcFLIM.ToArray()));
+        }
+        File.WriteAllLines("CompareSegment_" + resultCounter + ".log", result.ToArray());
+        resultCounter++;
+      }
+
+    }
+
+    public static void CompareSegments(ConnectedComponentSet segms, float[][] lfMap, float[][] cfpData, float[][] yfpData)
+    {
+      OpenFileDialog dlg = new OpenFileDialog();
+      DialogResult res = dlg.ShowDialog();
+      if (res != DialogResult.OK)
+        return;
+
+      string filename = dlg.FileName;
+      int w = lfMap[0].Length;
+
+      string[] lts = File.ReadAllLines(filename);
+      List<float[]> lt = StringUtils.ToFloats(lts, ' ');
+
+      ImageUtils.SaveToPngNormalize(lt.ToArray(), "SPCLFMap.png");
+      ImageUtils.SaveToPngNormalize(cfpData, "cfpImg.png");
+      ImageUtils.SaveToPngNormalize(yfpData, "yfpImg.png");
+
+      List<string> fileMeans = new List<string>();
+      List<string> fileMedians = new List<string>();
+
+      foreach (ConnectedComponent segm in segms)
+      {
+        int noOfPoints = 0;
+        double sumY = 0;
+        double sumCFP = 0;
+        List<float> scrCFP = new List<float>();
+        List<float> densityL = new List<float>();
+        List<float> dstCFP = new List<float>();
+        List<float> denstiyL = new List<float>();
+
+        foreach (var list2 in segm.Points) // this is a coord (x,y) within a connected comp.
+        {
+          int x = (int)(list2[0]);
+          int y = list2[1];
+          int corrX = (int)(x * 1.12157f + -21.76f); // pos in scaled ltIMAGE
+
+          if (corrX >= 0 && corrX < w)
+          {
+            int dstX = corrX * 4;
+            int dstY = y * 4;
+
+            float lifetime = lt[y][x];
+            float session = lfMap[y][x];
+
+
+            sumY += lifetime;
+            densityL.Add((float)lifetime);
+            sumCFP += session;
+            denstiyL.Add((float)session);
+            dstCFP.Add(cfpData[dstY][dstX]);
+            scrCFP.Add(yfpData[dstY][dstX]);
+
+            noOfPoints++;
+          }
+        }
+
+        if (noOfPoints != 0)
+        {
+          string mean = (NumericUtils.Sum(scrCFP.ToArray()) / NumericUtils.Sum(dstCFP.ToArray())) + "\t" + (sumY / noOfPoints) + "\t" + (sumCFP / noOfPoints);
+
+          string Median = (Statistics.Median(scrCFP.ToArray()) / Statistics.Median(dstCFP.ToArray())) + "\t" + Statistics.Median(densityL.ToArray()) + "\t" + Statistics.Median(denstiyL.ToArray());
+
+          fileMeans.Add(mean);
+          fileMedians.Add(Median);
+        }
+      }
+      fileMeans.Insert(0, "Means");
+      fileMeans.Add("\n Medians");
+      fileMeans.AddRange(fileMedians);
+
+      File.WriteAllLines("CompareSegment_summary.log", fileMeans.ToArray());
+    }
+  }
+
+  public class PointData
+  {
+    public int X, Y;
+    public float[] Block;
+    public float Lifetime;
+
+    public static string GetHeader()
+    {
+      return "X\tY\tLifetime\tBlock";
+    }
+
+    public override string ToString()
+    {
+      return X + "\t" + Y + "\t" + Lifetime + "\t" + StringUtils.ToString(Block);
+    }
+  }
+}

@@ -1,0 +1,4 @@
+namespace im3light
+{
+    public enum Connectivity { TwoD_4, TwoD_8, TwoD_24 };
+}

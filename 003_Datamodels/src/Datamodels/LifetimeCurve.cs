@@ -1,0 +1,10 @@
+namespace Datamodels
+{
+    public class LifetimeCurve
+    {
+        public float A;
+        public float Lifetime;
+        public float[] IRF;
+        public float[] Curve;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Datamodels
+{
+    public class LifetimeData
+    {
+        public float[] IRF;
+        public float[][] Lifetime;
+        public float[][] A;
+    }
+}

@@ -1,0 +1,9 @@
+using im3light;
+
+namespace Datamodels
+{
+    public class SegmentationData
+    {
+        public ConnectedComponentSet Ccs;
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlgorithmTests
+{
+    using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+    [TestClass]
+    public class FretAnalysisTest
+    {
+    }
+}

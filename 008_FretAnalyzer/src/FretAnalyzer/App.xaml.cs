@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Frontend
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace CYNOVIK.Core
+{
+    internal class WellTagSet
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CYNOVIK.Core.IO
+{
+    public class LocalPlateLocationInfo : PlateLocationInfo 
+    {
+        public String Filename;
+    }
+}
