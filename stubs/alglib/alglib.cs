@@ -219,28 +219,43 @@ public class alglib
         {
             for (int j = 0; j < k; j++)
             {
-                double margin = 1e-6 * (state.bndu[j] - state.bndl[j]);
+                double margin = 0.01 * (state.bndu[j] - state.bndl[j]);
                 start[j] = Math.Max(state.bndl[j] + margin, Math.Min(state.bndu[j] - margin, start[j]));
             }
         }
 
-        var minimizer = new LevenbergMarquardtMinimizer(1e-3, 1e-15, state.epsx > 0 ? state.epsx : 1e-15,
-            state.epsf > 0 ? state.epsf : 1e-15, state.maxits > 0 ? state.maxits : -1);
-        NonlinearMinimizationResult result = minimizer.FindMinimum(objective, Vector<double>.Build.DenseOfArray(start),
-            state.bndl == null ? null : Vector<double>.Build.DenseOfArray(state.bndl),
-            state.bndu == null ? null : Vector<double>.Build.DenseOfArray(state.bndu),
-            state.s == null ? null : Vector<double>.Build.DenseOfArray(state.s));
-
-        state.c = result.MinimizingPoint.ToArray();
-        switch (result.ReasonForExit)
+        Func<double[], double> rss = c => values(c).Select((f, i) => (f - state.y[i]) * (state.w == null ? 1 : state.w[i])).Sum(r => r * r);
+        double fstart = rss(start);
+        int left = state.maxits > 0 ? state.maxits : 200 * (k + 1);
+        state.info = 5;
+        while (left > 0)
         {
-            case ExitCondition.Converged: state.info = 1; break;
-            case ExitCondition.RelativePoints: state.info = 2; break;
-            case ExitCondition.RelativeGradient: state.info = 4; break;
-            case ExitCondition.ExceedIterations: state.info = 5; break;
-            case ExitCondition.InvalidValues: state.info = -8; break;
-            default: state.info = 7; break;
+            double norm2 = start.Select((v, j) => state.bndl != null ? Math.Asin(2 * (v - state.bndl[j]) / (state.bndu[j] - state.bndl[j]) - 1)
+                : v / (state.s == null ? 1 : state.s[j])).Sum(v => v * v);
+            var minimizer = new LevenbergMarquardtMinimizer(1e-3, 1e-15, Math.Max(state.epsx / (1 + norm2), 1e-15), 0, left);
+            NonlinearMinimizationResult result = minimizer.FindMinimum(objective, Vector<double>.Build.DenseOfArray(start),
+                state.bndl == null ? null : Vector<double>.Build.DenseOfArray(state.bndl),
+                state.bndu == null ? null : Vector<double>.Build.DenseOfArray(state.bndu),
+                state.s == null ? null : Vector<double>.Build.DenseOfArray(state.s));
+            double[] next = result.MinimizingPoint.ToArray();
+            double fnext = rss(next);
+            left -= result.Iterations;
+            if (!(fnext < fstart))
+            {
+                state.info = 2;
+                break;
+            }
+            double step = Math.Sqrt(next.Select((v, j) => (v - start[j]) / (state.s == null ? 1 : state.s[j])).Sum(v => v * v));
+            bool fconverged = Math.Abs(fnext - fstart) <= state.epsf * Math.Max(fnext, 1);
+            start = next;
+            fstart = fnext;
+            if (step <= state.epsx || fconverged)
+            {
+                state.info = step <= state.epsx ? 2 : 1;
+                break;
+            }
         }
+        state.c = start;
     }
 
     public static void lsfitresults(lsfitstate state, out int info, out double[] c, out lsfitreport rep)
