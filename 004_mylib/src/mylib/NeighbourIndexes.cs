@@ -1,4 +1,5 @@
 using System;
+using im3light;
 using System.Collections;
 namespace mylib.im3
 {	

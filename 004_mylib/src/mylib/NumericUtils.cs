@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace mylib
 {
-    public class NumericUtils
+    public static class NumericUtils
     {
         public static float[] ComputeSigmoid(float floor, float top, float shift, float slope, float start, float end, float step)
         {
@@ -435,7 +435,7 @@ namespace mylib
         /// <param name="v"></param>
         /// <param name="val"></param>
         /// <returns></returns>
-        public static float[] Mul(float[] v, float val)
+        public static float[] Mul(this float[] v, float val)
         {
             int n = v.Length;
             var res = new float[n];
@@ -444,7 +444,7 @@ namespace mylib
             return res;
         }
 
-        public static double[] Mul(double[] v, double val)
+        public static double[] Mul(this double[] v, double val)
         {
             int n = v.Length;
             var res = new double[n];
@@ -703,7 +703,7 @@ namespace mylib
                 v[i] = v[i] * v[i];
         }
 
-        public static float[] Sqrt(float[] v)
+        public static float[] Sqrt(this float[] v)
         {
             int n = v.Length;
             var res = new float[n];

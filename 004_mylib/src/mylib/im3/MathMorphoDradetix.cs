@@ -1,4 +1,5 @@
 using System;
+using im3light;
 
 namespace mylib.im3
 {

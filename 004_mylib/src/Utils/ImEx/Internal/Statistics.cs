@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace mylib
 {
-    public class Statistics
+    public static class Statistics
     {
         public static double SQRT_2PI_1 = 1.0 / Math.Sqrt(2.0 * Math.PI);
 
@@ -541,7 +541,7 @@ namespace mylib
         /// </summary>
         /// <param name="m"></param>
         /// <returns></returns>
-        public static int IndexOfMax(float[] m)
+        public static int IndexOfMax(this float[] m)
         {
             int iMax = 0;
             int vSize = m.Length;
@@ -767,7 +767,7 @@ namespace mylib
             return ret;
         }
 
-        public static float[] Percentiles(float[] v, float[] perc) 
+        public static float[] Percentiles(this float[] v, float[] perc) 
         {
             int n = perc.Length;
             float[] percValues = new float[n];
