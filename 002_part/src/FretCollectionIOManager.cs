@@ -11,7 +11,7 @@ namespace DataIO
     /// </summary>
     public class FretCollectionIOManager
     {
-        public static List<FilenameSet> GetFilenameSets(string[] tiffiles, string[] sdtfiles, string tifpattern, string sdtpattern,int cpfChannel)
+        public static List<FilenameSet> GetFilenameSets(string[] tiffiles, string[] sdtfiles, string tifpattern, string sdtpattern,int cpfChannel = 0)
         {
             if(!(
                     tiffiles.Length == sdtfiles.Length * 2 &&

@@ -95,7 +95,7 @@ namespace mylib
                 for (int x = 0; x < width; x++)
                 {
                     int idx = y * bd.Stride + 3 * x;
-                    m[y][x] = 0.0722f * bytes[idx] + 0.7152f * bytes[idx + 1] + 0.2126f * bytes[idx + 2];
+                    m[y][x] = (722 * bytes[idx] + 7152 * bytes[idx + 1] + 2126 * bytes[idx + 2]) / 10000f;
                 }
             }
             return m;
