@@ -77,7 +77,7 @@ namespace Datamodels
             int[] block = new int[blockLength];
             int j = 0;
             for (int i = blockStartIndex; i < blockStartIndex + blockLength; i += 2)
-                block[j++] = System.BitConverter.ToInt16(allBytes, i);
+                block[j++] = System.BitConverter.ToUInt16(allBytes, i);
 
             return block;
         }

@@ -7,7 +7,7 @@ namespace DataIOTests
     [TestClass]
     public class ImageDataLoaderTests
     {
-        private string TESTDATAFOLDER = @"..\..\..\TestData\";
+        private string TESTDATAFOLDER = @"TestData/";
         
         [TestMethod]
         public void TestThatFileCanBeLoaded()
