@@ -112,8 +112,8 @@ namespace mylib
         {
             int h = m.Length, w = m[0].Length;
             double cos = Math.Cos(angle), sin = Math.Sin(angle);
-            int nw = (int)Math.Ceiling(Math.Abs(w * cos) + Math.Abs(h * sin));
-            int nh = (int)Math.Ceiling(Math.Abs(w * sin) + Math.Abs(h * cos));
+            int nw = (int)Math.Round(Math.Abs(w * cos) + Math.Abs(h * sin));
+            int nh = (int)Math.Round(Math.Abs(w * sin) + Math.Abs(h * cos));
 
             T[][] res = new T[nh][];
             for (int y = 0; y < nh; y++)
@@ -121,7 +121,7 @@ namespace mylib
                 res[y] = new T[nw];
                 for (int x = 0; x < nw; x++)
                 {
-                    double dx = x - nw / 2.0, dy = y - nh / 2.0;
+                    double dx = x + 0.5 - nw / 2.0, dy = y + 0.5 - nh / 2.0;
                     int ox = (int)Math.Floor(cos * dx + sin * dy + w / 2.0);
                     int oy = (int)Math.Floor(-sin * dx + cos * dy + h / 2.0);
                     if (ox >= 0 && oy >= 0 && ox < w && oy < h)
