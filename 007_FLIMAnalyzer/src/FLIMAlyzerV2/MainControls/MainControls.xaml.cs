@@ -193,6 +193,7 @@ namespace Frontend
 
             //Draw a chart with lifetime values (x=time, y=lifetimevalue (calced for connected component))
             PlotterHelper.AddToPlotter(ref UIGlobalData.UI.SelectedFretDataSet.ResultGraph, result.FretResults, Brushes.Red, "Lifetime values");
+            PlotterHelper.AddLineToPlotter(ref UIGlobalData.UI.SelectedFretDataSet.ResultGraph, result.FretResults, result.LinearFitA, result.LinearFitB, Brushes.Purple, "Y = " + result.LinearFitA + "X + " + result.LinearFitB);
 
             resultTable.ItemsSource = result.FretResults;
 

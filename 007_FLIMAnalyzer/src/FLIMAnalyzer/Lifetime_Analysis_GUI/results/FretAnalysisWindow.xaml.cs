@@ -36,6 +36,8 @@ namespace Frontend.Results
 			}
 
 			this.resultTable.ItemsSource = segmentFretData;
+			float[] fit = linearFitting(segmentFretData);
+			PlotterHelper.AddLineToPlotter(ref plotter, segmentFretData, fit[0], fit[1], Brushes.Black, "Y = " + fit[0] + "X + " + fit[1]);
 		}
 
 		private float[] linearFitting(List<SegmentFretData> res)
