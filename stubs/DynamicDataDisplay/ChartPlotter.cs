@@ -94,6 +94,6 @@ namespace Microsoft.Research.DynamicDataDisplay
             LegendItem = new Label { Content = description };
         }
 
-        public Control LegendItem { get; private set; }
+        public Control LegendItem { get; }
     }
 }

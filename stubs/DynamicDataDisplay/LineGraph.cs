@@ -25,7 +25,7 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts
             Description = description;
         }
 
-        internal PenDescription Description { get; private set; }
+        internal PenDescription Description { get; }
 
         internal IEnumerable<Point> GetPoints()
         {

@@ -10,14 +10,9 @@ namespace Microsoft.Research.DynamicDataDisplay.PointMarkers
         public static readonly DependencyProperty ToolTipTextProperty = DependencyProperty.Register(
             "ToolTipText", typeof(string), typeof(ShapeElementPointMarker), new PropertyMetadata(string.Empty));
 
-        protected ShapeElementPointMarker()
-        {
-            Size = 5.0;
-        }
-
         public Brush Brush { get; set; }
 
-        public double Size { get; private set; }
+        public double Size { get; } = 5.0;
 
         public string ToolTipText
         {
