@@ -6,5 +6,8 @@ namespace Datamodels
         public float Lifetime;
         public float[] IRF;
         public float[] Curve;
+        public float[] DecayTrace;
+        public float ChiSquareValue;
+        public float[] ChiSquareResiduals;
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Datamodels
 {
     public class LifetimeData
@@ -5,5 +7,6 @@ namespace Datamodels
         public float[] IRF;
         public float[][] Lifetime;
         public float[][] A;
+        public Dictionary<float, int> LifetimeHistogram;
     }
 }

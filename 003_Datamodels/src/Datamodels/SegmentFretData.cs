@@ -12,6 +12,7 @@ namespace Datamodels
         }
         public float Lifetime { get; set; }
         public int SegmentIdx { get; set; }
+        public string SdtFileName { get; set; }
 
         public static string Header()
         {
