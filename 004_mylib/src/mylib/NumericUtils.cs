@@ -810,7 +810,7 @@ namespace mylib
             T[] res = new T[n + 2 * r];
             for (int i = 0; i < r; i++)
             {
-                res[i] = v[n - 1 - i % n];
+                res[i] = v[n - 1 - (r - 1 - i) % n];
                 res[res.Length - (r - i)] = v[i % n];
             }
             for (int i = 0; i < n; i++)

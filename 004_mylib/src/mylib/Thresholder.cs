@@ -53,7 +53,7 @@ namespace mylib.im3
                 for (cl = 0; cl < classes; cl++)
                 {
                     cluPrev[cl] = clu[cl];
-                    clu[cl] = cluVal[cl] / cluCount[cl];
+                    clu[cl] = cluCount[cl] > 0 ? cluVal[cl] / cluCount[cl] : cluPrev[cl];
                     error += Math.Abs(cluPrev[cl] - clu[cl]);
                 }
             }
@@ -445,7 +445,7 @@ namespace mylib.im3
 			static void estimateMatchingProbs(float[] sdata, int numberofclasses, double[] sig1, double[] mue1)
 			{
 				int x;
-				double[] sum = new double[numberofclasses];
+				double[] sum = new double[samplenum];
 				
 				for(int i = 0; i < numberofclasses; i++)
 				{
@@ -456,14 +456,14 @@ namespace mylib.im3
 					{
 						double temp = sdata[x] - mue1[i];
 						probabilityDistribution[i, x] = products * System.Math.Exp(-weights * temp * temp);
-						sum[i] = sum[i] + probabilityDistribution[i, x];
+						sum[x] = sum[x] + probabilityDistribution[i, x];
 					}
 				}
 				
 				for(int i = 0; i < numberofclasses; i++)
 				{
 					for(x = 0; x < samplenum; x++)
-					{ probabilityDistribution[i, x] /= sum[i]; }
+					{ probabilityDistribution[i, x] /= sum[x]; }
 				}
 			}
 			
@@ -472,6 +472,7 @@ namespace mylib.im3
 			{
 				double[] mueTemp = new double[numberofclasses];
 				double[] sigmaTemp = new double[numberofclasses];
+				double[] weightTemp = new double[numberofclasses];
 				
 				double difference = 0;
 				for(int i = 0; i < numberofclasses; i++)
@@ -479,12 +480,14 @@ namespace mylib.im3
 					for(int x = 0; x < samplenum; x++)
 					{
 						mueTemp[i] = mueTemp[i] + probabilityDistribution[i, x] * data[x];
-						sigmaTemp[i] = sigmaTemp[i] + probabilityDistribution[i, x] * (data[x] - mueTemp[i]) * (data[x] - mueTemp[i]);
+						sigmaTemp[i] = sigmaTemp[i] + probabilityDistribution[i, x] * data[x] * data[x];
+						weightTemp[i] = weightTemp[i] + probabilityDistribution[i, x];
 					}
 				}
 				for(int i = 0; i < numberofclasses; i++)
 				{
-					sigmaTemp[i] = System.Math.Sqrt(sigmaTemp[i]);
+					mueTemp[i] = mueTemp[i] / weightTemp[i];
+					sigmaTemp[i] = System.Math.Sqrt(sigmaTemp[i] / weightTemp[i] - mueTemp[i] * mueTemp[i]);
 					
 					double tempdm = sigma[i] - sigmaTemp[i];
 					double tempds = mean[i] - mueTemp[i];

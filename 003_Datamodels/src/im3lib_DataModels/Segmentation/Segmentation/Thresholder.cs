@@ -55,7 +55,7 @@ namespace im3light
                 for (int i = 0; i < classes; i++)
                 {
                     prevMeans[i] = means[i];
-                    means[i] = total[i] / numberses[i];
+                    means[i] = numberses[i] > 0 ? total[i] / numberses[i] : prevMeans[i];
 
                     diff += (Math.Abs(prevMeans[i] - means[i]));
                 }
@@ -120,7 +120,7 @@ namespace im3light
                 for (int i = 0; i < classes; i++)
                 {
                     prevMeans[i] = centers[i];
-                    centers[i] = total[i] / numberses[i];
+                    centers[i] = numberses[i] > 0 ? total[i] / numberses[i] : prevMeans[i];
 
                     diff += (Math.Abs(prevMeans[i] - centers[i]));
                 }
@@ -151,7 +151,7 @@ namespace im3light
                 s[(int)(band[i] - min)]++;
 
 
-            float n1 = s[0], n2 = area, w1 = min, w2 = 0;
+            float n1 = s[0], n2 = area - s[0], w1 = min, w2 = 0;
 
             for (int i = 1; i < range; i++)
                 w2 += (s[i] * (min + i));
@@ -190,7 +190,7 @@ namespace im3light
                 if (max2 < val[i])
                 {
                     max2 = val[i];
-                    opt = i;
+                    opt = i + 1;
                 }
             }
 

@@ -790,8 +790,8 @@ namespace mylib
                 }
                 else
                 {
-                    float wx = p / propPerc - lowerBound;
-                    float wy = lowerBound + 1 - p / propPerc;
+                    float wx = lowerBound + 1 - h;
+                    float wy = h - lowerBound;
 
                     percValues[i] = sorted[lowerBound] * wx + sorted[lowerBound + 1] * wy;
 

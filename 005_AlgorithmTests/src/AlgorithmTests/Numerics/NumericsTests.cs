@@ -1,0 +1,61 @@
+namespace AlgorithmTests
+{
+    using System;
+    using System.Linq;
+    using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+    using mylib;
+
+    [TestClass]
+    public class NumericsTests
+    {
+        private static float[][] texture(int h, int w, int seed)
+        {
+            Random rnd = new Random(seed);
+            return Enumerable.Range(0, h).Select(y => Enumerable.Range(0, w).Select(x => (float)rnd.Next(256)).ToArray()).ToArray();
+        }
+
+        [TestMethod]
+        public void FftAndInverseGiveBackTheImage()
+        {
+            float[][] img = texture(8, 16, 1);
+
+            alglib.complex[][] f = Transforms.FFT(img);
+            float[][] back = Transforms.IFFT(f);
+
+            Assert.AreEqual(img.Sum(r => r.Sum()), f[0][0].x, 1e-2);
+            Assert.AreEqual(0, f[0][0].y, 1e-2);
+            for (int y = 0; y < 8; y++)
+                for (int x = 0; x < 16; x++)
+                    Assert.AreEqual(img[y][x], back[y][x], 1e-3);
+        }
+
+        [TestMethod]
+        public void PhaseCorrelationFindsTheShift()
+        {
+            float[][] img = texture(32, 32, 2);
+            // sense[y][x] = img[y - 3][x - 5] (cyclic)
+            float[][] sense = Enumerable.Range(0, 32).Select(y => Enumerable.Range(0, 32)
+                .Select(x => img[(y + 32 - 3) % 32][(x + 32 - 5) % 32]).ToArray()).ToArray();
+            float dx, dy;
+
+            ImageRegistration.PhaseCorrelation(sense, img, 20, 5, out dx, out dy, true, false);
+
+            Assert.AreEqual(5, dx, 0.01);
+            Assert.AreEqual(3, dy, 0.01);
+        }
+
+        [TestMethod]
+        public void MedianAndPercentiles()
+        {
+            float[] v = Enumerable.Range(0, 11).Select(i => 10f * i).Reverse().ToArray();
+
+            Assert.AreEqual(50, Statistics.Median(v));
+            Assert.AreEqual(25, Statistics.Median(new float[] { 40, 10, 30, 20 }));
+            float[] p = v.Percentiles(new float[] { 0.05f, 0.25f, 0.95f });
+            Assert.AreEqual(5, p[0], 1e-4);
+            Assert.AreEqual(25, p[1], 1e-4);
+            Assert.AreEqual(95, p[2], 1e-4);
+        }
+    }
+}
