@@ -95,7 +95,7 @@ namespace mylib
                 for (int x = 0; x < width; x++)
                 {
                     int idx = y * bd.Stride + 3 * x;
-                    m[y][x] = 0.0722f * bytes[idx] + 0.7152f * bytes[idx + 1] + 0.2126f * bytes[idx + 2];
+                    m[y][x] = (722 * bytes[idx] + 7152 * bytes[idx + 1] + 2126 * bytes[idx + 2]) / 10000f;
                 }
             }
             return m;
@@ -112,8 +112,8 @@ namespace mylib
         {
             int h = m.Length, w = m[0].Length;
             double cos = Math.Cos(angle), sin = Math.Sin(angle);
-            int nw = (int)Math.Ceiling(Math.Abs(w * cos) + Math.Abs(h * sin));
-            int nh = (int)Math.Ceiling(Math.Abs(w * sin) + Math.Abs(h * cos));
+            int nw = (int)Math.Round(Math.Abs(w * cos) + Math.Abs(h * sin));
+            int nh = (int)Math.Round(Math.Abs(w * sin) + Math.Abs(h * cos));
 
             T[][] res = new T[nh][];
             for (int y = 0; y < nh; y++)
@@ -121,7 +121,7 @@ namespace mylib
                 res[y] = new T[nw];
                 for (int x = 0; x < nw; x++)
                 {
-                    double dx = x - nw / 2.0, dy = y - nh / 2.0;
+                    double dx = x + 0.5 - nw / 2.0, dy = y + 0.5 - nh / 2.0;
                     int ox = (int)Math.Floor(cos * dx + sin * dy + w / 2.0);
                     int oy = (int)Math.Floor(-sin * dx + cos * dy + h / 2.0);
                     if (ox >= 0 && oy >= 0 && ox < w && oy < h)
