@@ -45,7 +45,7 @@ namespace CYNOVIK.Core.IO.ChemistryDB
 
         public static string[] ReadChemDb(string filename)
         {
-            List<Reagent> reagents1 = new List<Reagent>();
+            List<Database.Reagent> reagents1 = new List<Database.Reagent>();
             OleDbConnection connection1 = null;
             OleDbDataReader reader1 = null;
             connection1 = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + filename);            
@@ -58,7 +58,7 @@ namespace CYNOVIK.Core.IO.ChemistryDB
             {
                 if (!reader1.IsDBNull(2))
                 {
-                    Reagent ag1 = new Reagent();
+                    Database.Reagent ag1 = new Database.Reagent();
                     ag1.EVROTECCode = (string)reader1["B01_IPKcode"];
                     ag1.Name = ((string)reader1["B01_compound_name"]).Trim();
                     if (!reader1.IsDBNull(CbfDbInfo.M_P_FieldIndex))

@@ -37,7 +37,7 @@ namespace CYNOVIK.Core.IO
             int repetitions = 0;
 
             FileStream fstream = File.OpenRead(operettaImagePaths[0]);
-            Image img = Image.FromStream(fstream, false, false);
+            System.Drawing.Image img = System.Drawing.Image.FromStream(fstream, false, false);
             PropertyItem pi = img.GetPropertyItem(OPERETTA_IMAGE_TAG_CODE);
             using (XmlTextReader reader = new XmlTextReader(new MemoryStream(pi.Value)) { XmlResolver = null })
             {
@@ -125,7 +125,7 @@ namespace CYNOVIK.Core.IO
             Hashtable retTable = new Hashtable();
             using (FileStream fstream = File.OpenRead(filepath))
             {
-                Image img = Image.FromStream(fstream, false, false);
+                System.Drawing.Image img = System.Drawing.Image.FromStream(fstream, false, false);
                 PropertyItem pi = img.GetPropertyItem(OPERETTA_IMAGE_TAG_CODE);
                 byte[] b = pi.Value;
                 using (XmlTextReader reader = new XmlTextReader(new MemoryStream(b)) { XmlResolver = null })

@@ -55,7 +55,7 @@ namespace CYNOVIK.Core.IO
             List<double> offsetZs = new List<double>();
 
             FileStream fstream = File.OpenRead(operaImagePaths[0]);
-            Image img = Image.FromStream(fstream, false, false);
+            System.Drawing.Image img = System.Drawing.Image.FromStream(fstream, false, false);
             PropertyItem pi = img.GetPropertyItem(OPERA_IMAGE_TAG_CODE);
             using (XmlTextReader reader = new XmlTextReader(new MemoryStream(pi.Value)) { XmlResolver = null })
             {
