@@ -69,7 +69,7 @@ namespace CYNOVIK.Core.IO
             
             for (int i = blockStartIndex; i < blockStartIndex + blockLength; i += 2)
             {
-                ret[counter++] =  BitConverter.ToInt16(allBytes, i);
+                ret[counter++] =  BitConverter.ToUInt16(allBytes, i);
             }
             return ret;
         }
@@ -104,6 +104,11 @@ namespace CYNOVIK.Core.IO
                         length = 4;
                         v = BitConverter.ToUInt32(data, dataIndex);
                     }
+                    else if (value == "u1")
+                    {
+                        length = 1;
+                        v = data[dataIndex];
+                    }
                     else if (value == "f4")
                     {
                         length = 4;
@@ -120,6 +125,7 @@ namespace CYNOVIK.Core.IO
                     Dictionary<String, Object> dict = value as Dictionary<String, Object>;
                     setProperties(data, ref dict, ref dataIndex);
                     v = dict;
+                    length = 0;
                 }
                 else
                 {
