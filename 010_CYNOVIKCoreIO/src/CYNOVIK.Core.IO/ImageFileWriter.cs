@@ -364,7 +364,7 @@ namespace CYNOVIK.Core.IO
             uint doubleWidth = 2 * width;
 
             ushort* ptr = (ushort*)bits;
-            fixed (float* dataptr0 = data0, dataptr1 = data1, dataptr2 = data2)
+            fixed (float* dataptr0 = data2, dataptr1 = data1, dataptr2 = data0)
             {
                 float* dptr0 = dataptr0;
                 float* dptr1 = dataptr1;
