@@ -50,14 +50,14 @@ namespace CYNOVIK.Core.IO
 
                 //Workbookオブジェクトを破棄する
                 wb.Close(false, filename);
-                Marshal.ReleaseComObject(wb);
+                if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
             }
             catch (Exception)
             {
                 if (wb != null)
                 {
                     wb.Close(false, filename);
-                    Marshal.ReleaseComObject(wb);
+                    if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
                 }
             }
             xlApp.Quit();
@@ -101,7 +101,7 @@ namespace CYNOVIK.Core.IO
                 }
 
                 wb.SaveAs(filename);
-                Marshal.ReleaseComObject(wb);
+                if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
                 xlApp.Quit();
             }
             catch (Exception)
@@ -110,7 +110,7 @@ namespace CYNOVIK.Core.IO
                 if (wb != null)
                 {
                     wb.Close(false, filename);
-                    Marshal.ReleaseComObject(wb);
+                    if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
                 }
                 xlApp.Quit();
             }
@@ -149,7 +149,7 @@ namespace CYNOVIK.Core.IO
                 }
 
                 wb.SaveAs(filename);
-                Marshal.ReleaseComObject(wb);
+                if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
                 xlApp.SheetsInNewWorkbook = 1;
                 xlApp.Quit();
             }
@@ -159,7 +159,7 @@ namespace CYNOVIK.Core.IO
                 if (wb != null)
                 {
                     wb.Close(false, filename);
-                    Marshal.ReleaseComObject(wb);
+                    if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
                 }
                 xlApp.Quit();
             }
