@@ -88,8 +88,6 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (book == null)
                 return;
-            if (SaveChanges is bool && (bool)SaveChanges)
-                book.SaveAs((string)Filename);
             book.Dispose();
             book = null;
         }
@@ -104,14 +102,10 @@ namespace Microsoft.Office.Interop.Excel
             this.book = book;
         }
 
-        /// <summary>The sheet at a 1-based position, or with a name.</summary>
+        /// <summary>The sheet at a 1-based position.</summary>
         public object this[object Index]
         {
-            get
-            {
-                string name = Index as string;
-                return new Worksheet(name != null ? book.Worksheet(name) : book.Worksheet(Convert.ToInt32(Index)));
-            }
+            get { return new Worksheet(book.Worksheet(Convert.ToInt32(Index))); }
         }
     }
 
