@@ -1,4 +1,4 @@
-using alglib;
+using static alglib;
 using CYNOVIK.Lib.Mathematics.Statistics;
 using System;
 using System.Collections.Generic;
