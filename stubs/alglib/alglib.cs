@@ -117,6 +117,16 @@ public class alglib
             z = zneeded != 0 ? decomposition.EigenVectors.ToArray() : new double[0, 0];
             return true;
         }
+
+        public static bool rmatrixevd(double[,] a, int n, int vneeded, out double[] wr, out double[] wi, out double[,] vl, out double[,] vr)
+        {
+            var decomposition = Matrix<double>.Build.DenseOfArray(a).Evd(Symmetricity.Asymmetric);
+            wr = decomposition.EigenValues.Select(v => v.Real).ToArray();
+            wi = decomposition.EigenValues.Select(v => v.Imaginary).ToArray();
+            vl = new double[0, 0];
+            vr = vneeded != 0 ? decomposition.EigenVectors.ToArray() : new double[0, 0];
+            return true;
+        }
     }
 
     public delegate void ndimensional_pfunc(double[] c, double[] x, ref double func, object obj);

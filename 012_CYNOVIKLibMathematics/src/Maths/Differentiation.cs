@@ -6,7 +6,7 @@ namespace CYNOVIK.Lib.Mathematics
     {
         #region Internal Fields
         public static float EPS_SQRT = (float)Math.Sqrt(float.Epsilon);
-        public static float DEFAULT_STEP_SIZE = 1.0E-6f;
+        public static float DEFAULT_STEP_SIZE = 1.0E-3f;
         #endregion
 
         /// <summary>

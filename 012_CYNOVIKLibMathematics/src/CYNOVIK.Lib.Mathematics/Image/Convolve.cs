@@ -17,6 +17,12 @@ namespace CYNOVIK.Lib.Mathematics {
                 }
             }
 
+            else if (cond == BoundaryCondition.Clamp) {
+                for (int i = 0; i < width * height * depth; i += width) {
+                    Clamp1D(input, output, kernel, i, 1, width);
+                }
+            }
+
             else {
                 throw new NotImplementedException("only support zero or mirror boundary conditions");
             }
@@ -51,6 +57,14 @@ namespace CYNOVIK.Lib.Mathematics {
 
                     slice++;
                     begin += width * height;
+                }
+            }
+
+            else if (cond == BoundaryCondition.Clamp) {
+                for (int begin = 0; begin < width * height * depth; begin += width * height) {
+                    for (int i = 0; i < width; i++) {
+                        Clamp1D(input, output, kernel, begin + i, width, height);
+                    }
                 }
             }
 
@@ -130,9 +144,27 @@ namespace CYNOVIK.Lib.Mathematics {
                     }
 
                     else {
-                        result += input[beginIndex - (nb - beginIndex)] * val;
+                        result += input[beginIndex - (nb - beginIndex) - nrPixelsBetweenElements] * val;
                     }
 
+                    nb += nrPixelsBetweenElements;
+                }
+
+                output[ni] = result;
+            }
+        }
+
+        private static void Clamp1D(float[] input, float[] output, float[] kernel, int beginIndex, int nrPixelsBetweenElements, int nrElementsToConvolve) {
+            int end = beginIndex + nrElementsToConvolve * nrPixelsBetweenElements;
+            var beginCounter = kernel.Length / 2 * nrPixelsBetweenElements;
+
+            for (int ni = beginIndex; ni < end; ni += nrPixelsBetweenElements) {
+                float result = 0.0f;
+                int nb = ni - beginCounter;
+
+                foreach (var value in kernel) {
+                    //v outside the boundaries take the value of the nearest edge element
+                    result += input[Math.Min(Math.Max(nb, beginIndex), end - nrPixelsBetweenElements)] * value;
                     nb += nrPixelsBetweenElements;
                 }
 
@@ -152,6 +184,10 @@ namespace CYNOVIK.Lib.Mathematics {
 
             else if (cond == BoundaryCondition.Mirror) {
                 Mirror2D(input, width, height, depth, output, kernel, kwidth, kheight);
+            }
+
+            else if (cond == BoundaryCondition.Clamp) {
+                Clamp2D(input, width, height, depth, output, kernel, kwidth, kheight);
             }
 
             else {
@@ -205,9 +241,6 @@ namespace CYNOVIK.Lib.Mathematics {
                                 counterK += 2 * kx + 1;
                             }
                         }
-
-                        if (sumKernel != 0)
-                            output[index] /= sumKernel;
 
                         index++;
                     }
@@ -276,6 +309,30 @@ namespace CYNOVIK.Lib.Mathematics {
         }
 
 
+
+        private static void Clamp2D(float[] input, int width, int height, int depth, float[] output, float[] kernel, int kwidth, int kheight) {
+            int kx = kwidth >> 1;
+            int ky = kheight >> 1;
+            int index = 0;
+
+            for (int slice = 0; slice < depth; slice++) {
+                for (int y = 0; y < height; y++) {
+                    for (int x = 0; x < width; x++) {
+                        output[index] = 0.0f;
+
+                        for (int i = -ky, counterK = 0; i <= ky; i++) {
+                            int begin = (slice * height + Math.Min(Math.Max(y + i, 0), height - 1)) * width;
+
+                            for (int j = -kx; j <= kx; j++, counterK++) {
+                                output[index] += input[begin + Math.Min(Math.Max(x + j, 0), width - 1)] * kernel[counterK];
+                            }
+                        }
+
+                        index++;
+                    }
+                }
+            }
+        }
 
         /// <summary>
         /// Convolve 3 dimensional
@@ -359,9 +416,6 @@ namespace CYNOVIK.Lib.Mathematics {
                                 counterK += (2 * kx + 1) * (2 * ky + 1);
                             }
                         }
-                        if (sumKernel != 0)
-                            output[index] /= sumKernel;
-
                         index++;
                     }
                 }

@@ -34,8 +34,8 @@ namespace CYNOVIK.Lib.Mathematics {
             ca.setNext(bb);
             bb.setNext(ab);
             ab.setTwin(bc);
-            ca.setTwin(cc);
-            bb.setTwin(aa);
+            ca.setTwin(aa);
+            bb.setTwin(cc);
 
             newEdge(ab);
             newEdge(bc);
@@ -122,17 +122,18 @@ namespace CYNOVIK.Lib.Mathematics {
         private DelaunayEdge inWhichTriangle(DelaunayVertex t) {
             /* Start from first edge and find out in which triangle we are */
 
-            DelaunayVertex zero = new DelaunayVertex(0, 0);
             DelaunayEdge temp = edges[0]; /* temp is always the raw edge of the current triangle */
 
-            while (isOnLeft(t, temp.getTwin().getDest(), temp.getDest())) {
-                if (isOnLeft(temp.getNext().getDest(), zero, t))// >0 => left of, <0 => right of, =0 on
+            while (true) {
+                if (isOnLeft(t, temp.getDest(), temp.getTwin().getDest()))
+                    temp = temp.getTwin();
+                else if (isOnLeft(t, temp.getNext().getDest(), temp.getDest()))
                     temp = temp.getNext().getTwin();
-                else
+                else if (isOnLeft(t, temp.getTwin().getDest(), temp.getNext().getDest()))
                     temp = temp.getNext().getNext().getTwin();
+                else
+                    return temp;
             }
-
-            return temp.getTwin();
         }
 
         public void output() {

@@ -94,7 +94,7 @@ namespace CYNOVIK.Lib.Mathematics.Regression
                 derivative = coef1 + (root * (coef22 + (16 * root * root)));
                 previousRoot = root;
                 root = previousRoot - value / derivative;
-                if (Math.Abs((root - previousRoot) / root) < epsilon)
+                if (Math.Abs(root - previousRoot) <= epsilon * Math.Abs(root))
                 {
                     bWellPosed = true;
                     break;

@@ -119,13 +119,13 @@ namespace CYNOVIK.Lib.Mathematics
                     c[i][i - 1] = 1;
 
                 var m2D = ConversionUtility.To2DArrayDouble(c);
-                double[] xs = new double[0];
-                double[,] vs = new double[0, 0];
+                double[] xs, ys;
+                double[,] vl, vs;
 
-                alglib.evd.smatrixevd(m2D, order, 1, false, ref xs, ref vs);
+                alglib.evd.rmatrixevd(m2D, order, 0, out xs, out ys, out vl, out vs);
 
                 for (var i = 0; i < order; i++)
-                    roots[i] = 1 / xs[i];
+                    roots[i] = 1 / new alglib.complex(xs[i], ys[i]);
 
             }
             else
@@ -148,7 +148,7 @@ namespace CYNOVIK.Lib.Mathematics
         public static float FixAngle(float angle)
         {
             var mult = (int)(angle / (2 * Math.PI));
-            var ang = angle + mult * Math.PI * 2;
+            var ang = angle - mult * Math.PI * 2;
 
             if (ang > Math.PI)
                 return (float)(ang - 2 * Math.PI);

@@ -111,7 +111,7 @@ namespace CYNOVIK.Lib.Mathematics
 				result[i] = v1[i] - v2[i];
 			return result;
 		}
-		public static float[] Sub(float[] v1, float v2)
+		public static float[] Sub(this float[] v1, float v2)
 		{
 			var result = new float[v1.Length];
 			for (int i = 0; i < result.Length; i++)
@@ -132,7 +132,7 @@ namespace CYNOVIK.Lib.Mathematics
 				v1[i] -= v2;
 			}
 		}
-		public static void MulInplace(float[] v, float val)
+		public static void MulInplace(this float[] v, float val)
 		{
 			for (int i = 0; i < v.Length; i++)
 			{
@@ -330,7 +330,7 @@ namespace CYNOVIK.Lib.Mathematics
 				v[i] = Math.Log(v[i]);
 			}
 		}
-		public static void LogInplace(float[] v)
+		public static void LogInplace(this float[] v)
 		{
 			for (int i = 0; i < v.Length; i++)
 			{
@@ -338,7 +338,7 @@ namespace CYNOVIK.Lib.Mathematics
 			}
 		}
 
-		public static void Log10Inplace(float[] v)
+		public static void Log10Inplace(this float[] v)
 		{
 			for (int i = 0; i < v.Length; i++)
 			{
@@ -833,10 +833,10 @@ namespace CYNOVIK.Lib.Mathematics
 			for (int i = 0; i < r; i++)
 			{
 				// prepend elements from the tail
-				data[i] = v[n - 1 - i % n];
+				data[i] = v[(n - r % n + i) % n];
 
 				// append elements from the head
-				data[data.Length - (r - i)] = v[(r - i - 1) % n];
+				data[data.Length - (r - i)] = v[i % n];
 			}
 			for (int i = 0; i < n; i++)
 			{
@@ -1106,7 +1106,7 @@ namespace CYNOVIK.Lib.Mathematics
 			}
 			return no_nans.ToArray();
 		}
-		public static double[] RemoveNaNs(double[] v)
+		public static double[] RemoveNaNs(this double[] v)
 		{
 			var no_nans = new List<double>(v.Length);
 			foreach (var t in v)

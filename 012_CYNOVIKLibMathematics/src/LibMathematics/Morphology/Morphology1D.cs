@@ -69,6 +69,12 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
 
                 res[g2 + r] = rMax;
             }
+
+            for (int i = 0; i < r; i++)
+            {
+                res[i] = Basic.Max(Vector.Subvector(v, 0, i + r + 1));
+                res[n - 1 - i] = Basic.Max(Vector.Subvector(v, n - 1 - i - r, i + r + 1));
+            }
         }
         static public float[] DilationFast(float[] v, int r)
         {

@@ -8,7 +8,7 @@ namespace CYNOVIK.Lib.Mathematics
 {
 
 
-    public class Matrix
+    public static class Matrix
     {
         #region "creation"
         public static float[][] Eye(int n)
@@ -258,7 +258,7 @@ namespace CYNOVIK.Lib.Mathematics
             return output;
         }
 
-        public static List<T[]> Transpose<T>(List<T[]> m)
+        public static List<T[]> Transpose<T>(this List<T[]> m)
         {
             int nRows = m.Count;
             int nCols = m[0].Length;
@@ -377,7 +377,7 @@ namespace CYNOVIK.Lib.Mathematics
             return ret;
         }
 
-        public static float[][] Binarize(float[][] m, float thr)
+        public static float[][] Binarize(this float[][] m, float thr)
         {
             var ret = new float[m.Length][];
             for (int i = 0; i < m.Length; i++)
@@ -397,7 +397,7 @@ namespace CYNOVIK.Lib.Mathematics
             return ret;
         }
 
-        public static float[][] ToRange(float[][] m, float min, float max)
+        public static float[][] ToRange(this float[][] m, float min, float max)
         {
             // stats
             float[] mm = Basic.MinMax(m);
@@ -512,7 +512,7 @@ namespace CYNOVIK.Lib.Mathematics
             return ret;
         }
 
-        public static float[][] Sub(float[][] m1, float m2)
+        public static float[][] Sub(this float[][] m1, float m2)
         {
             int nRows = m1.Length;
             int nCols = m1[0].Length;
@@ -664,7 +664,7 @@ namespace CYNOVIK.Lib.Mathematics
             return ret;
         }
 
-        public static float[] SumRows(float[][] m)
+        public static float[] SumRows(this float[][] m)
         {
             int height = m.Length;
             float[] ret = (float[])m[0].Clone();
@@ -755,7 +755,7 @@ namespace CYNOVIK.Lib.Mathematics
             return output;
         }
 
-        public static float[][] Square(float[][] m)
+        public static float[][] Square(this float[][] m)
         {
             int nRows = m.Length;
             int nCols = m[0].Length;
@@ -1001,7 +1001,7 @@ namespace CYNOVIK.Lib.Mathematics
             return res;
         }
 
-        public static float[][] Abs(complex[][] m)
+        public static float[][] Abs(this complex[][] m)
         {
             int nRows = m.Length;
             int nCols = m[0].Length;
@@ -1330,7 +1330,7 @@ namespace CYNOVIK.Lib.Mathematics
             return res;
         }
 
-        public static T[][] Submatrix<T>(T[][] m, int beginRow, int endRow, int beginCol, int endCol)
+        public static T[][] Submatrix<T>(this T[][] m, int beginRow, int endRow, int beginCol, int endCol)
         {
             int nRows = endRow - beginRow + 1;
             int nCols = endCol - beginCol + 1;
@@ -1369,7 +1369,7 @@ namespace CYNOVIK.Lib.Mathematics
             return ret;
         }
 
-        public static void SetSubmatrix<T>(T[][] m, T[][] subM, int beginRow, int beginCol)
+        public static void SetSubmatrix<T>(this T[][] m, T[][] subM, int beginRow, int beginCol)
         {
             int nCols = m[0].Length;
             int nRows = m.Length;
@@ -1385,7 +1385,7 @@ namespace CYNOVIK.Lib.Mathematics
             }
         }
 
-        public static void SetSubmatrix<T>(T[] m, int width, int height, int beginRow, int beginCol, T[] subM, int subWidth, int subHeight)
+        public static void SetSubmatrix<T>(this T[] m, int width, int height, int beginRow, int beginCol, T[] subM, int subWidth, int subHeight)
         {
             for (int i = beginRow, r = 0; i < height && r < subHeight; i++, r++) // r-th row
             {

@@ -7,5 +7,5 @@ namespace CYNOVIK.Lib.Mathematics
     /// <summary>
     /// 边界条件枚举类
     /// </summary>
-    public enum BoundaryCondition { Zero, Mirror, Clamp };
+    public enum BoundaryCondition { Zero, Mirror, Clamp, Replicate = Clamp, BORDER = Mirror };
 }

@@ -18,7 +18,10 @@ namespace CYNOVIK.Lib.Mathematics.Graph
         /// <summary>
         /// 8连通
         /// </summary>
-        Connectivity8
+        Connectivity8,
+        C4 = Connectivity4,
+        C8 = Connectivity8,
+        NEIGH_8 = Connectivity8
     }
 
     /// <summary>
