@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CYNOVIK.Lib.Mathematics.Statistics;
+using mylib;
 
 namespace CYNOVIK.Lib.Mathematics.Transforms
 {
@@ -22,7 +23,7 @@ namespace CYNOVIK.Lib.Mathematics.Transforms
             for (int i = 0; i < height; i++)
             {
                 var result = new alglib.complex[width];
-                alglib.fft.fftr1d(ConversionUtility.ToDoubles((IList<float>)data[i]), width, ref result);
+                alglib.fft.fftr1d(Conversion.ToDoubles(data[i]), width, ref result);
 
                 x.Add(result);
             }
@@ -65,7 +66,7 @@ namespace CYNOVIK.Lib.Mathematics.Transforms
             {
                 var result = new double[height];
                 alglib.fft.fftr1dinv(columns[i], height, ref result);
-                y.Add(ConversionUtility.ToFloats(result));
+                y.Add(Conversion.ToFloats(result));
             }
 
             List<float[]> transposed = Matrix.Transpose<float>(y);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using CYNOVIK.Lib.Mathematics.Transforms;
+using mylib;
 
 namespace CYNOVIK.Lib.Mathematics.Statistics
 {

@@ -1,6 +1,8 @@
+using System;
+
 namespace CYNOVIK.Lib.Mathematics
 {
-    public class ConversionUtility
+    public static class ConversionUtility
     {
         public static double[,] To2DArrayDouble(float[][] m)
         {
@@ -9,6 +11,16 @@ namespace CYNOVIK.Lib.Mathematics
                 for (int j = 0; j < m[0].Length; j++)
                     ret[i, j] = m[i][j];
             return ret;
+        }
+
+        public static float[] ToFloats(this int[] v)
+        {
+            return Array.ConvertAll(v, x => (float)x);
+        }
+
+        public static float[][] ToFloats(this int[][] m)
+        {
+            return Array.ConvertAll(m, ToFloats);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using mylib;
 
 namespace CYNOVIK.Lib.Mathematics.Regression
 {
@@ -20,8 +21,8 @@ namespace CYNOVIK.Lib.Mathematics.Regression
                     coords[i, j] = x[i][j];
             }
 
-            double[] gray = ConversionUtility.ToDoubles(y);
-            double[] b = ConversionUtility.ToDoubles(b0);
+            double[] gray = Conversion.ToDoubles(y);
+            double[] b = Conversion.ToDoubles(b0);
 
             // output values
             double[] c;
@@ -50,7 +51,7 @@ namespace CYNOVIK.Lib.Mathematics.Regression
                 c = new double[b0.Length];
             }
 
-            return ConversionUtility.ToFloats(c);
+            return Conversion.ToFloats(c);
         }
         public static double[] AlglibFitting(double[] x, double[] y,
             double[] b0, FittingParams pars = null)

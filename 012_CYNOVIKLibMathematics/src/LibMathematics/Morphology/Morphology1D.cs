@@ -3,6 +3,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
     using System;
     using CYNOVIK.Lib.Mathematics.Geometry;
     using CYNOVIK.Lib.Mathematics.Statistics;
+    using mylib;
 
     public class Morphology1D
     {
@@ -196,7 +197,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 Basic.MinInplace(res1, mask);
 
                 float[] subres = Vector.Sub(res, res1);
-                float norm = Distance.L2norm(subres);
+                float norm = NumericUtils.L2norm(subres);
                
                 Array.Copy(res1, res, res.Length);
 
@@ -231,7 +232,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 var res1 = Morphology1D.DilationCyclic(res, r);
                 Basic.MinInplace(res1, mask);
 
-                float norm = Distance.EuclidianDistance(res, res1);
+                float norm = NumericUtils.EuclidianDistance(res, res1);
                
                 Array.Copy(res1, res, res.Length);
 
