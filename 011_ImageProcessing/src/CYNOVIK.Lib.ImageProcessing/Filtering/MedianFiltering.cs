@@ -35,7 +35,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
         /// <param name="parameters">Additional parameters.</param>
         public override void Compute(float[] input, int width, int height, float[] output, FilteringParam parameters)
         {
-            Mathematics.Statistics.MedianFilter._2D(input, width, height, output, ((MedianFilterParam)parameters).Radius);
+            im3light.Filtering.Median2D(input, width, height, output, ((MedianFilterParam)parameters).Radius);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
         /// <param name="radius">Radius.</param>
         public static void Compute(float[] input, int width, int height, float[] output, int radius)
         {
-            Mathematics.Statistics.MedianFilter._2D(input, width, height, output, radius);
+            im3light.Filtering.Median2D(input, width, height, output, radius);
         }
 
     }

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using CYNOVIK.Core;
-using CYNOVIK.Lib.Mathematics.Thresholding;
 using CYNOVIK.Lib;
 using CYNOVIK.Lib.Mathematics.Graph;
 using CYNOVIK.Lib.Mathematics.Statistics;
+using static mylib.Conversion;
 
 
 namespace CYNOVIK.Lib.ImageProcessing.Segmentation
@@ -40,7 +40,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
             objects = SegmentedObjectUtils.FilterBySize(objects, minCellSize, maxCellSize);
             List<SegmentedObjectSet> components = new List<SegmentedObjectSet>();
             components.Add(objects);
-            float[] objIds = SegmentedObjectUtils.GetLabeledImage(objects, width, height);
+            float[] objIds = ImageUtils.FromSegmentedObjects(objects.Components, width, height).Data;
             labImg = new Image(width, height, objIds);
 
             return components;
@@ -49,8 +49,8 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
 
         public static SegmentedObjectSet Segment(float[] img, int width, int height, int classCount)
         {
-            float[] thresholds = KMeansThresholding.GetKmeansThresholds(img, classCount);
-            float[] thresholdedImg = ThresholdUtility.ApplyThresholds(img, new float[] { thresholds[0] });
+            float[] thresholds = im3light.Thresholder.GetKmeansThresholds(img, classCount);
+            float[] thresholdedImg = mylib.ImageUtils.ApplyThresholds(img.ToMatrix(height), new float[] { thresholds[0] }).ToVector();
             SegmentedObjectSet objects = SegmentedObjectMaker.Make(thresholdedImg, height);
             return objects;
         }

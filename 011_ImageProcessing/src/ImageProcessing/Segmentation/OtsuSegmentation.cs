@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CYNOVIK.Core;
-using CYNOVIK.Lib.Mathematics.Thresholding;
 using CYNOVIK.Lib;
 using CYNOVIK.Lib.Mathematics.Graph;
 
@@ -36,7 +35,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
         {
             SegmentedObjectSet objects = Segment(img, width, height);
             objects = SegmentedObjectUtils.FilterBySize(objects, minCellSize, maxCellSize);
-            float[] objIds = SegmentedObjectUtils.GetLabeledImage(objects, width, height);
+            float[] objIds = ImageUtils.FromSegmentedObjects(objects.Components, width, height).Data;
             labImg = new Image(width, height, objIds);
 
             return new List<SegmentedObjectSet>() { objects };
@@ -45,7 +44,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
 
         public static SegmentedObjectSet Segment(float[] img, int width, int height)
         {
-            float[] thresholdedImg = OtsuThresholding.Otsu(img, width, height);
+            float[] thresholdedImg = im3light.Thresholder.ApplyOtsuThreshold(img, width, height, 1, true);
             SegmentedObjectSet objects = SegmentedObjectMaker.Make(thresholdedImg, height);
             return objects;
         }

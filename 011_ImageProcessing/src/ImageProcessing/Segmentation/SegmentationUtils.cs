@@ -13,6 +13,7 @@ using CYNOVIK.Lib.Mathematics.Statistics;
 using CYNOVIK.Lib.Mathematics.Morphology;
 using CYNOVIK.Lib.Mathematics.Graph;
 using Point = System.Drawing.Point;
+using static mylib.Conversion;
 
 
 namespace CYNOVIK.Lib.ImageProcessing
@@ -316,7 +317,7 @@ namespace CYNOVIK.Lib.ImageProcessing
                         bool onbd = false;
                         foreach (int[] cpt in prCont)
                         {
-                            if (Distance.DistanceL1(pt, cpt) < distThresh)
+                            if (mylib.NumericUtils.DistanceL1(pt, cpt) < distThresh)
                             {
                                 onbd = true;
                                 break;
@@ -588,7 +589,7 @@ namespace CYNOVIK.Lib.ImageProcessing
                     List<string> outs = new List<string>();
                     foreach (ProminentPoint p in cp)
                     {
-                        outs.Add(ConversionUtility.ToString(p.ScaleResponses, "\t"));
+                        outs.Add(mylib.StringUtils.ToString(p.ScaleResponses, "\t"));
                     }
                     File.WriteAllLines("resps.log", outs.ToArray());
                 }
@@ -690,7 +691,7 @@ namespace CYNOVIK.Lib.ImageProcessing
                         meas *= lengthsInv[i] * lengthsInv[j];
                         if (meas <= angleTreshold) //filtering
                         {
-                            float dist = Distance.EuclidianDistance(p.x, r.x);
+                            float dist = mylib.NumericUtils.EuclidianDistance(p.x, r.x);
                             if (dist > 3.0f * (lengths[i] + lengths[j]))
                             {
                                 continue;
@@ -699,7 +700,7 @@ namespace CYNOVIK.Lib.ImageProcessing
                             {
                                 int[] diff = Vector.Sub(r.x, p.x);
                                 float[] v = diff.ToFloats();
-                                float distInvPrim = 1.0f / (float)Distance.L2norm(v);
+                                float distInvPrim = 1.0f / (float)mylib.NumericUtils.L2norm(v);
 
                                 float meas1 = (v[0] * p.DirectionVector.X + v[1] * p.DirectionVector.Y) * lengthsInv[i] * distInvPrim;
                                 if (meas1 < -angleTreshold) continue;

@@ -13,6 +13,7 @@ using CYNOVIK.Lib.Mathematics.Regression;
 using CYNOVIK.Lib.Mathematics.Statistics;
 using CYNOVIK.Lib.Mathematics.Transforms;
 using Image = CYNOVIK.Core.Image;
+using static mylib.Conversion;
 
 namespace CYNOVIK.Lib.ImageProcessing
 { 
@@ -648,7 +649,7 @@ namespace CYNOVIK.Lib.ImageProcessing
         
         public static void SaveToPng(float[][] data, string filename)
         {
-            float[] vec = ConversionUtility.ToVector(data);
+            float[] vec = mylib.Conversion.ToVector(data);
             System.Drawing.Image image = ImageUtils.ToBitmap(vec, data.Length);
             image.Save(filename);
         }
