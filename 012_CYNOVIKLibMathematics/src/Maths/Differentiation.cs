@@ -85,7 +85,7 @@ namespace CYNOVIK.Lib.Mathematics
         {
             int n = x.Length;
 
-            float h = 1E-3f;
+            float h = 1E-1f;
 
             grad = new float[n];
             float[][] d2f = new float[n][];
@@ -102,7 +102,16 @@ namespace CYNOVIK.Lib.Mathematics
             {
                 for (int j = i + 1; j < n; j++)
                 {
-                    float df2 = grad[i] * grad[j];
+                    float hi = x[i] != 0.0 ? h * x[i] : h, hj = x[j] != 0.0 ? h * x[j] : h;
+                    float[] xh = (float[])x.Clone();
+                    xh[i] += hi; xh[j] += hj;
+                    float qpp = f(c, xh);
+                    xh[j] -= 2 * hj;
+                    float qpm = f(c, xh);
+                    xh[i] -= 2 * hi;
+                    float qmm = f(c, xh);
+                    xh[j] += 2 * hj;
+                    float df2 = (qpp - qpm - f(c, xh) + qmm) / (4 * hi * hj);
                     d2f[i][j] = d2f[j][i] = df2;
                 }
             }

@@ -168,8 +168,8 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                                         pixPtrInitial = pixPtrInitial + numXpix;
                                         pixPtr = pixPtr + numXpix;
                                     }
-                                    pixPtrInitial = pixPtrInitial + numYpix;
-                                    pixPtr = pixPtr + numYpix;
+                                    pixPtrInitial = pixPtrInitial + numYpix * const_y_dim;
+                                    pixPtr = pixPtr + numYpix * const_y_dim;
                                 }
                             }
                             srtEltIndex = srtEltIndex + 1;
@@ -257,8 +257,8 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                                         pixPtrInitial = pixPtrInitial + numXpix;
                                         pixPtr = pixPtr + numXpix;
                                     }
-                                    pixPtrInitial = pixPtrInitial + numYpix;
-                                    pixPtr = pixPtr + numYpix;
+                                    pixPtrInitial = pixPtrInitial + numYpix * const_y_dim;
+                                    pixPtr = pixPtr + numYpix * const_y_dim;
                                 }
                             }
                             srtEltIndex = srtEltIndex + 1;

@@ -10,10 +10,10 @@ namespace CYNOVIK.Core
     /// </summary>
     public class Image : IDisposable
     {
-        public int Width { get; private set; }
-        public int Height { get; private set; }
+        public virtual int Width { get; private set; }
+        public virtual int Height { get; private set; }
 
-        public float[] Data { get; set; }
+        public virtual float[] Data { get; set; }
 
         public Image()
         {
@@ -77,7 +77,7 @@ namespace CYNOVIK.Core
         /// <summary>
         /// The width of the image
         /// </summary>
-        public new int Width
+        public override int Width
         {
             get
             {
@@ -89,7 +89,7 @@ namespace CYNOVIK.Core
         /// <summary>
         /// The height of the image
         /// </summary>
-        public new int Height
+        public override int Height
         {
             get
             {
@@ -101,7 +101,7 @@ namespace CYNOVIK.Core
         /// <summary>
         /// The image data
         /// </summary>
-        public new float[] Data
+        public override float[] Data
         {
             get
             {
