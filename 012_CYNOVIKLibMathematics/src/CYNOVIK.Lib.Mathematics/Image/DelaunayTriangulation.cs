@@ -34,8 +34,8 @@ namespace CYNOVIK.Lib.Mathematics {
             ca.setNext(bb);
             bb.setNext(ab);
             ab.setTwin(bc);
-            ca.setTwin(aa);
-            bb.setTwin(cc);
+            ca.setTwin(cc);
+            bb.setTwin(aa);
 
             newEdge(ab);
             newEdge(bc);
