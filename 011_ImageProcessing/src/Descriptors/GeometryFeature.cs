@@ -3,6 +3,7 @@ using System.Drawing;
 using CYNOVIK.Core;
 using CYNOVIK.Lib.Mathematics.Geometry;
 using CYNOVIK.Lib.ImageProcessing.Segmentation;
+using Image = CYNOVIK.Core.Image;
 
 namespace CYNOVIK.Lib.ImageProcessing.Descriptors
 {

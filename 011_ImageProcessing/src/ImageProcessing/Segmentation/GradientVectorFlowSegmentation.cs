@@ -79,7 +79,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
         public static SegmentedObjectSet Segment(float[] srcData, int width, float noiseRemovalSigma, float borderSigma, AnisotropicDiffusionParam adParams, int cellClassificationRadius, bool verbose=false)
         {
             int height = srcData.Length / width;
-            float maxIntensity = Statistics.Basic.Max(srcData);
+            float maxIntensity = Basic.Max(srcData);
 
             // 入力画像に信号がないので,何も分割できない。
             if (maxIntensity == 0)
@@ -106,8 +106,8 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
 
             float[] diffusedGVFX = new float[width * height];
             float[] diffusedGVFY = new float[width * height];
-            AnisotropicDiffusion.Compute(gradientX, width, height, diffusedGVFX, adParams.TimeScale, adParams.LengthScale, adParams.EdgeSensitivity, adParams.NumIterations);
-            AnisotropicDiffusion.Compute(gradientY, width, height, diffusedGVFY, adParams.TimeScale, adParams.LengthScale, adParams.EdgeSensitivity, adParams.NumIterations);
+            im3light.AnisotropicDiffusion.AnisotropicDiffusion2D(new im3light.Image3DStub(gradientX, width, height), new im3light.Image3DStub(diffusedGVFX, width, height), adParams.TimeScale, adParams.LengthScale, adParams.EdgeSensitivity, adParams.NumIterations);
+            im3light.AnisotropicDiffusion.AnisotropicDiffusion2D(new im3light.Image3DStub(gradientY, width, height), new im3light.Image3DStub(diffusedGVFY, width, height), adParams.TimeScale, adParams.LengthScale, adParams.EdgeSensitivity, adParams.NumIterations);
             if (verbose)
             {
                 ImageUtils.SaveToPngNormalize(diffusedGVFX, height, "5a.diffusedGvfX.png");
@@ -126,7 +126,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
             }
 
             float[] normGvfX, normGvfY;
-            GradientVectorFlow.NormalizeVectorField(thrCutdX, thrCutdY, out normGvfX, out normGvfY, minNormVectorAmplitue: 1f);
+            GradientVectorFlow.NormalizeVectorField(thrCutdX, thrCutdY, out normGvfX, out normGvfY, maxNormalizedVal: 1f);
             if (verbose)
             {
                 ImageUtils.SaveToPngNormalize(normGvfX, height, "7a.normGvfX.png");
