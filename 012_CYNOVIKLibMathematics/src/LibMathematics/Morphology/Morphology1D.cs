@@ -3,6 +3,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
     using System;
     using CYNOVIK.Lib.Mathematics.Geometry;
     using CYNOVIK.Lib.Mathematics.Statistics;
+    using mylib;
 
     public class Morphology1D
     {
@@ -68,6 +69,12 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 }
 
                 res[g2 + r] = rMax;
+            }
+
+            for (int i = 0; i < r; i++)
+            {
+                res[i] = Basic.Max(Vector.Subvector(v, 0, i + r + 1));
+                res[n - 1 - i] = Basic.Max(Vector.Subvector(v, n - 1 - i - r, i + r + 1));
             }
         }
         static public float[] DilationFast(float[] v, int r)
@@ -190,7 +197,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 Basic.MinInplace(res1, mask);
 
                 float[] subres = Vector.Sub(res, res1);
-                float norm = Distance.L2norm(subres);
+                float norm = NumericUtils.L2norm(subres);
                
                 Array.Copy(res1, res, res.Length);
 
@@ -225,7 +232,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 var res1 = Morphology1D.DilationCyclic(res, r);
                 Basic.MinInplace(res1, mask);
 
-                float norm = Distance.EuclidianDistance(res, res1);
+                float norm = NumericUtils.EuclidianDistance(res, res1);
                
                 Array.Copy(res1, res, res.Length);
 
