@@ -21,7 +21,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
         /// <value>
         /// Window size
         /// </value>
-        public int WindowSize { get; set; }
+        public int WindowSize { get; set; } = DEFAULT_WIN_SIZE;
 
         /// <summary>
         /// Gets or sets the sigma.
@@ -29,7 +29,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
         /// <value>
         /// Sigma
         /// </value>
-        public float Sigma { get; set; }
+        public float Sigma { get; set; } = DEFAULT_SIGMA;
     }
 
     /// <summary>

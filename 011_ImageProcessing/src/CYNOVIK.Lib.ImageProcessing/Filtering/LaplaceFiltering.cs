@@ -44,7 +44,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
         /// <param name="parameters">Additional parameters.</param>
         public override void Compute(float[] input, int width, int height, float[] output, FilteringParam parameters)
         {
-            Convolve.Fast_2D(input, width, height, 1, output, ConvolutionKernel.Laplacian2D, ((LaplaceFilteringParam)parameters).BoundCondition);
+            Convolve._2D(input, output, width, height, 1, ConvolutionKernel.Laplacian2D, 3, 3, ((LaplaceFilteringParam)parameters).BoundCondition);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
         /// <param name="boundCond">Boudary Condition.</param>
         public static void Compute(float[] input, int width, int height, float[] output, BoundaryCondition boundCond)
         {
-            Convolve.Fast_2D(input, width, height, 1, output, ConvolutionKernel.Laplacian2D, boundCond);
+            Convolve._2D(input, output, width, height, 1, ConvolutionKernel.Laplacian2D, 3, 3, boundCond);
         }
     }
 }

@@ -152,9 +152,9 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
             /// dessus on alloue et on initialise !
             fborder_replicate(input, offset, b, allarg);
 
-            LineProcessor proc = new LineProcessor(fen, tblo, h, 0, offset, b, output, this);
-            LineProcessor.numAsyncOps++;
-            ThreadPool.QueueUserWorkItem(proc.processLine);
+            LineProcessor.numAsyncOps += nx;
+            for (int x1 = 0; x1 < nx; x1++)
+                ThreadPool.QueueUserWorkItem(new LineProcessor(fen, tblo, h, x1, offset, b, output, this).processLine);
             if (LineProcessor.numAsyncOps != 0)
             {
                 LineProcessor.asyncOpsAreDone.WaitOne();
