@@ -270,7 +270,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Descriptors.HaralickTextureDescriptor
 
             for (int k = 1; k < coSize; ++k)
             {
-                for (int m = 1; m < coSize - k; ++m)
+                for (int m = 0; m < coSize - k; ++m)
                 {
                     contrastVal0 += k * k * (2 * coOccurMat[0][m + (m + k) * coSize]);
                     contrastVal45 += k * k * (2 * coOccurMat[1][m + (m + k) * coSize]);
@@ -550,7 +550,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Descriptors.HaralickTextureDescriptor
 
             for (int k = 1; k < coSize; ++k)
             {
-                for (int m = 1; m < coSize - k; ++m)
+                for (int m = 0; m < coSize - k; ++m)
                 {
                     diffMean0 += k * (2 * coOccurMat[0][m + (m + k) * coSize]);
                     diffMean45 += k * (2 * coOccurMat[1][m + (m + k) * coSize]);
@@ -560,7 +560,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Descriptors.HaralickTextureDescriptor
             }
             for (int k = 1; k < coSize; ++k)
             {
-                for (int m = 1; m < coSize - k; ++m)
+                for (int m = 0; m < coSize - k; ++m)
                 {
                     dvVal0 += (k - diffMean0) * (k - diffMean0) * 2.0 * (coOccurMat[0][m + (m + k) * coSize]);
                     dvVal45 += (k - diffMean45) * (k - diffMean45) * 2.0 * (coOccurMat[1][m + (m + k) * coSize]);
@@ -593,7 +593,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Descriptors.HaralickTextureDescriptor
                 diffTemp45 = 0;
                 diffTemp90 = 0;
                 diffTemp135 = 0;
-                for (int m = 1; m < coSize - k; ++m)
+                for (int m = 0; m < coSize - k; ++m)
                 {
                     diffTemp0 += 2.0 * coOccurMat[0][m + (m + k) * coSize];
                     diffTemp45 += 2.0 * coOccurMat[1][m + (m + k) * coSize];
