@@ -493,8 +493,8 @@ namespace CYNOVIK.Lib.ImageProcessing
             newHeight = Math.Abs(newHeight);
             newWidth = Math.Abs(newWidth);
 
-            int height = (int)Math.Ceiling(newHeight * 2);
-            int width = (int)Math.Ceiling(newWidth * 2);
+            int height = (int)Math.Round(newHeight * 2);
+            int width = (int)Math.Round(newWidth * 2);
 
             // create new image that is large enough
             T[][] result = new T[height][];
@@ -506,12 +506,12 @@ namespace CYNOVIK.Lib.ImageProcessing
             {
                 result[y] = new T[width];
 
-                float ySin = sinAngle * (y - height / 2);
-                float yCos = cosAngle * (y - height / 2);
+                float ySin = sinAngle * (y + 0.5f - height / 2.0f);
+                float yCos = cosAngle * (y + 0.5f - height / 2.0f);
                 for (int x = 0; x < width; x++)
                 {
-                    float oldX = cosAngle * (x - width / 2) + ySin;
-                    float oldY = -sinAngle * (x - width / 2) + yCos;
+                    float oldX = cosAngle * (x + 0.5f - width / 2.0f) + ySin;
+                    float oldY = -sinAngle * (x + 0.5f - width / 2.0f) + yCos;
 
                     oldX += imgWidth / 2.0f;
                     oldY += imgHeight / 2.0f;
@@ -519,9 +519,9 @@ namespace CYNOVIK.Lib.ImageProcessing
                     if (oldX < 0 || oldY < 0) continue;
                     if ((int)oldX >= imgWidth || (int)oldY >= imgHeight) continue;
 
-                    if ((int)(oldY + 0.5f) < imgHeight && (int)(oldX + 0.5f) < imgWidth)
+                    if ((int)oldY < imgHeight && (int)oldX < imgWidth)
                     {
-                        result[y][x] = img[(int)(oldY + 0.5f)][(int)(oldX + 0.5f)];
+                        result[y][x] = img[(int)oldY][(int)oldX];
                     }
                     else
                         result[y][x] = defaultValue;
@@ -1006,7 +1006,7 @@ namespace CYNOVIK.Lib.ImageProcessing
         public static float[] BorderKill(float[] data, int width)
         {            
             int height = data.Length/width;
-            float[] mask = CreateBorderMask(width, height, 1.0f);
+            float[] mask = Vector.Mul(CreateBorderMask(width, height, 1.0f), data);
             float[] reconstruction = Morphology3D.Reconstruction(data, width, height, mask);
             float[] diff = new float[reconstruction.Length];
             for (int i = 0; i < reconstruction.Length; ++i)
