@@ -4,7 +4,7 @@ using CYNOVIK.Lib.ImageProcessing.Descriptors;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Image = CYNOVIK.Core.Image;
 
-namespace AlgorithmTests
+namespace AlgorithmTests.ImageProcessing
 {
     [TestClass]
     public class DescriptorTests

@@ -6,7 +6,7 @@ using CYNOVIK.Lib.Mathematics;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Image = CYNOVIK.Core.Image;
 
-namespace AlgorithmTests
+namespace AlgorithmTests.ImageProcessing
 {
     [TestClass]
     public class FilteringTests

@@ -4,7 +4,7 @@ using CYNOVIK.Core;
 using CYNOVIK.Lib.ImageProcessing.Segmentation;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
-namespace AlgorithmTests
+namespace AlgorithmTests.ImageProcessing
 {
     [TestClass]
     public class SegmentationUtilsTests
