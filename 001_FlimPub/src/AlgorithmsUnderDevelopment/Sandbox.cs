@@ -1,14 +1,10 @@
 using System.Linq;
 using System.Collections.Generic;
 using mylib;
-using mylib.CommonTypes;
-using mylib.DataFitting;
-using mylib.Algorithms;
 using Datamodels;
 using System.IO;
 using System.Windows.Forms;
-using mylib.Algorithms.TheilSen;
-using Datamodels.Presentation;
+using im3light;
 
 namespace Algorithms
 {

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows;
 using mylib;
 using im3light;
-using mylib.Algorithms;
-using mylib.CommonTypes;
 
 namespace Algorithms
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using mylib;
-using mylib.Dots;
 using im3light;
-using im3light.Loading;
 
 namespace Algorithms
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Datamodels;
-using Utils;
+using Lut = Algorithms.Utils.Lut;
 using Algorithms;
 using Algorithms.Interfaces;
 
