@@ -1323,7 +1323,7 @@ namespace Algorithms
 
                     yr.CFPIntensity = cfpVec.Average();
                     yr.YFPIntensity = yfpVec.Average();
-                    yr.Lifetime = lfVec.Average();
+                    yr.Lifetime = lfVec.Where(lf => lf != 0).DefaultIfEmpty().Average();
 
                     yr.Segment = cc;
                     yr.SegmentIdx = outIdx;
