@@ -307,8 +307,8 @@ namespace Algorithms
 
             // Watershed transform
             Image3DStub labeledImages = new Image3DStub(w, h, 1, 1);
-            labeledImages.Data = morpho.WatershedIFTSeeded(new Image3DStub(cleanedImage, w, h),
-                mask, 0, MathMorphoDradetix.Connectivity2D.Four);
+            labeledImages.Data = new CYNOVIK.Lib.ImageProcessing.Segmentation.Watershed().WatershedIFTSeeded(new CYNOVIK.Core.Image(w, h, cleanedImage),
+                new CYNOVIK.Core.Image(w, h, mask.Data), 0, CYNOVIK.Lib.Mathematics.Graph.Connectivity2D.C4);
 
 
             return new ConnectedComponentSet(labeledImages, ConnectedComponentSet.DEFAULT_CONNECTIVITY, 0, int.MaxValue);

@@ -184,6 +184,23 @@ namespace AlgorithmTests
         }
 
         [TestMethod]
+        public void SegmentationWithManualSeedsGrowsOneSegmentPerSeed()
+        {
+            List<Point> seeds = Cells.Select(c => new Point(c.X, c.Y)).ToList();
+
+            ConnectedComponentSet ccs = Segment(sdt, seeds);
+
+            Assert.AreEqual(Cells.Length, ccs.Count);
+            List<ConnectedComponent> bySeed = seeds.Select(p => ccs.Single(s => s.Indices.Contains(p.Y * 256 + p.X))).ToList();
+            Assert.AreEqual(Cells.Length, bySeed.Distinct().Count());
+            for (int i = 0; i < Cells.Length; i++)
+            {
+                double area = Math.PI * Cells[i].R * Cells[i].R;
+                Assert.AreEqual(area, bySeed[i].Volume, 0.25 * area);
+            }
+        }
+
+        [TestMethod]
         public void FretAnalysisGivesOneRowPerCellAndTheLinearFit()
         {
             FretDataSet data = new FretDataSet(sdt, fretData.CFPImage, fretData.YFPImage);
