@@ -18,15 +18,11 @@ namespace Algorithms
         public static float[] EDAFitting(EAParameters pars, PopulationCreation creation, Evaluation evaluation,
             FitnessFunction fitness, float[] start, Utils.FittingParams fitPars)
         {
-            evaluation = evaluation ?? Evaluate;
-            List<AbstractIndividual> popul = CreateFirst(pars, creation, start);
-            Individual best;
-            evaluation(popul, fitness, out best);
-            for (int g = 0; g < pars.GenerationsNumber; ++g)
+            return Evolve(pars, creation, evaluation, fitness, start, (popul, best) =>
             {
                 List<Individual> selected = popul.OrderBy(Rank).Take(Math.Max(2, popul.Count / 2)).Cast<Individual>().ToList();
-                popul = new List<AbstractIndividual> { best.Clone() };
-                while (popul.Count < pars.PopulationSize)
+                List<AbstractIndividual> next = new List<AbstractIndividual> { best.Clone() };
+                while (next.Count < pars.PopulationSize)
                 {
                     Individual ind = new Individual();
                     for (int j = 0; j < best.Size; ++j)
@@ -35,11 +31,10 @@ namespace Algorithms
                         ind.Genes.Add(NumericUtils.GaussianRNG(genes.Average(), Statistics.StdDev(genes)));
                     }
                     Clamp(ind, pars, fitPars);
-                    popul.Add(ind);
+                    next.Add(ind);
                 }
-                evaluation(popul, fitness, out best);
-            }
-            return best.Genes.ToArray();
+                return next;
+            });
         }
 
         /// <summary>
@@ -49,14 +44,10 @@ namespace Algorithms
         public static float[] RCGAFitting(EAParameters pars, PopulationCreation creation, Evaluation evaluation,
             FitnessFunction fitness, float[] start, Utils.FittingParams fitPars)
         {
-            evaluation = evaluation ?? Evaluate;
-            List<AbstractIndividual> popul = CreateFirst(pars, creation, start);
-            Individual best;
-            evaluation(popul, fitness, out best);
-            for (int g = 0; g < pars.GenerationsNumber; ++g)
+            return Evolve(pars, creation, evaluation, fitness, start, (popul, best) =>
             {
-                List<AbstractIndividual> offspring = new List<AbstractIndividual> { best.Clone() };
-                while (offspring.Count < pars.PopulationSize)
+                List<AbstractIndividual> next = new List<AbstractIndividual> { best.Clone() };
+                while (next.Count < pars.PopulationSize)
                 {
                     List<Individual> parents = new List<Individual>();
                     for (int p = 0; p < Math.Max(2, pars.ParentsNumber); ++p)
@@ -64,7 +55,7 @@ namespace Algorithms
                         parents.Add(Enumerable.Range(0, Math.Max(1, pars.TournamentSize))
                             .Select(t => (Individual)popul[pars.RNG.Next(popul.Count)]).OrderBy(Rank).First());
                     }
-                    for (int o = 0; o < Math.Max(1, pars.OffspringNumber) && offspring.Count < pars.PopulationSize; ++o)
+                    for (int o = 0; o < Math.Max(1, pars.OffspringNumber) && next.Count < pars.PopulationSize; ++o)
                     {
                         Individual child = (Individual)parents[o % parents.Count].Clone();
                         Individual mate = parents[(o + 1) % parents.Count];
@@ -77,10 +68,23 @@ namespace Algorithms
                                 child.Genes[j] += NumericUtils.GaussianRNG(0, pars.MutationStep * Math.Abs(child.Genes[j]));
                         }
                         Clamp(child, pars, fitPars);
-                        offspring.Add(child);
+                        next.Add(child);
                     }
                 }
-                popul = offspring;
+                return next;
+            });
+        }
+
+        private static float[] Evolve(EAParameters pars, PopulationCreation creation, Evaluation evaluation, FitnessFunction fitness,
+            float[] start, Func<List<AbstractIndividual>, Individual, List<AbstractIndividual>> nextGeneration)
+        {
+            evaluation = evaluation ?? Evaluate;
+            List<AbstractIndividual> popul = CreateFirst(pars, creation, start);
+            Individual best;
+            evaluation(popul, fitness, out best);
+            for (int g = 0; g < pars.GenerationsNumber; ++g)
+            {
+                popul = nextGeneration(popul, best);
                 evaluation(popul, fitness, out best);
             }
             return best.Genes.ToArray();
