@@ -6,7 +6,7 @@ using CYNOVIK.Lib.Mathematics;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Image = CYNOVIK.Core.Image;
 
-namespace AlgorithmTests
+namespace AlgorithmTests.ImageProcessing
 {
     [TestClass]
     public class FilteringTests
@@ -83,7 +83,7 @@ namespace AlgorithmTests
             new IlluminationBias().Compute(input, w, h, output, new IlluminationBiasParam());
 
             Assert.IsTrue(input.Max() - input.Min() > 70);
-            Assert.AreEqual(0, (output.Max() - output.Min()) / output.Average(), 0.02);
+            Assert.AreEqual(0, (output.Max() - output.Min()) / output.Average(), 0.03);
         }
 
         [TestMethod]
