@@ -28,8 +28,8 @@ namespace Frontend
         }
         public override void SetPosition(UIElement marker, Point screenPoint)
         {
-            Canvas.SetLeft(marker, screenPoint.X - Size / 2);
-            Canvas.SetTop(marker, screenPoint.Y - Size / 2);
+            Canvas.SetLeft(marker, screenPoint.X - _size / 2.0);
+            Canvas.SetTop(marker, screenPoint.Y - _size / 2.0);
         }
     }
 }
