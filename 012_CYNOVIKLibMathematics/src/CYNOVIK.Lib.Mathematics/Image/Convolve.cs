@@ -242,6 +242,9 @@ namespace CYNOVIK.Lib.Mathematics {
                             }
                         }
 
+                        if (sumKernel != 0 && Vector.Sum(kernel) != 0)
+                            output[index] /= sumKernel;
+
                         index++;
                     }
                 }
@@ -416,6 +419,9 @@ namespace CYNOVIK.Lib.Mathematics {
                                 counterK += (2 * kx + 1) * (2 * ky + 1);
                             }
                         }
+                        if (sumKernel != 0 && Vector.Sum(kernel) != 0)
+                            output[index] /= sumKernel;
+
                         index++;
                     }
                 }
