@@ -45,7 +45,7 @@ namespace im3light
                 if (present.Add(i))
                 {
                     Indices.Add(i);
-                    if (_labeledImage != null && i >= 0 && i < _labeledImage.Data.Length)
+                    if (i >= 0 && i < _labeledImage.Data.Length)
                         _labeledImage.Data[i] = _label;
                 }
             }
@@ -86,13 +86,10 @@ namespace im3light
 
         public void Clear()
         {
-            if (_labeledImage != null)
+            foreach (int i in Indices)
             {
-                foreach (int i in Indices)
-                {
-                    if (i >= 0 && i < _labeledImage.Data.Length && _labeledImage.Data[i] == _label)
-                        _labeledImage.Data[i] = 0;
-                }
+                if (i >= 0 && i < _labeledImage.Data.Length && _labeledImage.Data[i] == _label)
+                    _labeledImage.Data[i] = 0;
             }
 
             Indices = new List<int>();
