@@ -107,7 +107,7 @@ namespace CYNOVIK.Core.IO
                 int stackDepthIndex = (int)indexTable["PlaneID"]-1;
                 int timepointIndex = (int)indexTable["SlowKineticID"]-1;
                 int dyeIndex = (int)indexTable["RecordID"]-1;
-                if (plate[row, column] == null) plate[row, column] = new Well(row, column, wellSampleOffsetXYs.Count);
+                if (plate[row, column].IsEmpty) plate[row, column] = new Well(row, column, wellSampleOffsetXYs.Count);
                 var well = plate[row, column];
                 if (well.IsEmpty==false && well.WellSamples[wellSamplePositionIndex]==null)
                     well.WellSamples[wellSamplePositionIndex] = new WellSample(dyes.Count, offsetZs.Count, repetitions) 

@@ -114,7 +114,7 @@ namespace CYNOVIK.Core.IO
             {
                 int plateRow = int.Parse(imgname) / 1000000 - 1;
                 int plateCol = int.Parse(imgname) % 1000000 / 1000 - 1;
-                plate[plateRow, plateCol].WellSamples = new WellSample[wellSampleOffsetXYs.Count];
+                if (plate[plateRow, plateCol].IsEmpty) plate[plateRow, plateCol].WellSamples = new WellSample[wellSampleOffsetXYs.Count];
                 plate[plateRow, plateCol].IsEmpty = false;
                 int wellSampleCount = isVerticalImageSequence ? wellSampleOffsetXYs.Count : 1;
                 int beginWellSampleId = isVerticalImageSequence ? 0 : int.Parse(imgname) % 1000 - 1;
