@@ -12,8 +12,6 @@ namespace Microsoft.Research.DynamicDataDisplay.PointMarkers
 
         public Brush Brush { get; set; }
 
-        public double Size { get; } = 5.0;
-
         public string ToolTipText
         {
             get { return (string)GetValue(ToolTipTextProperty); }

@@ -18,7 +18,6 @@ namespace Algorithms.Controls
         {
             get
             {
-                settings.BinCount = int.Parse(BinBox.Text);
                 settings.ComponentsCount = int.Parse(CompCountBox.Text);
                 return settings;
             }
@@ -96,6 +95,7 @@ namespace Algorithms.Controls
             int.TryParse(BinBox.Text, out binCount);
             if (binCount <= 0)
                 binCount = DEFAULT_BIN_COUNT;
+            settings.BinCount = binCount;
             if (OnBinSizeChanged != null)
                 OnBinSizeChanged(binCount);
         }
