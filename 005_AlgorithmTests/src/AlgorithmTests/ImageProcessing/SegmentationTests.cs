@@ -56,17 +56,18 @@ namespace AlgorithmTests.ImageProcessing
         }
 
         [TestMethod]
-        public void TestThatKMeansSegmentationSeparatesThreeClasses()
+        public void TestThatKMeansSegmentationSeparatesCellsFromBackground()
         {
-            // a dim (100) and a bright (200) rectangle side by side on 0
+            // a dim (100) and a bright (200) rectangle side by side on 0: only the first threshold is applied
             Image img = Rectangles(20, 12, new[] { 2, 3, 10, 9, 100 }, new[] { 10, 3, 17, 9, 200 });
             KMeansSegmentation kmeans = new KMeansSegmentation(img, 3);
 
             List<SegmentedObjectSet> result = kmeans.Segment();
 
-            CollectionAssert.AreEquivalent(new[] { 48, 42 }, result[0].Components.Select(c => c.Points.Count).ToArray());
+            CollectionAssert.AreEquivalent(new[] { 90 }, result[0].Components.Select(c => c.Points.Count).ToArray());
             Assert.AreEqual(0f, kmeans.ResultImg[1, 1]);
-            Assert.AreNotEqual(kmeans.ResultImg[5, 9], kmeans.ResultImg[5, 10]);
+            Assert.AreNotEqual(0f, kmeans.ResultImg[5, 9]);
+            Assert.AreEqual(kmeans.ResultImg[5, 9], kmeans.ResultImg[5, 10]);
         }
 
         [TestMethod]

@@ -50,7 +50,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
         public static SegmentedObjectSet Segment(float[] img, int width, int height, int classCount)
         {
             float[] thresholds = im3light.Thresholder.GetKmeansThresholds(img, classCount);
-            float[] thresholdedImg = mylib.ImageUtils.ApplyThresholds(img.ToMatrix(height), thresholds).ToVector();
+            float[] thresholdedImg = mylib.ImageUtils.ApplyThresholds(img.ToMatrix(height), new float[] { thresholds[0] }).ToVector();
             SegmentedObjectSet objects = SegmentedObjectMaker.Make(thresholdedImg, height);
             return objects;
         }
