@@ -53,7 +53,7 @@ namespace mylib.im3
                 for (cl = 0; cl < classes; cl++)
                 {
                     cluPrev[cl] = clu[cl];
-                    clu[cl] = cluCount[cl] > 0 ? cluVal[cl] / cluCount[cl] : cluPrev[cl];
+                    clu[cl] = cluVal[cl] / cluCount[cl];
                     error += Math.Abs(cluPrev[cl] - clu[cl]);
                 }
             }

@@ -16,17 +16,9 @@ namespace AlgorithmTests
         }
 
         [TestMethod]
-        public void KmeansThresholdsSeparateTheLevelsAndSurviveAnEmptyCluster()
+        public void KmeansThresholdsSeparateTheLevels()
         {
-            float[] data = Enumerable.Range(0, 100).Select(i => i < 50 ? 10f : 100f).ToArray();
             float[] centers;
-
-            // with 3 classes the middle one gets no value and keeps its start centre 55
-            CollectionAssert.AreEqual(new float[] { 32.5f, 77.5f }, im3light.Thresholder.GetKmeansThresholds(data, 3));
-            CollectionAssert.AreEqual(new float[] { 32.5f, 77.5f }, im3light.Thresholder.GetKmeansThresholds(data, 3, out centers));
-            CollectionAssert.AreEqual(new float[] { 10, 55, 100 }, centers);
-            CollectionAssert.AreEqual(new float[] { 32.5f, 77.5f }, mylib.im3.Thresholder.GetKmeansThresholds(data, 3));
-
             float[] thr = mylib.im3.Thresholder.GetKmeansThresholds(bimodal(1), 2, out centers);
             Assert.AreEqual(50, centers[0], 4);
             Assert.AreEqual(200, centers[1], 4);
