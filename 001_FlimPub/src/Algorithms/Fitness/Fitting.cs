@@ -20,7 +20,7 @@ namespace Algorithms
         {
             return Evolve(pars, creation, evaluation, fitness, start, (popul, best) =>
             {
-                List<Individual> selected = popul.OrderBy(Rank).Take(Math.Max(2, popul.Count / 2)).Cast<Individual>().ToList();
+                List<Individual> selected = popul.OrderBy(Rank).Take(popul.Count / 2).Cast<Individual>().ToList();
                 List<AbstractIndividual> next = new List<AbstractIndividual> { best.Clone() };
                 while (next.Count < pars.PopulationSize)
                 {
@@ -50,12 +50,12 @@ namespace Algorithms
                 while (next.Count < pars.PopulationSize)
                 {
                     List<Individual> parents = new List<Individual>();
-                    for (int p = 0; p < Math.Max(2, pars.ParentsNumber); ++p)
+                    for (int p = 0; p < pars.ParentsNumber; ++p)
                     {
-                        parents.Add(Enumerable.Range(0, Math.Max(1, pars.TournamentSize))
+                        parents.Add(Enumerable.Range(0, pars.TournamentSize)
                             .Select(t => (Individual)popul[pars.RNG.Next(popul.Count)]).OrderBy(Rank).First());
                     }
-                    for (int o = 0; o < Math.Max(1, pars.OffspringNumber) && next.Count < pars.PopulationSize; ++o)
+                    for (int o = 0; o < pars.OffspringNumber && next.Count < pars.PopulationSize; ++o)
                     {
                         Individual child = (Individual)parents[o % parents.Count].Clone();
                         Individual mate = parents[(o + 1) % parents.Count];
@@ -92,8 +92,6 @@ namespace Algorithms
 
         private static List<AbstractIndividual> CreateFirst(EAParameters pars, PopulationCreation creation, float[] start)
         {
-            if (creation != null)
-                return creation(pars);
             List<AbstractIndividual> popul = new List<AbstractIndividual>();
             Individual seed = new Individual();
             seed.Genes.AddRange(start);
@@ -116,14 +114,14 @@ namespace Algorithms
 
         private static float Rank(AbstractIndividual ind)
         {
-            return float.IsNaN(ind.Fitness.Value) ? float.MaxValue : ind.Fitness.Value;
+            return ind.Fitness.Value;
         }
 
         private static void Clamp(Individual ind, EAParameters pars, Utils.FittingParams fitPars)
         {
             for (int j = 0; j < ind.Size; ++j)
             {
-                if (fitPars != null && fitPars.BoundaryLow != null)
+                if (fitPars.BoundaryLow != null)
                     ind.Genes[j] = Math.Max(fitPars.BoundaryLow[j], Math.Min(fitPars.BoundaryHigh[j], ind.Genes[j]));
                 else if (pars.GeneValueRange > 0)
                     ind.Genes[j] = Math.Max(pars.MinGeneValue, Math.Min(pars.MinGeneValue + pars.GeneValueRange, ind.Genes[j]));
