@@ -45,8 +45,7 @@ namespace im3light
                 if (present.Add(i))
                 {
                     Indices.Add(i);
-                    if (i >= 0 && i < _labeledImage.Data.Length)
-                        _labeledImage.Data[i] = _label;
+                    _labeledImage.Data[i] = _label;
                 }
             }
 
@@ -88,7 +87,7 @@ namespace im3light
         {
             foreach (int i in Indices)
             {
-                if (i >= 0 && i < _labeledImage.Data.Length && _labeledImage.Data[i] == _label)
+                if (_labeledImage.Data[i] == _label)
                     _labeledImage.Data[i] = 0;
             }
 

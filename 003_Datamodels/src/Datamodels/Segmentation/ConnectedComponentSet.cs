@@ -25,7 +25,6 @@ namespace im3light
             float[] data = img.Data;
             LabeledImage = new Image3DStub(width, height);
 
-            int r = conn == Connectivity.TwoD_24 ? 2 : 1;
             bool[] visited = new bool[data.Length];
             Stack<int> stack = new Stack<int>();
 
@@ -43,9 +42,9 @@ namespace im3light
                     region.Add(i);
                     int x = i % width;
                     int y = i / width;
-                    for (int dy = -r; dy <= r; dy++)
+                    for (int dy = -1; dy <= 1; dy++)
                     {
-                        for (int dx = -r; dx <= r; dx++)
+                        for (int dx = -1; dx <= 1; dx++)
                         {
                             if (conn == Connectivity.TwoD_4 && dx != 0 && dy != 0)
                                 continue;
