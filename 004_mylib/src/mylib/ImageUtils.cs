@@ -29,7 +29,7 @@ namespace mylib
         {
             float min = Statistics.Min(m);
             float max = Statistics.Max(m);
-            float scale = max > min ? 255 / (max - min) : 0;
+            float scale = 255 / (max - min);
             SaveToPng(Matrix.TranslateScale(m, -min * scale, scale), file);
         }
 
