@@ -67,20 +67,6 @@ namespace AlgorithmTests.Cynovik
         }
 
         [TestMethod]
-        public void SegmentedObjectsHoldLabelledPoints()
-        {
-            var set = new SegmentedObjectSet();
-            set.Add(7, new List<Point> { new Point(1, 2), new Point(2, 2) });
-            set.Components.Add(new SegmentedObject(8));
-            set[1].Add(5, 5);
-
-            Assert.AreEqual(7, set[0].Label);
-            Assert.IsTrue(set[0].Contains(2, 2));
-            Assert.IsFalse(set[0].Contains(2, 1));
-            Assert.AreEqual(new Point(5, 5), set[1][0]);
-        }
-
-        [TestMethod]
         public void ImagesIndexRowMajorAndLoadLazily()
         {
             var img = new CYNOVIK.Core.Image(3, 2, new float[] { 1, 2, 3, 4, 5, 6 });

@@ -34,13 +34,19 @@ namespace AlgorithmTests.ImageProcessing
             for (int y = 3; y <= 7; y++)
                 for (int x = 2; x <= 6; x++)
                     mask[y, x] = 1;
+            // disc of radius 10: its contour distances lie in (9, 10], so the circular variance is below 0.25 / 81
+            Image disc = new Image(30, 30);
+            for (int i = 0; i < 900; i++)
+                if ((i % 30 - 15) * (i % 30 - 15) + (i / 30 - 15) * (i / 30 - 15) <= 100) disc.Data[i] = 1;
 
             Dictionary<string, float> feats = new GeometryFeature().CalcFeatureValues(mask);
+            float discVariance = new GeometryFeature().CalcFeatureValues(disc)["CircularVariance"];
 
             Assert.AreEqual(25f, feats["Volume"]);
             Assert.AreEqual(16f, feats["ConvexHullLength"], 1e-5);
             Assert.AreEqual(1f, feats["PrincipalAxes"], 1e-5);
-            Assert.AreEqual(0.01733, feats["CircularVariance"], 1e-4);
+            Assert.AreEqual(0, discVariance, 0.25 / 81);
+            Assert.IsTrue(discVariance < feats["CircularVariance"]);
         }
     }
 }

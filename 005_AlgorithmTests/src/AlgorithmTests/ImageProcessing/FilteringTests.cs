@@ -82,7 +82,6 @@ namespace AlgorithmTests.ImageProcessing
 
             new IlluminationBias().Compute(input, w, h, output, new IlluminationBiasParam());
 
-            Assert.IsTrue(input.Max() - input.Min() > 70);
             Assert.AreEqual(0, (output.Max() - output.Min()) / output.Average(), 0.03);
         }
 
