@@ -18,7 +18,7 @@ namespace Algorithms
         public static float[] EDAFitting(EAParameters pars, PopulationCreation creation, Evaluation evaluation,
             FitnessFunction fitness, float[] start, Utils.FittingParams fitPars)
         {
-            return Evolve(pars, creation, evaluation, fitness, start, (popul, best) =>
+            return Evolve(pars, evaluation, fitness, start, (popul, best) =>
             {
                 List<Individual> selected = popul.OrderBy(Rank).Take(popul.Count / 2).Cast<Individual>().ToList();
                 List<AbstractIndividual> next = new List<AbstractIndividual> { best.Clone() };
@@ -44,7 +44,7 @@ namespace Algorithms
         public static float[] RCGAFitting(EAParameters pars, PopulationCreation creation, Evaluation evaluation,
             FitnessFunction fitness, float[] start, Utils.FittingParams fitPars)
         {
-            return Evolve(pars, creation, evaluation, fitness, start, (popul, best) =>
+            return Evolve(pars, evaluation, fitness, start, (popul, best) =>
             {
                 List<AbstractIndividual> next = new List<AbstractIndividual> { best.Clone() };
                 while (next.Count < pars.PopulationSize)
@@ -75,11 +75,11 @@ namespace Algorithms
             });
         }
 
-        private static float[] Evolve(EAParameters pars, PopulationCreation creation, Evaluation evaluation, FitnessFunction fitness,
+        private static float[] Evolve(EAParameters pars, Evaluation evaluation, FitnessFunction fitness,
             float[] start, Func<List<AbstractIndividual>, Individual, List<AbstractIndividual>> nextGeneration)
         {
             evaluation = evaluation ?? Evaluate;
-            List<AbstractIndividual> popul = CreateFirst(pars, creation, start);
+            List<AbstractIndividual> popul = CreateFirst(pars, start);
             Individual best;
             evaluation(popul, fitness, out best);
             for (int g = 0; g < pars.GenerationsNumber; ++g)
@@ -90,7 +90,7 @@ namespace Algorithms
             return best.Genes.ToArray();
         }
 
-        private static List<AbstractIndividual> CreateFirst(EAParameters pars, PopulationCreation creation, float[] start)
+        private static List<AbstractIndividual> CreateFirst(EAParameters pars, float[] start)
         {
             List<AbstractIndividual> popul = new List<AbstractIndividual>();
             Individual seed = new Individual();
