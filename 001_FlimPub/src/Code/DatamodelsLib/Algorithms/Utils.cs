@@ -220,7 +220,7 @@ namespace Algorithms
 
                 #endregion
 
-                float iRfThreshold = v[longestRunStart - runSize];
+                float iRfThreshold = v[Math.Max(0, longestRunStart - runSize)];
 
                 ApplyThreshold(ref v, iRfThreshold);
             }
@@ -460,7 +460,7 @@ namespace Algorithms
                     rgb[tmpIdx] = palette[2][idx];
                     rgb[tmpIdx + 1] = palette[1][idx];
                     rgb[tmpIdx + 2] = palette[0][idx];
-                    rgb[tmpIdx + 3] = 0;
+                    rgb[tmpIdx + 3] = 255;
                     tmpIdx += 4;
                 }
             }
@@ -860,7 +860,7 @@ namespace Algorithms
 
                 int count = Math.Min(irf.Length, irf.Length + start);
                 float ts_tau = (float)(timestep / tau);
-                float argInc = start > 0 ? start * ts_tau * timestep : 0;
+                float argInc = start > 0 ? start * ts_tau : 0;
 
                 float ex, ex_tau;
                 if (expLut == null)
@@ -1158,7 +1158,7 @@ namespace Algorithms
 
             int count = Math.Min(irf.Length, irf.Length + start);
             float ts_tau = (float)(timeStep / c[1]);
-            float argInc = start > 0 ? start * ts_tau * timeStep : 0;
+            float argInc = start > 0 ? start * ts_tau : 0;
 
             float ex, ex_tau;
             if (pars.ExpLut == null)
@@ -1410,7 +1410,7 @@ namespace Algorithms
                     chi2vals[i] = 0;
                 }
             }
-            float s = NumericUtils.Sum(chi2vals2);
+            float s = NumericUtils.Sum(Subvector(chi2vals2, start, end));
             return s / (end - start + 1);
         }
 
@@ -1479,7 +1479,7 @@ namespace Algorithms
                 float d = x[i] - mean;
                 res += freq[i] * d * d;
             }
-            return res;
+            return (float)Math.Sqrt(res);
         }
 
         public static double SD(double[] x, double[] freq, double mean)
@@ -1490,7 +1490,7 @@ namespace Algorithms
                 double d = x[i] - mean;
                 res += freq[i] * d * d;
             }
-            return res;
+            return Math.Sqrt(res);
         }
 
         public static int FirstAbove(float[] v, float thr)
