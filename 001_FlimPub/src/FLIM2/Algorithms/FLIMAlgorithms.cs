@@ -340,7 +340,7 @@ namespace Algorithms
                     int pi = (int)(p / bin);
                     float pr = (p - (pi * bin)) / bin;
                     float pl = 1 - pr;
-                    avg += hist[pi] * pr + hist[pi + 1] * pl;
+                    avg += hist[pi] * pl + hist[pi + 1] * pr;
                 }
                 avgVariations.Add((avg / pp.Length));
                 avg = 0;
@@ -349,7 +349,7 @@ namespace Algorithms
                     int ti = (int)(thr / bin);
                     float tr = (thr - (ti * bin)) / bin;
                     float tl = 1 - tr;
-                    avg += hist[ti] * tr + hist[ti + 1] * tl;
+                    avg += hist[ti] * tl + hist[ti + 1] * tr;
                 }
                 avgThresholds.Add(avg / thrs.Length);
                 ratios.Add(avgVariations[avgVariations.Count - 1] / avgThresholds[avgThresholds.Count - 1]);
@@ -636,7 +636,7 @@ namespace Algorithms
                         // "Pixel's decay trace" fitting of the convolved model
                         //
                         float[] res = EstimateLifetime(mod, lfSets, irf, ts);
-                        lifetimes[y][x] = res[1] * DEFAULT_DELTA_T * 1000;
+                        lifetimes[y][x] = res[1];
                     }
                 } // lifetime map computation
             } // lifetime map computation
@@ -992,9 +992,9 @@ namespace Algorithms
         {
             float[] irf = new float[256];
             int cnt = 0;
-            for (int y = 0; y < 256; ++y)
+            for (int y = 0; y < block.Length; ++y)
             {
-                for (int x = 0; x < 256; ++x)
+                for (int x = 0; x < block[y].Length; ++x)
                 {
                     //
                     // "Pixel's decay trace" fitting of the convolved model
@@ -1253,15 +1253,16 @@ namespace Algorithms
             for (int i = 0; i < ccs.Count; ++i)
             {
                 int[] indices1 = ccs[i].Indices.ToArray();
-                indices1 = Utils.Mul(indices1, 4);
+                for (int j = 0; j < indices1.Length; ++j)
+                    indices1[j] = (indices1[j] / cols) * 4 * fretData.CFPImage.Width + (indices1[j] % cols) * 4;
                 SegmentFretData fretSegm = new SegmentFretData();
                 if (indices1.Length > 0)
                 {
 
                     fretSegm.CFPIntensity = NumericUtils.Sum(fretData.CFPImage.Data, indices1) / indices1.Length;
                     fretSegm.YFPIntensity = NumericUtils.Sum(fretData.YFPImage.Data, indices1) / indices1.Length;
-                    fretSegm.Lifetime = NumericUtils.Sum(lftData, fretData.SegmentationData.Ccs[i].Indices.ToArray())
-                        / fretData.SegmentationData.Ccs[i].Indices.Count;
+                    fretSegm.Lifetime = NumericUtils.Sum(lftData, ccs[i].Indices.ToArray())
+                        / ccs[i].Indices.Count;
 
                     fretSegm.Segment = ccs[i];
                     fretSegm.SegmentIdx = outIdx;
@@ -1463,7 +1464,7 @@ namespace Algorithms
                     int pi = (int)(p / bin);
                     float pr = (p - (pi * bin)) / bin;
                     float pl = 1 - pr;
-                    avg += hist[pi] * pr + hist[pi + 1] * pl;
+                    avg += hist[pi] * pl + hist[pi + 1] * pr;
                 }
                 avgVariations.Add((avg / pp.Length));
                 avg = 0;
@@ -1472,7 +1473,7 @@ namespace Algorithms
                     int ti = (int)(thr / bin);
                     float tr = (thr - (ti * bin)) / bin;
                     float tl = 1 - tr;
-                    avg += hist[ti] * tr + hist[ti + 1] * tl;
+                    avg += hist[ti] * tl + hist[ti + 1] * tr;
                 }
                 avgThresholds.Add(avg / thrs.Length);
                 ratios.Add(avgVariations[avgVariations.Count - 1] / avgThresholds[avgThresholds.Count - 1]);
