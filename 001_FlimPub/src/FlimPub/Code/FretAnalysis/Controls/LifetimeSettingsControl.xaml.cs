@@ -18,7 +18,9 @@ namespace Algorithms.Controls
         {
             get
             {
-                settings.ComponentsCount = int.Parse(CompCountBox.Text);
+                int compCount;
+                if (int.TryParse(CompCountBox.Text, out compCount))
+                    settings.ComponentsCount = compCount;
                 return settings;
             }
             set
