@@ -119,6 +119,11 @@ namespace Datamodels
                         len = 4;
                         val = System.BitConverter.ToSingle(data, dataIndex);
                     }
+                    else if (type == "u1")
+                    {
+                        len = 1;
+                        val = data[dataIndex];
+                    }
                     else if (type.ToString().Contains("a"))
                     {
                         len = System.Convert.ToInt16(type.ToString().Substring(1));
@@ -128,6 +133,7 @@ namespace Datamodels
                 else if (type is Dictionary<string, object>)
                 {
                     var d = type as Dictionary<string, object>;
+                    len = 0;
                     setProperties(data, ref d, ref dataIndex);
                     val = d;
 
