@@ -55,7 +55,7 @@ namespace im3light
                 for (int i = 0; i < classes; i++)
                 {
                     prevMeans[i] = means[i];
-                    means[i] = total[i] / numberses[i];
+                    if (numberses[i] > 0) means[i] = total[i] / numberses[i];
 
                     diff += (Math.Abs(prevMeans[i] - means[i]));
                 }
@@ -120,7 +120,7 @@ namespace im3light
                 for (int i = 0; i < classes; i++)
                 {
                     prevMeans[i] = centers[i];
-                    centers[i] = total[i] / numberses[i];
+                    if (numberses[i] > 0) centers[i] = total[i] / numberses[i];
 
                     diff += (Math.Abs(prevMeans[i] - centers[i]));
                 }
