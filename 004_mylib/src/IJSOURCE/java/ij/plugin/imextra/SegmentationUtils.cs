@@ -122,6 +122,8 @@ namespace mylib
 
         public static float[] SmoothCurve(float[] curve, int sigma)
         {
+            if (2 * sigma >= curve.Length)
+                sigma = (curve.Length - 1) / 2;
             float[] kernel = new float[2 * sigma + 1];
             float[] smoothed = new float[curve.Length];
 
@@ -1039,6 +1041,10 @@ namespace mylib
                 if (lnd != null)
                 {
                     lndAll = NumericUtils.Max(lndAll, lnd.LabeledImage.Data);
+                }
+                else
+                {
+                    lndAll = NumericUtils.Max(lndAll, cc.LabelImage.Data);
                 }
             }
 
