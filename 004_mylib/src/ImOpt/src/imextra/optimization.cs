@@ -111,7 +111,7 @@ namespace mylib
             while (fv > fxpdfdxscale)
             {
                 t = beta * t;
-                NumericUtils.Mul(ref newdx, t);
+                NumericUtils.Mul(ref newdx, beta);
                 v = NumericUtils.Add(x, newdx);
                 fv = func(c, v);
                 fxpdfdxscale = fx + t * dfdxscale;
