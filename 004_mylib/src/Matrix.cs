@@ -377,7 +377,7 @@ namespace mylib
         {
             int l = m.GetLength(0);
             int w = l > 0 ? m[0].Length : 0;
-            var resultMatrix = (float[][])m.Clone();
+            var resultMatrix = l > 0 ? Clone(m) : (float[][])m.Clone();
             for (int i = 0; i < l; i++)
             {
                 for (int j = 0; j < w; j++)
@@ -392,7 +392,7 @@ namespace mylib
         public static float[][] Ln(float[][] m)
         {
             int width = m.Length, height = m[0].Length;
-            var resultMatrix = (float[][])m.Clone();
+            var resultMatrix = Clone(m);
             for (int i = 0; i < width; i++)
             {
                 for (int j = 0; j < height; j++)
@@ -487,7 +487,7 @@ namespace mylib
             }
 
             float[][] res = inverse.ToArray();
-            det = DeterminantDiagonal(l) * DeterminantDiagonal(u);
+            det = PermutationSign(p) * DeterminantDiagonal(l) * DeterminantDiagonal(u);
 
             return Transpose(res);
         }
@@ -654,9 +654,43 @@ namespace mylib
         public static float Determinant(float[][] m)
         {
             LUPDecomposition(m, out float[][] l, out float[][] u, out float[][] p);
-            float det = DeterminantDiagonal(l) * DeterminantDiagonal(u);
+            if (l == null)
+                return 0;
+            float det = PermutationSign(p) * DeterminantDiagonal(l) * DeterminantDiagonal(u);
 
             return det;
+        }
+
+        private static float PermutationSign(float[][] p)
+        {
+            int n = p.Length;
+            int[] pV = new int[n];
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = 0; j < n; j++)
+                {
+                    if (p[i][j] != 0)
+                    {
+                        pV[i] = j;
+                        break;
+                    }
+                }
+            }
+
+            bool[] seen = new bool[n];
+            float sign = 1;
+            for (int i = 0; i < n; i++)
+            {
+                int cycleLen = 0;
+                for (int j = i; !seen[j]; j = pV[j])
+                {
+                    seen[j] = true;
+                    cycleLen++;
+                }
+                if (cycleLen > 0 && cycleLen % 2 == 0)
+                    sign = -sign;
+            }
+            return sign;
         }
 
         public static float DeterminantDiagonal(float[][] m)
@@ -988,7 +1022,7 @@ namespace mylib
 
             LUPSolve(l, u, p, b, out x);
 
-            detA = DeterminantDiagonal(l) * DeterminantDiagonal(u);
+            detA = PermutationSign(p) * DeterminantDiagonal(l) * DeterminantDiagonal(u);
         }
 
         public static float[][] ComputeAffineTransform(List<float[]> src, List<float[]> dst)
