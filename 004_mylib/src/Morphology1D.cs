@@ -79,7 +79,7 @@ namespace mylib
             float[] res = new float[v.Length];
             for (int i = 0; i < regMax.Length; i++)
             {
-                if (regMax[i] - hDome >= 0)
+                if (marker[i] <= mask[i])
                     res[i] = v[i];
             }
 
