@@ -17,7 +17,6 @@ namespace mylib
             int n = data.Length;
             List<float[]> desMat = new List<float[]>();
             desMat.Add(NumericUtils.Units(n));
-            desMat.Add(data);
 
             var x = Matrix.FromColumns(desMat);
             var xT = Matrix.Transpose(x);
