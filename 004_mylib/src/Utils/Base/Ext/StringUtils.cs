@@ -54,7 +54,7 @@ namespace mylib
 
         public static string ToString<T>(T[] v)
         {
-            string str = "" + v[0];
+            string str = v.Length > 0 ? "" + v[0] : "";
             for (int i = 1; i < v.Length; i++)
                 str += "\t" + v[i];
 
@@ -63,7 +63,7 @@ namespace mylib
 
         public static string ToString<T>(T[] v, string sep)
         {
-            string str = "" + v[0];
+            string str = v.Length > 0 ? "" + v[0] : "";
             for (int i = 1; i < v.Length; i++)
                 str += sep + v[i];
 
