@@ -841,8 +841,8 @@ namespace mylib
         {
             Stats stats = new Stats();
 
-            stats.Min = Min(data);
-            stats.Max = Max(data);
+            stats.Min = (data.Length > 0) ? Min(data) : 0;
+            stats.Max = (data.Length > 0) ? Max(data) : 0;
             stats.Total = NumericUtils.Sum(data);
             stats.Mean = stats.Total / data.Length;
             stats.Variance = Variance(data);
