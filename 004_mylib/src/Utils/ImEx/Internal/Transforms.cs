@@ -85,22 +85,20 @@ namespace mylib
             int middleW = width / 2;
 
             // lower-upper, left-right fours
-            for (int i = 0; i < middleH; i++)
+            for (int i = 0; i < height; i++)
             {
-                for (int j = 0; j < middleW; j++)
+                for (int j = 0; j < width - middleW; j++)
                 {
-                    shifted[i][j] = fft[i + middleH][j + middleW];
-                    shifted[i + middleH][j + middleW] = fft[i][j];
+                    shifted[(i + middleH) % height][j + middleW] = fft[i][j];
                 }
             }
 
             // upper-lower, left-right fours
-            for (int i = 0; i < middleH; i++)
+            for (int i = 0; i < height; i++)
             {
-                for (int j = middleW; j < width; j++)
+                for (int j = width - middleW; j < width; j++)
                 {
-                    shifted[i][j] = fft[i + middleH][j - middleW];
-                    shifted[i + middleH][j - middleW] = fft[i][j];
+                    shifted[(i + middleH) % height][j - (width - middleW)] = fft[i][j];
                 }
             }
 
