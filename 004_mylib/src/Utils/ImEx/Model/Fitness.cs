@@ -153,6 +153,9 @@ namespace mylib
             int vsize = f1.Extra.Count;
             int idx = 0;
 
+            if (f1.Value != f2.Value)
+                return IsWorse(f1.Value, f2.Value);
+
             // find the first incomparable objective, by now all Extra objectives of first check are equal
             for (; idx < vsize && f1.Extra[idx] == f2.Extra[idx]; ++idx) ;
 
@@ -196,6 +199,9 @@ namespace mylib
             // one hopes that both f1 and f2 have the same Extra.Count
             int vsize = f1.Extra.Count;
             int idx = 0;
+
+            if (f1.Value != f2.Value)
+                return IsBetter(f1.Value, f2.Value);
 
             // find the first incomparable objective, by now all before objectives are equal
             for (; idx < vsize && f1.Extra[idx] == f2.Extra[idx]; ++idx) ;
