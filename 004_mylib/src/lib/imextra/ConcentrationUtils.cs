@@ -411,11 +411,11 @@ namespace mylib
                     break;
                 }
             }
-            float d = (imp[left] - quant) / (imp[left] - imp[s + 1]);
-            float c = quant - d * imp[s + 1];
+            float d = imp[left] != imp[s + 1] ? (imp[left] - quant) / (imp[left] - imp[s + 1]) : 1;
+            float c = imp[left] != imp[s + 1] ? quant - d * imp[s + 1] : 0;
             imp = NumericUtils.TranslateScale(imp, s + 1, left, c, d);
-            d = (imp[right] - quant) / (imp[right] - imp[e - 1]);
-            c = quant - d * imp[e - 1];
+            d = imp[right] != imp[e - 1] ? (imp[right] - quant) / (imp[right] - imp[e - 1]) : 1;
+            c = imp[right] != imp[e - 1] ? quant - d * imp[e - 1] : 0;
             imp = NumericUtils.TranslateScale(imp, right, e - 1, c, d);
             return imp;
         }
