@@ -92,7 +92,7 @@ namespace mylib.im3
 								cpos++;
 							}
 							
-							cpos = cpos + img.Width - width;
+							cpos = cpos + img.Width - (2*halfWidth + 1);
 						}
 						
 						this.indexes[pos] = (int[])buffer.ToArray(buffer[0].GetType());
@@ -122,7 +122,7 @@ namespace mylib.im3
 								cpos++;
 							}
 							
-							cpos = cpos + img.Width - width;
+							cpos = cpos + img.Width - (2*halfWidth + 1);
 						}
 						
 						this.indexes[pos] = (int[])buffer.ToArray(buffer[0].GetType());
@@ -180,7 +180,7 @@ namespace mylib.im3
 										cpos++;
 									}
 									
-									cpos = cpos + img.Width - width;
+									cpos = cpos + img.Width - (2*halfWidth + 1);
 								}
 								
 								this.indexes[pos] = (int[])buffer.ToArray(buffer[0].GetType());
@@ -210,7 +210,7 @@ namespace mylib.im3
 										cpos++;
 									}
 									
-									cpos = cpos + img.Width - width;
+									cpos = cpos + img.Width - (2*halfWidth + 1);
 								}
 								
 								this.indexes[pos] = (int[])buffer.ToArray(buffer[0].GetType());
@@ -242,8 +242,8 @@ namespace mylib.im3
 								{
 									buffer.Add((x+i) < img.Width  ? cpos + i : -1);
 									buffer.Add((y+i) < img.Height ? cpos + i*img.Width : -1);
-									buffer.Add((x-i) > 0 ? cpos - i : -1);
-									buffer.Add((y-i) > 0 ? cpos - i*img.Width : -1);
+									buffer.Add((x-i) >= 0 ? cpos - i : -1);
+									buffer.Add((y-i) >= 0 ? cpos - i*img.Width : -1);
 								}
 								
 								this.indexes[pos] = (int[])buffer.ToArray(buffer[0].GetType());
@@ -266,8 +266,8 @@ namespace mylib.im3
 								{
 									if((x+i) < img.Width)  {buffer.Add(cpos + i);}
 									if((y+i) < img.Height) {buffer.Add(cpos + i*img.Width);}
-									if((x-i) > 0) 		   {buffer.Add(cpos - i);}
-									if((y-i) > 0) 		   {buffer.Add(cpos - i*img.Width);}
+									if((x-i) >= 0) 		   {buffer.Add(cpos - i);}
+									if((y-i) >= 0) 		   {buffer.Add(cpos - i*img.Width);}
 								}
 								
 								this.indexes[pos] = (int[])buffer.ToArray(buffer[0].GetType());
@@ -304,7 +304,7 @@ namespace mylib.im3
 									{
 										cpos = x2 + y2*img.Width;
 										
-										if((x-x2)*(x-x2)+(y-y2)*(y-y2) < sqR)
+										if((x-x2)*(x-x2)+(y-y2)*(y-y2) <= sqR)
 										{
 											if(x2 < 0 || x2 >= img.Width || y2 < 0 || y2 >= img.Height)
 											{ buffer.Add(-1); }
@@ -336,7 +336,7 @@ namespace mylib.im3
 									{
 										cpos = x2 + y2*img.Width;
 										
-										if((x-x2)*(x-x2)+(y-y2)*(y-y2) < sqR)
+										if((x-x2)*(x-x2)+(y-y2)*(y-y2) <= sqR)
 										{
 											if(x2 >= 0 && x2 < img.Width && y2 >= 0 && y2 < img.Height)
 											{ buffer.Add(cpos); }
@@ -422,7 +422,7 @@ namespace mylib.im3
 				{
 					if(currIndex[i] != -1)
 					{
-						vals[i] = img.Data[currIndex[i]];
+						vals[count] = img.Data[currIndex[i]];
 						count++;
 					}
 				}
