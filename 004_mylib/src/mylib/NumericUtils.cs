@@ -11,14 +11,14 @@ namespace mylib
             float[] res = new float[n];
             int idx = 0;
             float x0 = start;
-            while( x0 <= end)
+            while (x0 <= end && idx < n)
             {
                 float y0 = Sigmoid4(floor, top, shift, slope, x0);
                 res[idx] = y0;
                 x0 += step;
                 idx++;
             }
-            if (res[n - 1] == 0.0f)
+            if (n > 1 && res[n - 1] == 0.0f)
                 res[n - 1] = res[n - 2];
             return res;
         }
@@ -668,7 +668,7 @@ namespace mylib
         {
             float max = mylib.Statistics.Max(v);
             float min = mylib.Statistics.Min(v);
-            return TranslateScale(v, -limit * min / (max - min), limit / (max - min));
+            return TranslateScale(v, -limit - 2 * limit * min / (max - min), 2 * limit / (max - min));
         }
 
         /// <summary>
@@ -885,7 +885,7 @@ namespace mylib
             double sum = 0.0f;
             int n = v.Length;
             for (int i = 0; i < n; i++)
-                sum += Math.Pow(v[i], p);
+                sum += Math.Pow(Math.Abs(v[i]), p);
             return (float)Math.Pow(sum, 1 / p);
         }
 
