@@ -53,7 +53,7 @@ namespace mylib.im3
                 for (cl = 0; cl < classes; cl++)
                 {
                     cluPrev[cl] = clu[cl];
-                    clu[cl] = cluVal[cl] / cluCount[cl];
+                    clu[cl] = cluCount[cl] > 0 ? cluVal[cl] / cluCount[cl] : cluPrev[cl];
                     error += Math.Abs(cluPrev[cl] - clu[cl]);
                 }
             }
@@ -107,7 +107,7 @@ namespace mylib.im3
                 for (cl = 0; cl < classes; cl++)
                 {
                     cluPrev[cl] = centers[cl];
-                    centers[cl] = cluVal[cl] / cluCount[cl];
+                    centers[cl] = cluCount[cl] > 0 ? cluVal[cl] / cluCount[cl] : cluPrev[cl];
                     error += Math.Abs(cluPrev[cl] - centers[cl]);
                 }
             }
@@ -133,7 +133,7 @@ namespace mylib.im3
 			
 			
 			//initialize classes
-			float step = (end - start) / (classes + 1);
+			float step = (worldmax - worldmin) / (classes + 1);
 			float[] m = new float[classes];
 			for(int i = 0; i < classes; i++)
 			{	m[i] = worldmin + step * (i + 1); }
@@ -251,7 +251,7 @@ namespace mylib.im3
 						}
 					}
 					
-					if(end - start < rangeStop)
+					if(end < start || hist_x[end] - hist_x[start] < rangeStop)
 					{
 						break;
 					}
@@ -405,7 +405,7 @@ namespace mylib.im3
                     temp = numerator / denom;
                 else
                     temp = 1;
-                temp = (float)Math.Pow(temp, (2 / (m - 1)));
+                temp = (float)Math.Pow(temp, (1 / (m - 1)));
                 u_i_k = u_i_k + temp;
             }
             u_i_k = 1 / u_i_k;
@@ -515,7 +515,7 @@ namespace mylib.im3
 				
 				for(int i = 0; i < NumberOfClasses; i++)
 				{
-					mue1[i] = (i + 1) * intervals;
+					mue1[i] = m_3DImageY_Min + (i + 1) * intervals;
 				}
 				
 				double increment1 = mue1[1] - mue1[0];
@@ -609,7 +609,7 @@ namespace mylib.im3
 					int lowerpos = (int)exactpos;
 					float a = (c - lowerpos * hr) / hr; //lower pos fraction
 					float b = 1- a;
-					V = V + (a * h1[lowerpos]) + (b * h1[lowerpos + 1]);
+					V = V + (b * h1[lowerpos]) + (a * h1[lowerpos + 1]);
 				}
 				Vinter.Add(V / centers.Length);
 				float V1 = 0;
@@ -619,7 +619,7 @@ namespace mylib.im3
 					int lowerpos1 = (int)exactpos1;
 					float a1 = (c1 - lowerpos1 * hr) / hr;
 					float b1 = 1 - a1;
-					V1 = V1 + (a1 * h1[lowerpos1]) + (b1 * h1[lowerpos1 + 1]);
+					V1 = V1 + (b1 * h1[lowerpos1]) + (a1 * h1[lowerpos1 + 1]);
 				}
 				V1 = V1 / t1.Length;
 				tresh.Add(V1);
