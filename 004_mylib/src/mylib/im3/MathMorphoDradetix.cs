@@ -192,8 +192,8 @@ namespace mylib.im3
             float markerImgMax = 0.0f;
 
             int[] dims = { w, h, 1 };
-            float[] listPadded = boundary3D(maskImg.Data, dims, 1, 1, 1);
-            float[] resImgPadded = boundary3D(markerImg.Data, dims, 1, 1, 1);
+            float[] listPadded = boundary3D(maskImg.Data, dims, 1, 1, 0);
+            float[] resImgPadded = boundary3D(markerImg.Data, dims, 1, 1, 0);
 
             int listPaddedSize = listPadded.Length;
 
@@ -202,7 +202,7 @@ namespace mylib.im3
 
             int[] neighbors;
 
-            if(sliceSize != 0)
+            if(dims[2] > 1)
             {
                  neighbors = new int[] 
                 { 
@@ -309,7 +309,10 @@ namespace mylib.im3
                             {
                                 if (neighborIntensity != 0)
                                 {
-                                    queueNextElement[queueHead[i]] = queueNextElement[i];
+                                    if (queueHead[i] < 0)
+                                        this_pixel[queueHead[i]] = queueNextElement[i];
+                                    else
+                                        queueNextElement[queueHead[i]] = queueNextElement[i];
 
                                     if (queueNextElement[i] >= 0)
                                     {
