@@ -52,7 +52,7 @@ namespace mylib.im3
         {
             if (pos / sliceSize == (pos + lineSize) / sliceSize)
             {
-                return imageData[pos + sliceSize];
+                return imageData[pos + lineSize];
             }
             return float.NaN;
         }
@@ -76,7 +76,7 @@ namespace mylib.im3
             {
                 for (int k = col - halfSize; k <= col + halfSize; k++)
                 {
-                    if (first < 0 || first >= image.Data.Length)
+                    if (k < 0 || k >= image.Width || first < 0 || first >= image.Data.Length)
                     {
                         kernel[i] = Single.NaN;
                     }
@@ -110,7 +110,7 @@ namespace mylib.im3
             {
                 for (int k = col - halfSize; k <= col + halfSize; k++)
                 {
-                    if (first < 0 || first >= image.Data.Length)
+                    if (k < 0 || k >= image.Width || first < 0 || first >= image.Data.Length)
                     {
                         kernel[i] = Single.NaN;
                     }
@@ -147,7 +147,7 @@ namespace mylib.im3
             {
                 for (int k = col - halfSize; k <= col + halfSize; k++)
                 {
-                    if (first < 0 || first >= image.Length)
+                    if (k < 0 || k >= width || first < 0 || first >= image.Length)
                     {
                         kernel[i] = Single.NaN;
                     }
@@ -178,7 +178,7 @@ namespace mylib.im3
             {
                 for (int k = x - halfSize; k <= x + halfSize; k++)
                 {
-                    if (first < 0 || first >= image.Data.Length)
+                    if (k < 0 || k >= image.Width || first < 0 || first >= image.Data.Length)
                     {
                         kernel[i] = Single.NaN;
                     }
@@ -210,7 +210,7 @@ namespace mylib.im3
             {
                 for (int k = col - halfSize; k <= col + halfSize; k++)
                 {
-                    if (first < 0 || first >= image.Length)
+                    if (k < 0 || k >= width || first < 0 || first >= image.Length)
                     {
                         kernel[i] = Single.NaN;
                     }
@@ -247,7 +247,7 @@ namespace mylib.im3
             {
                 for (int k = col - halfSize; k <= col + halfSize; k++)
                 {
-                    if (first < 0 || first >= image.Data.Length)
+                    if (k < 0 || k >= image.Width || first < 0 || first >= image.Data.Length)
                     {
                         kernel[i] = -1;
                     }
@@ -281,7 +281,7 @@ namespace mylib.im3
             {
                 for (int k = col - halfSize; k <= col + halfSize; k++)
                 {
-                    if (first < 0 || first >= image.Data.Length)
+                    if (k < 0 || k >= image.Width || first < 0 || first >= image.Data.Length)
                     {
                         kernel[i] = -1;
                     }
@@ -381,7 +381,7 @@ namespace mylib.im3
             {
                 for (int k = x - halfSize; k <= x + halfSize; k++)
                 {
-                    if (first < 0 || first >= image.Data.Length)
+                    if (k < 0 || k >= image.Width || first < 0 || first >= image.Data.Length)
                     {
                         kernel[i] = -1;
                     }
@@ -423,10 +423,10 @@ namespace mylib.im3
 
 
                         if (idx1 < 0 ||
-                            idx1 % width < 0 || idx1 % width >= width ||
-                            idx1 % tmp / width < 0 || idx1 % tmp / width >= height ||
+                            pos % width + i < 0 || pos % width + i >= width ||
+                            pos % tmp / width + l < 0 || pos % tmp / width + l >= height ||
                             idx1 % tmp < 0 ||
-                            idx1 >= image.Length || idx1 % tmp >= (image.Length / tmp))
+                            idx1 >= image.Length || idx1 / tmp >= (image.Length / tmp))
                         {
                             k[idx2] = float.NaN;
                         }
@@ -502,7 +502,16 @@ namespace mylib.im3
 
                         try
                         {
-                            k[idx2] = idx1;
+                            if (idx1 < 0 ||
+                                pos % width + l < 0 || pos % width + l >= width ||
+                                pos % tmp / width + i < 0 || pos % tmp / width + i >= height)
+                            {
+                                k[idx2] = -1;
+                            }
+                            else
+                            {
+                                k[idx2] = idx1;
+                            }
                         }
                         catch (IndexOutOfRangeException)
                         {
