@@ -76,8 +76,8 @@ namespace Frontend {
                 if (_FretDataSet == null)
                     _FretDataSet = new FretDataSet(UISDTData.SDTData, UICFPImage.ImageData, UIYFPImage.ImageData);
 
-                _FretDataSet.SegmentationData = this.UISegmentationData.SegmentationData;
-                _FretDataSet.LifetimeData = this.UILifetimeData.LifetimeData;
+                _FretDataSet.SegmentationData = this.UISegmentationData != null ? this.UISegmentationData.SegmentationData : null;
+                _FretDataSet.LifetimeData = this.UILifetimeData != null ? this.UILifetimeData.LifetimeData : null;
 
                 return _FretDataSet;
             }
