@@ -67,9 +67,12 @@ namespace CYNOVIK.Core
 
         public void Dispose()
         {
+            if (Images == null)
+                return;
             foreach (Image2D item in Images)
             {
-                item.Dispose();
+                if (item != null)
+                    item.Dispose();
             }
         }
 
