@@ -186,8 +186,16 @@ namespace CYNOVIK.Core.IO
             int pos = -1;
             int bpp = (int)FreeImageAPI.FreeImage.GetBPP(handle);
             FIBITMAP dib = CreateBuffer(FREE_IMAGE_TYPE.FIT_UINT32, rImage.Width, rImage.Height, bpp);
+            FreeImageAPI.FreeImage.Unload(dib);
             dib = FreeImageAPI.FreeImage.ConvertTo32Bits(handle);
-            pos = readRGBByteSlice(dib, rImage.Data, gImage.Data, bImage.Data, offset);
+            try
+            {
+                pos = readRGBByteSlice(dib, rImage.Data, gImage.Data, bImage.Data, offset);
+            }
+            finally
+            {
+                FreeImageAPI.FreeImage.Unload(dib);
+            }
             return pos;
         }
 
@@ -195,7 +203,11 @@ namespace CYNOVIK.Core.IO
         {
             FIBITMAP final = FreeImageAPI.FreeImage.AllocateT(fit, width, height, (bpp == 8) ? 24 : Math.Abs(bpp), 0, 0, 0);
             if (bpp == 8)
-                final = FreeImageAPI.FreeImage.ConvertTo8Bits(final);
+            {
+                FIBITMAP converted = FreeImageAPI.FreeImage.ConvertTo8Bits(final);
+                FreeImageAPI.FreeImage.Unload(final);
+                final = converted;
+            }
             return final;
         }
 #endregion
