@@ -87,7 +87,11 @@ namespace CYNOVIK.Core.IO
         {
             FIBITMAP buffer = FreeImage.AllocateT(fit, width, height, (bpp == 8 ? 24 : Math.Abs(bpp)), 0, 0, 0);
             if (bpp == 8)
-                buffer = FreeImage.ConvertTo8Bits(buffer);
+            {
+                FIBITMAP original = buffer;
+                buffer = FreeImage.ConvertTo8Bits(original);
+                FreeImage.Unload(original);
+            }
 
             return buffer;
         }
@@ -141,8 +145,11 @@ namespace CYNOVIK.Core.IO
                     throw new ArgumentException("Unknown Bpp File Format");
             }
 
-            if (filepath != null)
-                FreeImage.Save(GetFreeImageFormat(Path.GetExtension(filepath)), buffer, filepath, flags);
+            if (filepath != null && !FreeImage.Save(GetFreeImageFormat(Path.GetExtension(filepath)), buffer, filepath, flags))
+            {
+                FreeImage.Unload(buffer);
+                throw new IOException("Failed to write image: " + filepath);
+            }
 
             FreeImage.Unload(buffer);
 
