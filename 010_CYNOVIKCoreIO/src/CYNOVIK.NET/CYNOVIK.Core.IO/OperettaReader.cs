@@ -159,7 +159,7 @@ namespace CYNOVIK.Core.IO
 
         public static Plate LoadPlate(string databaseConnectionString, string operettaMetadataRootDirectory, string operettaImageRootDirectory, int plateid)
         {
-            string dbName = databaseConnectionString.Substring(databaseConnectionString.LastIndexOf('=') + 1);
+            string dbName = new SqlConnectionStringBuilder(databaseConnectionString).InitialCatalog;
             string sql = string.Format(@"SELECT [id]
                                 ,[b].value as PlateName
                                 ,[c].value as Plane
