@@ -29,8 +29,8 @@ namespace CYNOVIK.Core.IO
                     values[1, 1] = value;
                 }
 
-                int rows = values.GetLength(0);
-                int cols = values.GetLength(1);
+                int rows = values == null ? 0 : values.GetLength(0);
+                int cols = values == null ? 0 : values.GetLength(1);
 
                 for (int r = 1; r <= rows; r++)
                 {
@@ -59,6 +59,8 @@ namespace CYNOVIK.Core.IO
                     wb.Close(false, filename);
                     if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
                 }
+                xlApp.Quit();
+                throw;
             }
             xlApp.Quit();
 
@@ -113,6 +115,7 @@ namespace CYNOVIK.Core.IO
                     if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
                 }
                 xlApp.Quit();
+                throw;
             }
         }
 
@@ -162,6 +165,7 @@ namespace CYNOVIK.Core.IO
                     if (Marshal.IsComObject(wb)) Marshal.ReleaseComObject(wb);
                 }
                 xlApp.Quit();
+                throw;
             }
         }
 
