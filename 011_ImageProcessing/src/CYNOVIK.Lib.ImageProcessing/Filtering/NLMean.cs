@@ -152,12 +152,16 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
             /// dessus on alloue et on initialise !
             fborder_replicate(input, offset, b, allarg);
 
-            LineProcessor.numAsyncOps += nx;
-            for (int x1 = 0; x1 < nx; x1++)
-                ThreadPool.QueueUserWorkItem(new LineProcessor(fen, tblo, h, x1, offset, b, output, this).processLine);
-            if (LineProcessor.numAsyncOps != 0)
+            lock (LineProcessor.syncRoot)
             {
-                LineProcessor.asyncOpsAreDone.WaitOne();
+                LineProcessor.numAsyncOps += nx;
+                for (int x1 = 0; x1 < nx; x1++)
+                    ThreadPool.QueueUserWorkItem(new LineProcessor(fen, tblo, h, x1, offset, b, output, this).processLine);
+                if (LineProcessor.numAsyncOps != 0)
+                {
+                    LineProcessor.asyncOpsAreDone.WaitOne();
+                }
+                ImageUtils.SaveToPngNormalize(output.Data, output.Height, "output.png");
             }
 
         }
@@ -183,7 +187,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
                 for (int j = window_radius; j < InputImage.Width - window_radius; j++)
                 {
                     float[] inputPat = Matrix.Submatrix<float>(InputImage.Data,InputImage.Width, InputImage.Height,
-                        i - window_radius, i + window_radius, j - window_radius, j - window_radius);
+                        i - window_radius, i + window_radius, j - window_radius, j + window_radius);
                         
                     Deltaf = 0;
                     for (int k = 0; k < Patch.Data.Length; k++)
@@ -232,11 +236,10 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
                     // Compute new grey value at (Height, Width) position
                     // Current patch around (Height, Width) pixel
                     Patch.Data = Matrix.Submatrix<float>(InputImage.Data, InputImage.Width, InputImage.Height,
-                        Width - window_radius, Width + window_radius, Height - window_radius, Height + window_radius);
+                        Height - window_radius, Height + window_radius, Width - window_radius, Width + window_radius);
 
                     ////  Compute denoised values
                     OutputImage.Data[Height * OutputImage.Width + Width] = NewPixValue(InputImage, Patch, h * h);
-                    return;
                 }
 
             }
@@ -262,6 +265,8 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
             public static AutoResetEvent asyncOpsAreDone;
 
             public static int numAsyncOps = 0;
+
+            public static readonly object syncRoot = new object();
 
             /// <summary>
             /// Constructor
@@ -372,6 +377,16 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
                                             pos += posx; posy += posx;
                                         }
 
+                                        //   !  right column, without the corners
+                                        pos = (j1 - k1 + 1) * posx + (i1 + k1);
+                                        posy = (i - k1 + 1) * posx + (x + k1);
+                                        for (j3 = -k1 + 1; j3 < k1; j3++)
+                                        {
+                                            diff = sim.Data[pos] - sim.Data[posy];
+                                            dist_k += diff * diff;
+                                            pos += posx; posy += posx;
+                                        }
+
                                         if (parent.central == true)
                                             dist_k1 = dist_k / ((2 * k1 + 1) * (2 * k1 + 1) - 1);
                                         else
@@ -421,7 +436,6 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
 
                 }
 
-                ImageUtils.SaveToPngNormalize(output.Data, output.Height, "output.png");
                 if (Interlocked.Decrement(ref numAsyncOps) == 0)
                 {
                     asyncOpsAreDone.Set();
