@@ -60,9 +60,9 @@ namespace CYNOVIK.Lib.ImageProcessing
             }
             
             float wXr, wYr, wZr;
-            wXr = 1/wX;
-            wYr = 1/wY;
-            wZr = 1/wZ;
+            wXr = wX == 0f ? 0f : 1/wX;
+            wYr = wY == 0f ? 0f : 1/wY;
+            wZr = wZ == 0f ? 0f : 1/wZ;
 
             float[] arrX = xyzImg[0].Data;
             float[] arrY = xyzImg[1].Data;
