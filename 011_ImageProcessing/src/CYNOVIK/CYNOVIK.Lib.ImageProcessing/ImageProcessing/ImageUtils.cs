@@ -117,7 +117,8 @@ namespace CYNOVIK.Lib.ImageProcessing
                 System.Windows.Media.Imaging.BitmapEncoder encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
                 encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(src));
                 encoder.Save(memoryStream);
-                return new Bitmap(memoryStream);
+                using (var decoded = new Bitmap(memoryStream))
+                    return new Bitmap(decoded);
             }
         }
 
@@ -516,8 +517,8 @@ namespace CYNOVIK.Lib.ImageProcessing
                     oldX += imgWidth / 2.0f;
                     oldY += imgHeight / 2.0f;
 
-                    if (oldX < 0 || oldY < 0) continue;
-                    if ((int)oldX >= imgWidth || (int)oldY >= imgHeight) continue;
+                    if (oldX < 0 || oldY < 0) { result[y][x] = defaultValue; continue; }
+                    if ((int)oldX >= imgWidth || (int)oldY >= imgHeight) { result[y][x] = defaultValue; continue; }
 
                     if ((int)oldY < imgHeight && (int)oldX < imgWidth)
                     {
@@ -1200,7 +1201,7 @@ namespace CYNOVIK.Lib.ImageProcessing
 
                     byte val;
                     if (gxy[0] < argT) val = 0;
-                    else val = (byte)(gxy[0]);
+                    else val = (byte)Math.Min(gxy[0], 255f);
 
                     result[cnt] = val;
 
