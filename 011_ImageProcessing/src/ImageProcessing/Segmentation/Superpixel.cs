@@ -41,9 +41,10 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
             for (int i = 0; i < kti.Count; i++)
             {
                 Point kt = kti[i];
+                if (kt.X < 1 || kt.Y < 1 || kt.X >= img.Width - 1 || kt.Y >= img.Height - 1) continue;
                 int idx = kt.Y * img.Width + kt.X;
                 int idxtm = idx - img.Width;
-                int idxbm = idx - img.Width;
+                int idxbm = idx + img.Width;
                 int x1 = kt.X, y1 = kt.Y;
                 float minGval = grd.Data[idx];
 
@@ -55,7 +56,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
                 if (minGval > grd.Data[idxbm - 1]) { minGval = grd.Data[idxbm - 1]; x1 = kt.X - 1; y1 = kt.Y + 1; }
                 if (minGval > grd.Data[idxbm])     { minGval = grd.Data[idxbm];     x1 = kt.X    ; y1 = kt.Y + 1; }
                 if (minGval > grd.Data[idxbm + 1]) { minGval = grd.Data[idxbm + 1]; x1 = kt.X + 1; y1 = kt.Y + 1; }
-                kt.X = x1; kt.Y = y1;
+                kt.X = x1; kt.Y = y1; kti[i] = kt;
             }
 
             //* ASSIGNMENT *//
