@@ -261,7 +261,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
             {
                 for (int i = 0; i < output.Length; i++)
                 {
-                    output[i] = (float)(2 * n * x);
+                    output[i] = (float)(2 * c * x);
                     x += q;
                 }
                 return output;
@@ -270,8 +270,8 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
             {
                 float[] gnm1 = new float[output.Length];
                 float[] gnm2 = new float[output.Length];
-                Tchebychev(gnm1, n - 1, min, max);
-                Tchebychev(gnm2, n - 2, min, max);
+                Gegenbauer(gnm1, n - 1, c, min, max);
+                Gegenbauer(gnm2, n - 2, c, min, max);
                 float factor = 2 * (n + c - 1) / n;
                 float c1 = (n + 2 * c - 2) / n;
                 for (int i = 0; i < output.Length; i++)
@@ -349,7 +349,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
             {
                 for (int i = 0; i < output.Length; i++)
                 {
-                    output[i] = (float)x;
+                    output[i] = (float)(2 * x);
                     x += q;
                 }
                 return output;
@@ -359,9 +359,9 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
                 float[] pkm1 = new float[output.Length];
                 float[] pkm2 = new float[output.Length];
                 var c1 = 2f;
-                var c2 = 2f * k;
-                Legendre(pkm1, k - 1, min, max);
-                Legendre(pkm2, k - 2, min, max);
+                var c2 = 2f * (k - 1);
+                Hermite(pkm1, k - 1, min, max);
+                Hermite(pkm2, k - 2, min, max);
                 for (int i = 0; i < output.Length; i++)
                 {
                     output[i] = c1 * (float)x * pkm1[i] - c2 * pkm2[i];
@@ -399,13 +399,13 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
             {
                 float[] pkm1 = new float[output.Length];
                 float[] pkm2 = new float[output.Length];
-                var alpha = 1f / (k + 1);
-                var c1 = k * alpha;
-                Legendre(pkm1, k - 1, min, max);
-                Legendre(pkm2, k - 2, min, max);
+                var alpha = 1f / k;
+                var c1 = (k - 1) * alpha;
+                Laguerre(pkm1, k - 1, min, max);
+                Laguerre(pkm2, k - 2, min, max);
                 for (int i = 0; i < output.Length; i++)
                 {
-                    output[i] = ((2 * k + 1 - (float)x) * alpha) * pkm1[i] - c1 * pkm2[i];
+                    output[i] = ((2 * k - 1 - (float)x) * alpha) * pkm1[i] - c1 * pkm2[i];
                     x += q;
                 }
                 return output;
