@@ -14,6 +14,8 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
     /// </summary>
     public class Basic
     {
+        private static readonly Random gaussianRng = new Random();
+
         #region Variance and Covariance
         /// <summary>
         /// Computes variance of the input vector, computing and subtracting mean value first.
@@ -317,7 +319,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
             int n = vsT.Count;
 
             // mean values
-            float[] means = MeanColumnwise(vsT);
+            float[] means = MeanColumnwise(vs);
 
             // result
             float[][] ret = new float[n][];
@@ -1313,7 +1315,8 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         public static void IndexOfMax(float[][] m, int startX, int startY, int endX, int endY, out int iMax, out int jMax)
         {
             float mx = m[startY][startX];
-            iMax = jMax = 0;
+            iMax = startY;
+            jMax = startX;
 
             for(int i=startY; i <= endY; i++)
             {
@@ -1337,13 +1340,13 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         /// <returns>Random variable</returns>
         public static float GaussianRNG(float mean, float stddev)
         {
-            Random rng = new Random();
+            Random rng = gaussianRng;
 
             int n = 12;
             float sum = 0.0f;
             for(int i = 0; i < n; ++i)
             {
-                sum += (float)rng.NextDouble();
+                lock(rng) { sum += (float)rng.NextDouble(); }
             }
 
             sum -= 6.0f;
@@ -1358,10 +1361,10 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         /// <param name="z2">Second random variable</param>
         public static void BoxMuller(out float z1, out float z2)
         {
-            Random rng = new Random();
+            Random rng = gaussianRng;
 
-            float u = (float)rng.NextDouble();
-            float v = (float)rng.NextDouble();
+            float u, v;
+            lock(rng) { u = (float)rng.NextDouble(); v = (float)rng.NextDouble(); }
 
             float r = (float)Math.Sqrt(-2.0 * Math.Log(v));
             float theta = 2.0f * (float)Math.PI * u;
@@ -1436,7 +1439,11 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
                 }
             }
 
-            float chi2 = Vector.Sum(sq);
+            float chi2 = 0;
+            for(int i = start; i <= end; ++i)
+            {
+                chi2 += sq[i];
+            }
 
             return chi2 / (end - start + 1);
         }
@@ -1471,7 +1478,11 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
                 }
             }
 
-            double chi2 = Vector.Sum(sq);
+            double chi2 = 0.0;
+            for(int i = start; i <= end; ++i)
+            {
+                chi2 += sq[i];
+            }
 
             return chi2 / (end - start + 1);
         }
@@ -1722,7 +1733,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
 
             // find min and max for the given dataset
             double[] t = filteredData.FindPercentile(new float[] { (float)leftPercentile, (float)rightPercentile });
-            double[] mnMx = Basic.MinMax(data);
+            double[] mnMx = Basic.MinMax(filteredData);
 
             // prepare borders for the given interval
             double shift = (t[1] - t[0]) / (binCount - 3);    // ignore 2 bins (smaller and larger than the given min/max)
@@ -1818,7 +1829,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         /// <returns>Moving average data</returns>
         public static float[] MovingAverage(float[] v, int winSize)
         {
-            float[] rv = new float[v.Length - winSize];
+            float[] rv = new float[v.Length - winSize + 1];
 
             float   sum = v[0];
             for (int i = 1; i < winSize; i++)
@@ -1828,7 +1839,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
 
             rv[0] = sum / winSize;
 
-            for (int i = winSize; i < v.Length - 1; i++)
+            for (int i = winSize; i < v.Length; i++)
             {
                 sum -= v[i - winSize];
                 sum += v[i];
