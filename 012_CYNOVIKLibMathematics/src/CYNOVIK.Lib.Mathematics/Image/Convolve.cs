@@ -224,6 +224,7 @@ namespace CYNOVIK.Lib.Mathematics {
                 for (y = 0; y < height; y++) {
                     for (x = 0; x < width; x++) {
                         float sumKernel = 0.0f;
+                        output[index] = 0.0f;
 
                         //from center of kernel to upper row of image
                         for (int i = -ky, counterK = 0; i <= ky; i++) {
