@@ -85,16 +85,14 @@ namespace CYNOVIK.Lib.Mathematics.Transforms
             int halfrows = rows / 2;
             int halfcols = cols / 2;
 
-            for (int r = 0; r < halfrows; r++) for (int c = 0; c < halfcols; c++)
+            for (int r = 0; r < rows; r++) for (int c = 0; c < cols - halfcols; c++)
             {
-                shifted[r][c] = fft[r + halfrows][c + halfcols];
-                shifted[r + halfrows][c + halfcols] = fft[r][c];
+                shifted[(r + halfrows) % rows][c + halfcols] = fft[r][c];
             }
 
-            for (int r = 0; r < halfrows; r++) for (int c = halfcols; c < cols; c++)
+            for (int r = 0; r < rows; r++) for (int c = cols - halfcols; c < cols; c++)
             {
-                shifted[r][c] = fft[r + halfrows][c - halfcols];
-                shifted[r + halfrows][c - halfcols] = fft[r][c];
+                shifted[(r + halfrows) % rows][c - (cols - halfcols)] = fft[r][c];
             }
             
             return shifted;
