@@ -20,20 +20,23 @@ namespace CYNOVIK.Lib.Mathematics.Moments
         /// <returns>Normalized central moment</returns>
         public static double CentralMoment2D(List<Point> points,float[] intensitiesOfPoints, bool isIntensity, int p, int q)
         {
-            int n = intensitiesOfPoints.Length;
+            int n = isIntensity ? intensitiesOfPoints.Length : points.Count;
 
             double muPQ = 0.0;
             double avgX = 0;
             double avgY = 0;
+            double sumW = 0;
 
             for (var i = 0; i < n; i++)
             {
-                avgX = avgX + points[i].X;
-                avgY = avgY + points[i].Y;
+                double w = isIntensity ? intensitiesOfPoints[i] : 1.0;
+                avgX = avgX + points[i].X * w;
+                avgY = avgY + points[i].Y * w;
+                sumW += w;
             }
 
-            avgX /= n;
-            avgY /= n;
+            avgX /= sumW;
+            avgY /= sumW;
 
             if (isIntensity)
             {
