@@ -12,7 +12,7 @@ namespace CYNOVIK.Lib.Mathematics.Moments
         public static double GeometricMoment2D(
             List<Point> points, float[] intensitiesOfPoints, bool isIntensity, int p, int q)
         {
-            int n = intensitiesOfPoints.Length;
+            int n = isIntensity ? intensitiesOfPoints.Length : points.Count;
             double m = 0.0;
             if (isIntensity)
             {
