@@ -199,8 +199,27 @@ namespace CYNOVIK.Lib.Mathematics
                 return 0;
 
             // determinant product of diagonal
-            float det = DeterminantDiagonal(l) * DeterminantDiagonal(u);
+            float det = PermutationSign(p) * DeterminantDiagonal(l) * DeterminantDiagonal(u);
             return det;
+        }
+
+        private static float PermutationSign(float[][] p)
+        {
+            int n = p.Length;
+            int[] pi = new int[n];
+            for (int i = 0; i < n; i++)
+                for (int j = 0; j < n; j++)
+                    if (p[i][j] != 0) { pi[i] = j; break; }
+            float sign = 1;
+            bool[] seen = new bool[n];
+            for (int i = 0; i < n; i++)
+            {
+                if (seen[i]) continue;
+                int len = 0;
+                for (int j = i; !seen[j]; j = pi[j]) { seen[j] = true; len++; }
+                if (len % 2 == 0) sign = -sign;
+            }
+            return sign;
         }
 
         public static float DeterminantDiagonal(float[][] m)
@@ -1220,7 +1239,7 @@ namespace CYNOVIK.Lib.Mathematics
                 return;
             }
             Matrix.LUPSolve(l, u, p, b, out x);
-            detA = Matrix.DeterminantDiagonal(l) * Matrix.DeterminantDiagonal(u);
+            detA = PermutationSign(p) * Matrix.DeterminantDiagonal(l) * Matrix.DeterminantDiagonal(u);
         }
         #region "eigenvectors"
         public static void PCASymmetric(float[][] matr, out double[] eigvalues, out double[,] eigvectors)
