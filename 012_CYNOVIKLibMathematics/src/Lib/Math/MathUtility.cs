@@ -55,8 +55,8 @@ namespace CYNOVIK.Lib.Mathematics
 
         public static float[] SmoothCurve(float[] curve, int sigma)
         {
-            if (sigma >= curve.Length)
-                sigma = curve.Length - 1;
+            if (2 * sigma >= curve.Length)
+                sigma = (curve.Length - 1) / 2;
 
             var sq2pi1 = 1 / Math.Sqrt(2 * Math.PI);
 
