@@ -528,7 +528,7 @@ namespace CYNOVIK.Lib.Mathematics
 			var hist = new float[(int)max - (int)min + 1];
 			for (int i = 0; i < data.Length; i++)
 			{
-				hist[(int)data[i]]++;
+				hist[(int)data[i] - (int)min]++;
 			}
 
 			for (var i = (int)min; i <= max; i++)
@@ -910,7 +910,7 @@ namespace CYNOVIK.Lib.Mathematics
 				return null;
 			}
 			var data = new double[size];
-			double r = Math.Exp((Math.Log(end / start)) / size);
+			double r = Math.Exp((Math.Log(end / start)) / (size - 1));
 			data[0] = start;
 			for (int i = 1; i < size; i++)
 			{
@@ -1018,9 +1018,9 @@ namespace CYNOVIK.Lib.Mathematics
 			}
 			else if (minmax[1] < 0)
 			{
-				p = (int)Math.Log10(-minmax[1]);
+				p = (int)Math.Floor(Math.Log10(-minmax[1]));
 				if (p >= 0)
-					range[1] = -Math.Pow(10, p + 1);
+					range[1] = -Math.Pow(10, p);
 				else range[1] = 0;
 			}
 			else
