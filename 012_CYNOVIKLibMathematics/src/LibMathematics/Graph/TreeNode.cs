@@ -32,7 +32,14 @@ namespace CYNOVIK.Lib.Mathematics.Graph
         {
             _children.Add(child);           // Add the child node to _children.
             child._parent = this;           // Set the childs 'parent' property this.
-            child._depth  = this._depth + 1;// Depth of child nodes is depth+1.
+            child.SetDepth(this._depth + 1);// Depth of child nodes is depth+1.
+        }
+
+        private void SetDepth(int depth)
+        {
+            _depth = depth;
+            foreach (var c in _children)
+                c.SetDepth(depth + 1);
         }
 
         public TreeNode<T> FindByName(string name)
@@ -52,7 +59,7 @@ namespace CYNOVIK.Lib.Mathematics.Graph
 
         public TreeNode<T> FindByData(T data)
         {
-            if (Data.Equals(data))
+            if (EqualityComparer<T>.Default.Equals(Data, data))
                 return this;
 
             foreach (var child in Children)
@@ -115,7 +122,7 @@ namespace CYNOVIK.Lib.Mathematics.Graph
                     var tempList = node.GetNodesAtDepth(depth);
                     list.AddRange(tempList);
                 }
-                else
+                else if (node._depth == depth)
                 {
                     list.Add(node);
                 }
