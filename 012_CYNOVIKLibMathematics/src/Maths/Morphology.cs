@@ -11,7 +11,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
             int n = box[0];
             if (n > 1)
             {
-                float[] se = new float[n];
+                float[] se = new float[n | 1];
                 for (int i = 0; i < n; i++)
                     se[i] = 1.0f;
                 Dilation(input, inputWidth, inputHeight, inputDepth, output, se, n, 1, 1);
@@ -25,7 +25,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 int m = box[1];
                 if (m > 1)
                 {
-                    float[] se = new float[m];
+                    float[] se = new float[m | 1];
                     for (int i = 0; i < m; i++)
                         se[i] = 1.0f;
                     Dilation(output, inputWidth, inputHeight, inputDepth, im, se, 1, m, 1);
@@ -38,7 +38,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 int o = box[2];
                 if (o > 1)
                 {
-                    float[] se = new float[o];
+                    float[] se = new float[o | 1];
                     for (int i = 0; i < o; i++)
                         se[i] = 1.0f;
                     Dilation(output, inputWidth, inputHeight, inputDepth, im, se, 1, 1, o);
@@ -59,9 +59,9 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
             int n = box[0];
             if (n > 1)
             {
-                float[] se = new float[n];
+                float[] se = new float[n | 1];
                 for (int i = 0; i < n; i++)
-                    se[i] = 1.0f;
+                    se[se.Length - 1 - i] = 1.0f;
                 Erosion(input, inputWidth, inputHeight, inputDepth, output, se, n, 1, 1);
             }
             else
@@ -73,9 +73,9 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 int m = box[1];
                 if (m > 1)
                 {
-                    float[] se = new float[m];
+                    float[] se = new float[m | 1];
                     for (int i = 0; i < m; i++)
-                        se[i] = 1.0f;
+                        se[se.Length - 1 - i] = 1.0f;
                     Erosion(output, inputWidth, inputHeight, inputDepth, im, se, 1, m, 1);
                     Array.Copy(im, output, output.Length);
                 }
@@ -86,9 +86,9 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 int o = box[2];
                 if (o > 1)
                 {
-                    float[] se = new float[o];
+                    float[] se = new float[o | 1];
                     for (int i = 0; i < o; i++)
-                        se[i] = 1.0f;
+                        se[se.Length - 1 - i] = 1.0f;
                     Erosion(output, inputWidth, inputHeight, inputDepth, im, se, 1, 1, o);
                     Array.Copy(im, output, output.Length);
                 }
@@ -374,7 +374,10 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                             {
                                 if (tmp3 != 0)
                                 { /* suppress from old list */
-                                    prev[attr[p]] = prev[p];
+                                    if (attr[p] < 0)
+                                        next[attr[p]] = prev[p];
+                                    else
+                                        prev[attr[p]] = prev[p];
                                     if (prev[p] >= 0)
                                         attr[prev[p]] = attr[p];
                                 }
