@@ -230,16 +230,17 @@ namespace CYNOVIK.Lib.Mathematics.Moments
                 imgMoments[i] = 0;
             }
 
-            for (int s = m; s < n + 1; s++)
+            int m1 = Math.Abs(m);
+            for (int s = m1; s < n + 1; s++)
             {
                 double coef = 1;
 
-                for (int i = m + s + 2; i < n + s + 2; i++)
+                for (int i = m1 + s + 2; i < n + s + 2; i++)
                 {
                     coef *= i;
                 }
                 coef /= MathUtility.IntegerFactorial(n - s);
-                coef /= MathUtility.IntegerFactorial(s - m);
+                coef /= MathUtility.IntegerFactorial(s - m1);
 
                 for (int i = 0; i < radiusList.Count; i++)
                 {
