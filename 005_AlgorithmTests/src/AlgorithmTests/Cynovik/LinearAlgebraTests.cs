@@ -30,6 +30,12 @@ namespace AlgorithmTests.Cynovik
         }
 
         [TestMethod]
+        public void DeterminantCountsRowSwaps()
+        {
+            Assert.AreEqual(-1f, Matrix.Determinant(new[] { new float[] { 0, 1 }, new float[] { 1, 0 } }), 1e-6f);
+        }
+
+        [TestMethod]
         public void SymmetricEigenvaluesAscendingWithEigenvectors()
         {
             double[] vals;

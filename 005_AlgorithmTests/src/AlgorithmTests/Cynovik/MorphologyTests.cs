@@ -62,5 +62,13 @@ namespace AlgorithmTests.Cynovik
 
             CollectionAssert.AreEqual(new[] { 0, 12, 13 }, Enumerable.Range(0, 24).Where(i => rec[i] == 1).ToArray());
         }
+
+        [TestMethod]
+        public void BoxOpeningWithEvenWidthKeepsAFittingBar()
+        {
+            float[] bar = { 0, 0, 1, 1, 1, 1, 0, 0, 0, 0 };
+
+            CollectionAssert.AreEqual(bar, Morphology2D.OpeningBox(bar, 10, 1, 4, 1));
+        }
     }
 }

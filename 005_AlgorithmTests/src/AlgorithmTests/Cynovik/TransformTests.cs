@@ -53,5 +53,17 @@ namespace AlgorithmTests.Cynovik
             CollectionAssert.AreEqual(new[] { 1009, 1007, 1004, 1000 }, lp[4]);
             CollectionAssert.AreEqual(new[] { 1110, 1210, 1510, 2010 }, lp[2]);
         }
+
+        [TestMethod]
+        public void FftShiftCentresOddSizes()
+        {
+            int[][] m = { new[] { 0, 1, 2 }, new[] { 3, 4, 5 }, new[] { 6, 7, 8 } };
+
+            int[][] shifted = Fourier.FftShift(m);
+
+            CollectionAssert.AreEqual(new[] { 8, 6, 7 }, shifted[0]);
+            CollectionAssert.AreEqual(new[] { 2, 0, 1 }, shifted[1]);
+            CollectionAssert.AreEqual(new[] { 5, 3, 4 }, shifted[2]);
+        }
     }
 }

@@ -159,6 +159,14 @@ namespace AlgorithmTests
         }
 
         [TestMethod]
+        public void ChiSquareSumsOnlyTheFittedRange()
+        {
+            // fitted range: bins 0..2; bin 3 lies outside it
+            float chi2 = Utils.ComputeChiSquare(new float[] { 4, 4, 4, 4 }, new float[] { 2, 4, 6, 100 }, 0, 2, out float[] residuals);
+            Assert.AreEqual(2 / 3f, chi2, 1e-6);
+        }
+
+        [TestMethod]
         public void SegmentationFindsTheCells()
         {
             // cells on a fifth of the image: the stacked k-means segmentation

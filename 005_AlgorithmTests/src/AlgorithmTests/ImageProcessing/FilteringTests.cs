@@ -68,6 +68,20 @@ namespace AlgorithmTests.ImageProcessing
         }
 
         [TestMethod]
+        public void TestThatLowPhotonNonLocalMeansFillsEveryInnerPixel()
+        {
+            // 12x6 flat image of 50: every pixel off the one-pixel border is computed and stays 50
+            Image input = new Image(12, 6, Enumerable.Repeat(50f, 72).ToArray());
+            Image output = new Image(12, 6);
+
+            new NLMean().NLMeanLowPhoton(input, output, 3, 10);
+
+            for (int y = 1; y < 5; y++)
+                for (int x = 1; x < 11; x++)
+                    Assert.AreEqual(50f, output[y, x], 1e-3f, "pixel " + x + "," + y);
+        }
+
+        [TestMethod]
         public void TestThatIlluminationBiasFlattensAQuadraticBias()
         {
             // 32x24 image: 200 in the middle falling off quadratically to about 100 at the corners

@@ -97,6 +97,10 @@ namespace AlgorithmTests.ImageProcessing
             for (int y = 0; y < 5; y++)
                 for (int x = 0; x < 6; x++)
                     Assert.AreEqual(y > 0 && y < 4 && (x == 2 || x == 3) ? 150f : 0f, edges[y * 6 + x], "pixel " + x + "," + y);
+
+            // a step of 100 sums to 300: clamped to 255, not wrapped
+            for (int i = 0; i < 30; i++) step[i] *= 2;
+            Assert.AreEqual(255f, ImageUtils.Sobel8bit(step, 6, 5, 10)[2 * 6 + 2]);
         }
     }
 }

@@ -57,5 +57,24 @@ namespace AlgorithmTests
             Assert.AreEqual(25, p[1], 1e-4);
             Assert.AreEqual(95, p[2], 1e-4);
         }
+
+        [TestMethod]
+        public void DeterminantKeepsTheSignOfRowSwaps()
+        {
+            Assert.AreEqual(-1f, Matrix.Determinant(new[] { new float[] { 0, 1 }, new float[] { 1, 0 } }), 1e-6);
+            Assert.AreEqual(0f, Matrix.Determinant(new[] { new float[] { 1, 2 }, new float[] { 2, 4 } }));
+        }
+
+        [TestMethod]
+        public void FftShiftOfOddSizeMovesEveryCell()
+        {
+            int[][] m = { new[] { 0, 1, 2 }, new[] { 3, 4, 5 }, new[] { 6, 7, 8 } };
+
+            int[][] s = Transforms.FftShift(m);
+
+            CollectionAssert.AreEqual(new[] { 8, 6, 7 }, s[0]);
+            CollectionAssert.AreEqual(new[] { 2, 0, 1 }, s[1]);
+            CollectionAssert.AreEqual(new[] { 5, 3, 4 }, s[2]);
+        }
     }
 }

@@ -26,6 +26,18 @@ namespace AlgorithmTests
         }
 
         [TestMethod]
+        public void KmeansKeepsAnEmptyClusterAtItsStartCentre()
+        {
+            // centres start at 10, 55, 100; no value lies nearest to 55
+            float[] data = Enumerable.Range(0, 100).Select(i => i < 50 ? 10f : 100f).ToArray();
+            float[] centers;
+
+            CollectionAssert.AreEqual(new float[] { 32.5f, 77.5f }, im3light.Thresholder.GetKmeansThresholds(data, 3, out centers));
+            CollectionAssert.AreEqual(new float[] { 10, 55, 100 }, centers);
+            CollectionAssert.AreEqual(new float[] { 32.5f, 77.5f }, mylib.im3.Thresholder.GetKmeansThresholds(data, 3));
+        }
+
+        [TestMethod]
         public void OtsuKeepsTheBrightClass()
         {
             float[] band = bimodal(2);

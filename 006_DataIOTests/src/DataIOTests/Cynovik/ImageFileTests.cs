@@ -71,6 +71,9 @@ namespace DataIOTests.Cynovik
             float[] top = new float[5];
             Array.Copy(ImageFileReader.ReadImage(clamped)[0].Data, top, 5);
             CollectionAssert.AreEqual(new float[] { 0, 0, 100, 200, 255 }, top);
+
+            // a save that fails is reported
+            Assert.ThrowsException<IOException>(() => ImageFileWriter.WriteImage(new[] { grey8 }, Path.Combine(dir, "missing", "g8.tif")));
         }
 
         [TestMethod]
