@@ -196,7 +196,7 @@ namespace CYNOVIK.Lib.Mathematics {
             float sum = 0f;
 
             foreach (float x in kernel) {
-                float val = (float)x;
+                float val = x;
                 sum += val;               
             }
                        

@@ -22,13 +22,13 @@ namespace CYNOVIK.Lib.Mathematics {
             DelaunayVertex b = new DelaunayVertex(3000, 2000);
             DelaunayVertex c = new DelaunayVertex(-2000, 2000);
 
-            DelaunayEdge ab = new DelaunayEdge(c, (DelaunayEdge)null, (DelaunayEdge)null);
-            DelaunayEdge bc = new DelaunayEdge(a, (DelaunayEdge)null, (DelaunayEdge)null);
-            DelaunayEdge ca = new DelaunayEdge(b, (DelaunayEdge)null, (DelaunayEdge)null);
+            DelaunayEdge ab = new DelaunayEdge(c, null, null);
+            DelaunayEdge bc = new DelaunayEdge(a, null, null);
+            DelaunayEdge ca = new DelaunayEdge(b, null, null);
 
-            DelaunayEdge aa = new DelaunayEdge(c, (DelaunayEdge)null, (DelaunayEdge)null);
-            DelaunayEdge bb = new DelaunayEdge(a, (DelaunayEdge)null, (DelaunayEdge)null);
-            DelaunayEdge cc = new DelaunayEdge(b, (DelaunayEdge)null, (DelaunayEdge)null);
+            DelaunayEdge aa = new DelaunayEdge(c, null, null);
+            DelaunayEdge bb = new DelaunayEdge(a, null, null);
+            DelaunayEdge cc = new DelaunayEdge(b, null, null);
 
             ab.setNext(ca);
             ca.setNext(bb);
@@ -192,17 +192,17 @@ namespace CYNOVIK.Lib.Mathematics {
             double a, b, c;
             a = p.getX() - q.getX();
             b = p.getY() - q.getY();
-            c = (double)a * a + (double)b * b;
+            c = a * a + b * b;
 
             double e, f, g;
             e = p.getX() - r.getX();
             f = p.getY() - r.getY();
-            g = (double)e * e + (double)f * f;
+            g = e * e + f * f;
 
             double h, i, j;
             h = p.getX() - s.getX();
             i = p.getY() - s.getY();
-            j = (double)h * h + (double)i * i;
+            j = h * h + i * i;
 
             return c * (e * i - f * h) - g * (a * i - b * h) + j * (a * f - b * e) < 0;
         }

@@ -75,7 +75,7 @@ namespace CYNOVIK.Lib.Mathematics
                 gaussMask[gaussMask.Length - x - 1] = value;
             }
 
-            gaussMask[(int)hmwidth] = (float)(sq2pi1 * invsigma);
+            gaussMask[hmwidth] = (float)(sq2pi1 * invsigma);
 
             Vector.NormalizeL1Inplace(gaussMask);
 

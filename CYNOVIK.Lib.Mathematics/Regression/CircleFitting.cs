@@ -121,8 +121,8 @@ namespace CYNOVIK.Lib.Mathematics.Regression
                 radius = (float)Math.Sqrt((shiftX * shiftX) + (shiftY * shiftY) + meanR2 + (2 * root));
                 for(i = 0;i < points.Count;i++)
                 {
-                    error = error + (((float)points[i][0] - centerX)*((float)points[i][0] - centerX));
-                    error = error + (((float)points[i][1] - centerY) * ((float)points[i][1] - centerY));
+                    error = error + ((points[i][0] - centerX)*(points[i][0] - centerX));
+                    error = error + ((points[i][1] - centerY) * (points[i][1] - centerY));
                     error = error - (radius*radius);
                 }
                 error = error/points.Count;

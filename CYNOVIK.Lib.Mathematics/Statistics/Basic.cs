@@ -1800,7 +1800,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
 
             foreach(float pxl in v)
             {
-                var current = (float)pxl;
+                var current = pxl;
 
                 if(current == val)
                     rCnt++;

@@ -26,7 +26,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
             double total = 0.0;
             for (int i = 0; i < output.Length; i++)
             {
-                output[i] = (float)(e * Math.Pow(mu, total) * (double)(1.0 / Factorial(i)));
+                output[i] = (float)(e * Math.Pow(mu, total) * (1.0 / Factorial(i)));
                 total++;
             }
 
@@ -229,13 +229,13 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
                 float[] pnm2 = new float[output.Length];
                 Jacobi(pnm1, n - 1, a, b, min, max);
                 Jacobi(pnm2, n - 2, a, b, min, max);
-                float factor = (float)(1.0f / (2 * n * (n + a + b) * (2 * n + a + b - 2)));
+                float factor = 1.0f / (2 * n * (n + a + b) * (2 * n + a + b - 2));
                 float c1 = (2 * n + a + b - 1) * (a * a - b * b);
                 float c2 = (2 * n + a + b - 2) * (2 * n + a + b - 1) * (2 * n + a + b);
-                float c3 = (float)(2 * (n - 1 + a) * (n - 1 + b) * (2 * n + a + b));
+                float c3 = 2 * (n - 1 + a) * (n - 1 + b) * (2 * n + a + b);
                 for (int i = 0; i < output.Length; i++)
                 {
-                    output[i] = (float)(factor * ((c1 + c2 * x) * pnm1[i] - c3 * pnm2[i]));
+                    output[i] = factor * ((c1 + c2 * x) * pnm1[i] - c3 * pnm2[i]);
                     x += q;
                 }
 
