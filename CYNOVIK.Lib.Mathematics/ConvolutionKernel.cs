@@ -195,8 +195,7 @@ namespace CYNOVIK.Lib.Mathematics {
         public static float[] Normalize(float[] kernel) {
             float sum = 0f;
 
-            foreach (float x in kernel) {
-                float val = x;
+            foreach (float val in kernel) {
                 sum += val;               
             }
                        

@@ -106,9 +106,7 @@ namespace CYNOVIK.Lib.Mathematics {
                 result = 0.0f;
                 nb = ni - beginCounter;
 
-                foreach (var value in kernel) {
-                    var val = value;
-
+                foreach (var val in kernel) {
                     //v outside the boundaries are not taken into account
                     if (nb >= beginIndex && nb < end)
                         result += input[nb] * val;
@@ -131,9 +129,7 @@ namespace CYNOVIK.Lib.Mathematics {
                 result = 0.0f;
                 nb = ni - beginCounter;
 
-                foreach (var value in kernel) {
-                    var val = value;
-
+                foreach (var val in kernel) {
                     if (nb >= beginIndex && nb < end) {
                         result += input[nb] * val;
                         

@@ -1096,9 +1096,8 @@ namespace CYNOVIK.Lib.Mathematics
 		public static float[] RemoveNaNs(float[] v)
 		{
 			var no_nans = new List<float>(v.Length);
-			foreach (var t in v)
+			foreach (var f in v)
 			{
-				var f = t;
 				if (!float.IsNaN(f))
 				{
 					no_nans.Add(f);
@@ -1109,9 +1108,8 @@ namespace CYNOVIK.Lib.Mathematics
 		public static double[] RemoveNaNs(this double[] v)
 		{
 			var no_nans = new List<double>(v.Length);
-			foreach (var t in v)
+			foreach (var f in v)
 			{
-				var f = t;
 				if (!double.IsNaN(f))
 				{
 					no_nans.Add(f);
@@ -1271,9 +1269,8 @@ namespace CYNOVIK.Lib.Mathematics
 		public static double[] FilterByLowHigh(double[] v, double low = double.NaN, double high = double.NaN)
 		{
 			var keep = new List<double>(v.Length);
-			foreach (var t in v)
+			foreach (var g in v)
 			{
-				var g = t;
 				if (g < low || g > high) continue;
 				keep.Add(g);
 			}
@@ -1289,9 +1286,8 @@ namespace CYNOVIK.Lib.Mathematics
 		public static float[] FilterByLowHigh(float[] v, float low = float.NaN, float high = float.NaN)
 		{
 			var keep = new List<float>(v.Length);
-			foreach (var t in v)
+			foreach (var g in v)
 			{
-				var g = t;
 				if (g < low || g > high) continue;
 				keep.Add(g);
 			}

@@ -1798,10 +1798,8 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         {
             int rCnt = 0;
 
-            foreach(float pxl in v)
+            foreach(float current in v)
             {
-                var current = pxl;
-
                 if(current == val)
                     rCnt++;
             }
