@@ -320,8 +320,7 @@ namespace CYNOVIK.Lib.Mathematics
                 LUPSolve(l, u, t[i], out x);
                 ret.Add(x);
             }
-            float[][] ret_ = ret.ToArray();
-            return Transpose<float>(ret_);
+            return Transpose<float>(ret.ToArray());
         }
 
         public static T[][] AddBorders<T>(T[][] m, int border)
@@ -1014,8 +1013,7 @@ namespace CYNOVIK.Lib.Mathematics
             float[][] res = new float[m.Length][];
             for (int i = 0; i < m.Length; i++)
             {
-                var row = Vector.TranslateScale(m[i], offset, scale);
-                res[i] = row;
+                res[i] = Vector.TranslateScale(m[i], offset, scale);
             }
             return res;
         }

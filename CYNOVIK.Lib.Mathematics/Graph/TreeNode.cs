@@ -94,8 +94,7 @@ namespace CYNOVIK.Lib.Mathematics.Graph
             {
                 if (node.Children.Count > 0)
                 {
-                    var tempList = node.GetLeaves();
-                    list.AddRange(tempList);
+                    list.AddRange(node.GetLeaves());
                 }
                 else
                 {
@@ -119,8 +118,7 @@ namespace CYNOVIK.Lib.Mathematics.Graph
             {
                 if (node.Children.Count > 0)
                 {
-                    var tempList = node.GetNodesAtDepth(depth);
-                    list.AddRange(tempList);
+                    list.AddRange(node.GetNodesAtDepth(depth));
                 }
                 else if (node._depth == depth)
                 {
@@ -141,8 +139,7 @@ namespace CYNOVIK.Lib.Mathematics.Graph
 
                 if (node.Children.Count > 0)
                 {
-                    var tempList = node.GetAllNodes();
-                    list.AddRange(tempList);
+                    list.AddRange(node.GetAllNodes());
                 }
             }
 

@@ -1715,8 +1715,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         /// <returns>Bins borders</returns>
         public static float[] MakeHistogramBorders(float[] data, int binCount, float leftPercentile = 0, float rightPercentile = 100)
         {
-            double[] ret = MakeHistogramBorders(data.ToDoubles(), binCount, leftPercentile, rightPercentile);
-            return ret.ToFloats();
+            return MakeHistogramBorders(data.ToDoubles(), binCount, leftPercentile, rightPercentile).ToFloats();
         }
 
         /// <summary>
@@ -1784,8 +1783,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         /// <returns>Counts per bin</returns>
         public static int[] MakeHistogram(int[] vals, float[] borders)
         {
-            float[] vsf = vals.ToFloats();
-            return MakeHistogram(vsf, borders);
+            return MakeHistogram(vals.ToFloats(), borders);
         }
 
         /// <summary>
