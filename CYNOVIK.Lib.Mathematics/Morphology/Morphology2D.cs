@@ -363,7 +363,7 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                 {
                     a = data[++k];
 
-                    var isMax = true;
+                    var isMin = true;
 
                     for (int n = negative; n <= positive; n++)
                     {
@@ -371,18 +371,18 @@ namespace CYNOVIK.Lib.Mathematics.Morphology
                         {
                             if ((i + m >= 0) && (i + m < width) && ((j + n >= 0) && (j + n < height)))
                             {
-                                isMax &= (a <= data[k + m + (n * width)]);
-                                if (!isMax)
+                                isMin &= (a <= data[k + m + (n * width)]);
+                                if (!isMin)
                                 {
                                     break;
                                 }
                             }
                         }
-                        if (!isMax)
+                        if (!isMin)
                             break;
                     }
 
-                    if (isMax)
+                    if (isMin)
                     {
                         output[k] = data[k];
                     }

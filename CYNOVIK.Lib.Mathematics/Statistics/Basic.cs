@@ -816,10 +816,10 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         /// <returns>CDF</returns>
         public static double Phi(double x)
         {
-            double sqrt2 = 1.0/Math.Sqrt(2.0);
+            double invSqrt2 = 1.0/Math.Sqrt(2.0);
 
             // error function
-            double erf = Erf(x * sqrt2);
+            double erf = Erf(x * invSqrt2);
 
             // cumulative distribution
             return (1.0 + erf) / 2.0;
@@ -1150,13 +1150,13 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
         public static int IndexOfMin(float[] m)
         {
             int   ix  = 0;
-            float   mx  = m[0];
+            float   mn  = m[0];
 
             for(int i = 1, iC = m.Length ; i < iC ; i++)
             {
-                if(mx > m[i])
+                if(mn > m[i])
                 {
-                    mx = m[i];
+                    mn = m[i];
                     ix = i;
                 }
             }
