@@ -230,7 +230,7 @@ namespace CYNOVIK.Core.IO
             IntPtr bits = FreeImageAPI.FreeImage.GetBits(handle);
             int ret = offset + (int)(w * h);
             uint beg = (uint)ret - w;
-            uint ww = (uint)w * 2;
+            uint ww = w * 2;
 
             byte* temp = (byte*)bits;
             fixed (float* straight = data)
@@ -259,7 +259,7 @@ namespace CYNOVIK.Core.IO
             IntPtr bits = FreeImageAPI.FreeImage.GetBits(handle);
             int ret = offset + (int)(w * h);
             uint beg = (uint)ret - w;
-            uint ww = (uint)w * 2;
+            uint ww = w * 2;
 
             ushort* temp = (ushort*)bits;
             fixed (float* straight = data)
@@ -289,7 +289,7 @@ namespace CYNOVIK.Core.IO
             IntPtr bits = FreeImageAPI.FreeImage.GetBits(handle);
             int ret = offset + (int)(w * h);
             uint beg = (uint)ret - w;
-            uint ww = (uint)w * 2;
+            uint ww = w * 2;
 
             float* temp = (float*)bits;
             fixed (float* straight = data)
@@ -361,7 +361,7 @@ namespace CYNOVIK.Core.IO
             IntPtr bits = FreeImageAPI.FreeImage.GetBits(handle);
             int ret = offset + (int)(w * h);
             uint beg = (uint)ret - w;
-            uint ww = (uint)w * 2;
+            uint ww = w * 2;
 
             if ((pitch / w) > 3)
             {
@@ -426,7 +426,7 @@ namespace CYNOVIK.Core.IO
             IntPtr bits = FreeImageAPI.FreeImage.GetBits(handle);
             int ret = offset + (int)(w * h);
             uint beg = (uint)ret - w;
-            uint ww = (uint)w * 2;
+            uint ww = w * 2;
 
             ushort* temp = (ushort*)bits;
             fixed (float* r = data2, g = data1, b = data0)
@@ -462,7 +462,7 @@ namespace CYNOVIK.Core.IO
             IntPtr bits = FreeImageAPI.FreeImage.GetBits(handle);
             int ret = offset + (int)(w * h);
             uint beg = (uint)ret - w;
-            uint ww = (uint)w * 2;
+            uint ww = w * 2;
 
             float* temp = (float*)bits;
             fixed (float* r = data2, g = data1, b = data0)
@@ -490,14 +490,14 @@ namespace CYNOVIK.Core.IO
         internal unsafe static void Read8Slice(FIBITMAP handle, float[] data, int offset)
         {
             int increment = 1;
-            uint w = (uint)FreeImageAPI.FreeImage.GetWidth(handle);
-            uint h = (uint)(FreeImageAPI.FreeImage.GetHeight(handle));
-            uint pitch = (uint)(FreeImageAPI.FreeImage.GetPitch(handle));
+            uint w = FreeImageAPI.FreeImage.GetWidth(handle);
+            uint h = (FreeImageAPI.FreeImage.GetHeight(handle));
+            uint pitch = (FreeImageAPI.FreeImage.GetPitch(handle));
             CheckSliceBounds(w, h, pitch, 1, data.Length, offset);
             uint pad = (pitch % w) / (uint)increment;
             IntPtr bits = FreeImageAPI.FreeImage.GetBits(handle);
             uint beg = ((uint)offset + (w * h)) - w;
-            uint ww = (uint)w * 2;
+            uint ww = w * 2;
 
             fixed (float* fwd = data)
             {
@@ -520,14 +520,14 @@ namespace CYNOVIK.Core.IO
         internal unsafe static void Read16Slice(FIBITMAP handle, float[] data, int offset)
         {
             int increment = 2;
-            uint w = (uint)FreeImageAPI.FreeImage.GetWidth(handle);
-            uint h = (uint)(FreeImageAPI.FreeImage.GetHeight(handle));
-            uint pitch = (uint)(FreeImageAPI.FreeImage.GetPitch(handle));
+            uint w = FreeImageAPI.FreeImage.GetWidth(handle);
+            uint h = (FreeImageAPI.FreeImage.GetHeight(handle));
+            uint pitch = (FreeImageAPI.FreeImage.GetPitch(handle));
             CheckSliceBounds(w, h, pitch, 2, data.Length, offset);
             uint pad = (pitch % w) / (uint)increment;
             IntPtr bits = FreeImageAPI.FreeImage.GetBits(handle);
             uint beg = ((uint)offset + (w * h)) - w;
-            uint ww = (uint)w * 2;
+            uint ww = w * 2;
 
             fixed (float* fwd = data)
             {

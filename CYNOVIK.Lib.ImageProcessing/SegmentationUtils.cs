@@ -700,7 +700,7 @@ namespace CYNOVIK.Lib.ImageProcessing
                             {
                                 int[] diff = Vector.Sub(r.x, p.x);
                                 float[] v = diff.ToFloats();
-                                float distInvPrim = 1.0f / (float)mylib.NumericUtils.L2norm(v);
+                                float distInvPrim = 1.0f / mylib.NumericUtils.L2norm(v);
 
                                 float meas1 = (v[0] * p.DirectionVector.X + v[1] * p.DirectionVector.Y) * lengthsInv[i] * distInvPrim;
                                 if (meas1 < -angleTreshold) continue;

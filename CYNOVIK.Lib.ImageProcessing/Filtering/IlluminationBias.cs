@@ -89,8 +89,8 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
                 if (peaksImg[i] > 0)
                 {
                     nPeaks++;
-                    xList.Add((int)(i % width));
-                    yList.Add((int)(i / width));
+                    xList.Add(i % width);
+                    yList.Add(i / width);
                     yListZ.Add((double)outputBlured[i]);
                 }
             }

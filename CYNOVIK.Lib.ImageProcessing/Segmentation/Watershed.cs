@@ -91,7 +91,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
                     for (int nQ = 0; nQ < N.Length; nQ++)
                     {
                         q_ofs = current_level + N[nQ];
-                        q = (int)q_ofs;
+                        q = q_ofs;
                         lvlq = (int)levels[q];
                         if (lvlq < levels[current_level] && markers[q] == 0)
                         {
@@ -236,7 +236,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
                     for (int nQ = 0; nQ < N.Length; nQ++)
                     {
                         q_ofs = current + N[nQ];
-                        q = (int)q_ofs;
+                        q = q_ofs;
                         lvlq = (int)levels[q];
                         if (lvlq < levels[current] && MASK[q] == 0)
                         {
