@@ -42,7 +42,7 @@ namespace CYNOVIK.Core.IO
                 && layoutList[0][concIndex].ToLower().Contains("concentration")))
                 return null;
 
-            Plate p = new Plate(16, 24, "Untitled");
+            Plate p = new Plate(Constants.DEFAULT_384PLATE_HEIGHT, Constants.DEFAULT_384PLATE_WIDTH, "Untitled");
             try
             {
                 p.Name = layoutList[1][plateNameIndex];

@@ -96,7 +96,7 @@ namespace CYNOVIK.Lib.ImageProcessing
         public static Image ToGrayscale(Image[] rgb)
         {
             // convert to grayscale
-            float[] grayWeights = new float[] {0.212671f, 0.715160f, 0.072169f};
+            float[] grayWeights = new float[] {Const.GRAYSCALE_R_COEFF, Const.GRAYSCALE_G_COEFF, Const.GRAYSCALE_B_COEFF};
             Image gray = ImageUtils.CombineLinear(rgb, grayWeights);
             return gray;
         }
@@ -902,9 +902,9 @@ namespace CYNOVIK.Lib.ImageProcessing
                     for (int icol = 0; icol < width; ++icol)
                     {
                         float gray = 
-                            inputPixelData[curInImagePtr] * 0.072169f +              // B
-                            inputPixelData[curInImagePtr + 1] * 0.715160f +          // G
-                            inputPixelData[curInImagePtr + 2] * 0.212671f;           // R
+                            inputPixelData[curInImagePtr] * Const.GRAYSCALE_B_COEFF +        // B
+                            inputPixelData[curInImagePtr + 1] * Const.GRAYSCALE_G_COEFF +    // G
+                            inputPixelData[curInImagePtr + 2] * Const.GRAYSCALE_R_COEFF;     // R
                         arr[irow][icol] = gray;
 
                         curInImagePtr += 3;
