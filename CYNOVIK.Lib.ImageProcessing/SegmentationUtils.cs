@@ -567,7 +567,7 @@ namespace CYNOVIK.Lib.ImageProcessing
 
             public static SegmentedObjectSet SplitSegment(SegmentedObject cc, int imgWidth, int imgHeight, int minValue = 0, int maxValue = int.MaxValue, bool verbose = false)
             {
-                Bitmap bbb = new Bitmap(imgWidth, imgHeight);
+                Bitmap bitmap = new Bitmap(imgWidth, imgHeight);
 
                 List<List<int[]>> contours;
                 List<ProminentPoint> cp = FindConcavePointsDir(cc, imgWidth, imgHeight, out contours, true);
@@ -580,11 +580,11 @@ namespace CYNOVIK.Lib.ImageProcessing
                     {
                         markers.Add(new CircleMarker(cp[i].x[0], cp[i].x[1], rs));
                     }
-                    float[] _xb = Vector.Zeros(imgWidth * imgHeight);
-                    Matrix.SetValuesAt<float>(_xb, imgWidth, cc.Points, (float)cc.Label);
-                    Vector.MulInplace(_xb, 255.0f);
-                    bbb = (Bitmap)ImageUtils.ToBitmap(_xb, imgHeight);
-                    bbb = ImageUtils.SetMarkers(bbb, markers, rs + 1);
+                    float[] segmData = Vector.Zeros(imgWidth * imgHeight);
+                    Matrix.SetValuesAt<float>(segmData, imgWidth, cc.Points, (float)cc.Label);
+                    Vector.MulInplace(segmData, 255.0f);
+                    bitmap = (Bitmap)ImageUtils.ToBitmap(segmData, imgHeight);
+                    bitmap = ImageUtils.SetMarkers(bitmap, markers, rs + 1);
 
                     List<string> outs = new List<string>();
                     foreach (ProminentPoint p in cp)
@@ -606,7 +606,7 @@ namespace CYNOVIK.Lib.ImageProcessing
 
                 if (verbose)
                 {
-                    Bitmap bl = ImageUtils.SetLineMarkers(bbb, markerLines, 2.0f);
+                    Bitmap bl = ImageUtils.SetLineMarkers(bitmap, markerLines, 2.0f);
                     bl.Save("markedsegmdirs.png");
                     var dirs = new List<PointF>();
                     var pts = new List<int[]>();
@@ -615,7 +615,7 @@ namespace CYNOVIK.Lib.ImageProcessing
                         dirs.Add(p.DirectionVector);
                         pts.Add(p.x);
                     }
-                    Bitmap marked = ImageUtils.SetArrowMarkers(bbb, pts, dirs, 2.0f);
+                    Bitmap marked = ImageUtils.SetArrowMarkers(bitmap, pts, dirs, 2.0f);
                     marked.Save("markedsegmars.png");
                 }
                 if (pairs.Count > 0)

@@ -111,15 +111,15 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
                             a2[1] = imgLab[1].Data[btm];
                             a2[2] = imgLab[2].Data[btm];
                             a2[3] = x;
-                            float y2 = ComputeSlicDistance(a1, a2, gridStep);
-                            if (y2 < distances[btm])
+                            float dist = ComputeSlicDistance(a1, a2, gridStep);
+                            if (dist < distances[btm])
                             {
                                 if (labels[btm] > 0)
                                 {
                                     klists[labels[btm]].Remove(btm);
                                 }
 
-                                distances[btm] = y2;
+                                distances[btm] = dist;
                                 labels[btm] = k + 1;
                                 klists[k + 1].Add(btm);
                             }

@@ -26,9 +26,9 @@ namespace CYNOVIK.Lib.ImageProcessing.Descriptors.HaralickTextureDescriptor
         //gets coccurence matrix in all four directions
         public static List<double[]> CoOccurrenceMatrix2D(Image img, int coSize)
         {
-            var sth = Basic.MinMax(img.Data);
-            float minVal = sth[0];
-            float maxVal = sth[1];
+            var minMax = Basic.MinMax(img.Data);
+            float minVal = minMax[0];
+            float maxVal = minMax[1];
 
             float[] data = img.Data;
             int w = img.Width, h = img.Height;
