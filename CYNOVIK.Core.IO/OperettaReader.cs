@@ -309,12 +309,12 @@ namespace CYNOVIK.Core.IO
 
                     for (int j = 0; j < dyes.Count * offsetZs.Count * repetitions2; j++)
                     {
-                        int fastkinetic = (int)reader["record"] - 1;
+                        int dyeIndex = (int)reader["record"] - 1;
                         int slowkinetic = (int)reader["fastkinetic"] * (int)reader["slowkinetic"] - 1;
                         int plane = (int)reader["plane"] - 1;
 
                         string path = operettaImageRootDirectory + ht["GID"] + "\\" + reader["filename"];
-                        plate[row, column].WellSamples[field][fastkinetic, plane, slowkinetic] = new Image2D(path, null, fastkinetic, plane, slowkinetic);
+                        plate[row, column].WellSamples[field][dyeIndex, plane, slowkinetic] = new Image2D(path, null, dyeIndex, plane, slowkinetic);
                     }
                 }
             }

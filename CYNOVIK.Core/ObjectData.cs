@@ -44,9 +44,9 @@ namespace CYNOVIK.Core
 
         public bool Contains(int x, int y)
         {
-            foreach (Point idxBack in Points)
+            foreach (Point pt in Points)
             {
-                if (idxBack.X == x && idxBack.Y == y) return true;
+                if (pt.X == x && pt.Y == y) return true;
             }
             return false;
         }

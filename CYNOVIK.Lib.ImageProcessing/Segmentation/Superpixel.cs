@@ -134,10 +134,10 @@ namespace CYNOVIK.Lib.ImageProcessing.Segmentation
                     if (spidxs.Count == 0) continue;
                     int xsum = 0;
                     int ysum = 0;
-                    foreach (int y in spidxs)
+                    foreach (int idx in spidxs)
                     {
-                        xsum += y % img.Width;
-                        ysum += y / img.Width;
+                        xsum += idx % img.Width;
+                        ysum += idx / img.Width;
                     }
                     kti[k] = new Point(xsum / spidxs.Count, ysum / spidxs.Count);
                 }
