@@ -182,8 +182,7 @@ namespace CYNOVIK.Core.IO
             {
                 cstr = ((char)(65 + r - 1)).ToString() + ((char)(65 + c)).ToString();
             }
-            int rstr = rows;
-            return cstr + rstr;
+            return cstr + rows;
         }
     }
 }

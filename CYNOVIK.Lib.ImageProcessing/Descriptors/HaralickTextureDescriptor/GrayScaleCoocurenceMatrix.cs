@@ -39,8 +39,7 @@ namespace CYNOVIK.Lib.ImageProcessing.Descriptors.HaralickTextureDescriptor
                 float val = data[i];
                 if (!float.IsNaN(val))
                 {
-                    var s = (int)((val - maxVal) * rangeCoverage);
-                    snippet[i] = s;
+                    snippet[i] = (int)((val - maxVal) * rangeCoverage);
                 }
                 else
                 {
@@ -160,11 +159,9 @@ namespace CYNOVIK.Lib.ImageProcessing.Descriptors.HaralickTextureDescriptor
                 AvgFeats.Add(0);
                 foreach (double val in lst)
                 {
-                    double temp = val;
-                    AvgFeats[AvgFeats.Count - 1] += temp;
+                    AvgFeats[AvgFeats.Count - 1] += val;
                 }
-                double temp2 = AvgFeats[AvgFeats.Count - 1] / lst.Count;
-                AvgFeats[AvgFeats.Count - 1] = temp2;
+                AvgFeats[AvgFeats.Count - 1] = AvgFeats[AvgFeats.Count - 1] / lst.Count;
             }
             return AvgFeats;
         }
@@ -180,11 +177,10 @@ namespace CYNOVIK.Lib.ImageProcessing.Descriptors.HaralickTextureDescriptor
                 RangeFeats.Add(0);
                 foreach (double val in lst)
                 {
-                    double ind = val;
-                    if (ind < min)
-                        min = ind;
-                    if (ind > max)
-                        max = ind;
+                    if (val < min)
+                        min = val;
+                    if (val > max)
+                        max = val;
                 }
                 RangeFeats[RangeFeats.Count - 1] = max - min;
             }
