@@ -325,17 +325,17 @@ namespace CYNOVIK.Lib.ImageProcessing
                         }
                         if (onbd) continue;
 
-                        bool newChain = false;
+                        bool chainFound = false;
                         foreach (ConnectedChain ch in chains)
                         {
                             if (ch.CanBeAttached(pt))
                             {
                                 ch.Points.Add(pt);
-                                newChain = true;
+                                chainFound = true;
                                 break;
                             }
                         }
-                        if (!newChain)
+                        if (!chainFound)
                         {
                             ConnectedChain chain = new ConnectedChain();
                             chain.Points.Add(pt);

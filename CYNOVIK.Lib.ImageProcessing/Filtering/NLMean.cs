@@ -137,12 +137,12 @@ namespace CYNOVIK.Lib.ImageProcessing.Filtering
             //! Image allargie
             Image b;
 
-            int maxWorkers, h1;
+            int maxCompletionPorts, maxWorkers;
 
 
-            ThreadPool.GetMaxThreads(out h1, out maxWorkers);
-            h1 = 32;
-            ThreadPool.SetMaxThreads(h1, maxWorkers);
+            ThreadPool.GetMaxThreads(out maxWorkers, out maxCompletionPorts);
+            maxWorkers = 32;
+            ThreadPool.SetMaxThreads(maxWorkers, maxCompletionPorts);
 
 
             b = new Image(nx + 2 * allarg, ny + 2 * allarg);
