@@ -5,9 +5,9 @@ namespace CYNOVIK.Lib.ImageProcessing
     public class Const
     {
       
-        public static readonly float BRIGHTNESS_RATE_SQRT = (float) Math.Sqrt(0.01f);
+        public static readonly float BRIGHTNESS_RATE_SQRT = (float) Math.Sqrt(BRIGHTNESS_RATE);
         public static readonly float BRIGHTNESS_RATE_EXPMUL = 0.027182817f;
-        public static readonly float BRIGHTNESS_RATE_EXP = (float) Math.Exp(0.01f);
+        public static readonly float BRIGHTNESS_RATE_EXP = (float) Math.Exp(BRIGHTNESS_RATE);
 
         public const float CONTRAST_FACTOR_MIN = -100;
         public const float CONTRAST_FACTOR_MAX = 100;
