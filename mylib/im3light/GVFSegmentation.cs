@@ -102,7 +102,7 @@ namespace im3light
                 ImageUtils.SaveToPngNormalize(Conversion.ToMatrix(thrImg.Data, thrImg.Height), "gvf_2_otsu.png");
             }
 
-            noiseRemovalImg = MathMorphoDradetix.GaussConvBox(thrImg, new float[] { _noiseRemovalSigma, _noiseRemovalSigma }, "mirror");
+            noiseRemovalImg = MathMorphoDradetix.GaussConvBox(thrImg, new float[] { _noiseRemovalSigma, _noiseRemovalSigma }, MathMorphoDradetix.MIRROR_BOUNDARY_CONDITION);
 
             if (Verbose)
             {
@@ -128,7 +128,7 @@ namespace im3light
                 ImageUtils.SaveToPngNormalize(Conversion.ToMatrix(anisotropY.Data, anisotropY.Height), "gvf_5_anisotrY.png");
             }
 
-            borderDetectedImg = MathMorphoDradetix.GaussConvBox(thrImg, new float[] { _borderSigma, _borderSigma }, "mirror");
+            borderDetectedImg = MathMorphoDradetix.GaussConvBox(thrImg, new float[] { _borderSigma, _borderSigma }, MathMorphoDradetix.MIRROR_BOUNDARY_CONDITION);
             Thresholder.ThresholdCut(anisotropX, thrCutX, borderDetectedImg, 1.0f);
             Thresholder.ThresholdCut(anisotropY, thrCutY, borderDetectedImg, 1.0f);
 

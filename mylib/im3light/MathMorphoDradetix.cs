@@ -153,7 +153,7 @@ namespace im3light
 
         public float[] GaussConvBox(float[] img, int width, int height, float[] sigma)
         {
-            string borderCondition = "zero";
+            string borderCondition = ZERO_BOUNDARY_CONDITION;
             Image3DStub inputImage = new Image3DStub(img, width, height);
             Image3DStub outputImage = MathMorphoDradetix.GaussConvBox(inputImage, sigma, borderCondition);
             return outputImage.Data;
@@ -161,7 +161,7 @@ namespace im3light
 
         public static float[][] GaussConvBox(float[][] img, float[] sigma)
         {
-            string borderCondition = "zero";
+            string borderCondition = ZERO_BOUNDARY_CONDITION;
             Image3DStub inputImage = new Image3DStub(img);
             Image3DStub outputImage = MathMorphoDradetix.GaussConvBox(inputImage, sigma, borderCondition);
             return mylib.Conversion.ToMatrix(outputImage.Data, outputImage.Height);
