@@ -596,7 +596,7 @@ namespace mylib
 
         public static float[][] Normalize(int[][] m, float min, float max)
         {
-            float l = (float)(max - min);
+            float l = max - min;
             float[][] res = Matrix.TranslateScale(m, -min / l, 1 / l);
             return res;
         }

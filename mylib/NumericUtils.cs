@@ -107,7 +107,7 @@ namespace mylib
         {
             if (sigma != 0.0f)
             {
-                float expInPower = ((float)(x - mean)) / sigma;
+                float expInPower = (x - mean) / sigma;
                 double probability = (1 / (Math.Sqrt(2 * Math.PI) * sigma)) * Math.Exp(-expInPower * expInPower / 2);
                 return (float)probability;
             }

@@ -683,7 +683,7 @@ namespace mylib
                     {
                         int[] newDir = NumericUtils.Sub(pt2.x, pt1.x);
                         float[] newDirf = Conversion.ToFloats(newDir);
-                        float invNorm = 1.0f / (float)NumericUtils.L2norm(newDirf);
+                        float invNorm = 1.0f / NumericUtils.L2norm(newDirf);
                         float cosAng1 = (newDirf[0] * pt1.DirectionVector.X + newDirf[1] * pt1.DirectionVector.Y) * Invnorms[i] * invNorm;
                         
                         if (cosAng1 < -minAngle)

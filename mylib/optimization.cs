@@ -194,7 +194,7 @@ namespace mylib
                 Optimization.FuncValues.Add(func(c, optX));
                 if (iter > 100)
                 {
-                    float dff = (float)Math.Abs(Optimization.FuncValues[iter] - Optimization.FuncValues[iter - 1]);
+                    float dff = Math.Abs(Optimization.FuncValues[iter] - Optimization.FuncValues[iter - 1]);
                     if (dff == 0)
                         equalCounter++;
                     else

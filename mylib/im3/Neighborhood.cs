@@ -13,7 +13,7 @@ namespace mylib.im3
         {
             int slice = idx / Img.Width;
 
-            int restOfdiv = (int)(idx - slice * Img.Width);
+            int restOfdiv = idx - slice * Img.Width;
 
             int line = restOfdiv / Img.Width;
             int column = restOfdiv % Img.Width;
@@ -69,7 +69,7 @@ namespace mylib.im3
 
             int i = 0;
 
-            int first = (int)(pos - halfSize * image.Width - halfSize);
+            int first = pos - halfSize * image.Width - halfSize;
             int windowWidth = 2 * halfSize + 1;
 
             for (int l = line - halfSize; l <= line + halfSize; l++)

@@ -35,7 +35,7 @@ namespace mylib.im3
                 Array.Clear(cluVal, 0, cluVal.Length);
 				foreach(float val in data)
 				{
-					float currVal = (float)val;
+					float currVal = val;
                     float currErr = Math.Abs(currVal - clu[0]);
                     int best = 0;
                     for (int cl2 = 1; cl2 < classes; cl2++)
@@ -89,7 +89,7 @@ namespace mylib.im3
                 Array.Clear(cluVal, 0, cluVal.Length);
 				foreach(float val in data)
 				{
-					float currVal = (float)val;
+					float currVal = val;
                     float currErr = Math.Abs(currVal - centers[0]);
                     int best = 0;
                     for (int cl2 = 1; cl2 < classes; cl2++)
@@ -160,8 +160,8 @@ namespace mylib.im3
 					int ind = Statistics.IndexOfMin(temp);
 					
 					//accumulate value and frequency				
-					group_sum[(int)ind] += histX[i] * histP[i];
-					hist_sum[(int)ind] += histP[i];
+					group_sum[ind] += histX[i] * histP[i];
+					hist_sum[ind] += histP[i];
 				}
 				
 				//calculate new centers

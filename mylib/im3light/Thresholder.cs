@@ -156,7 +156,7 @@ namespace im3light
             for (int i = 1; i < range; i++)
                 w2 += (s[i] * (min + i));
 
-            w2 /= (float)n2;
+            w2 /= n2;
 
             float[] val = new float[range];
 
