@@ -67,8 +67,7 @@ namespace mylib
 			ind.genes = new List<float>();
 			foreach (var i in genes)
 			{
-				float d = (float)i;
-				ind.genes.Add(d);
+				ind.genes.Add(i);
 			}
 			return ind;
 		}
@@ -84,8 +83,7 @@ namespace mylib
 	    genes.Clear();
 			foreach (var i in ind.genes)
 			{
-				float d = (float)i;
-				genes.Add(d);
+				genes.Add(i);
 			}
 			
 			return this;

@@ -320,9 +320,8 @@ namespace mylib
             if (minGrad == 0)
                 minGrad = eta;
             float maxGrad = Statistics.Max(grad);
-            float custom_eta = eta;
 
-            double M = funcEta / custom_eta + 6;
+            double M = funcEta / eta + 6;
 
             int iter = 0;
             int equalCounter = 0;

@@ -149,8 +149,7 @@ namespace Datamodels
         string extractValue(string line)
         {
 
-            var s = line;
-            var sp = s.Split(',');
+            var sp = line.Split(',');
             var sp2 = sp[sp.Length - 1];
             return sp2.Substring(0, sp2.Length - 1);
         }
