@@ -774,29 +774,29 @@ namespace mylib.im3
 
             fixed (float* pres = &output[0], pimg = &input[0])
             {
-                float* tempinput = pres;
+                float* tempoutput = pres;
 
                 if (ri > 0 || rj > 0)
                 {
                     for (int i = 0; i < newLength; i++)
                     {
-                        *tempinput = fillVal;
-                        tempinput++;
+                        *tempoutput = fillVal;
+                        tempoutput++;
                     }
                 }
 
-                tempinput = pres + Math.Max(ri, 0) + Math.Max(rj, 0) * newStride1;
-                float* tempoutput = pimg + Math.Max(-ri, 0) + Math.Max(-rj, 0) * newStride1;
+                tempoutput = pres + Math.Max(ri, 0) + Math.Max(rj, 0) * newStride1;
+                float* tempinput = pimg + Math.Max(-ri, 0) + Math.Max(-rj, 0) * newStride1;
 
                 for (int j = start2; j < start1; j++)
                 {
-                    for (int i = start3; i < end1; i++, tempoutput++, tempinput++)
+                    for (int i = start3; i < end1; i++, tempinput++, tempoutput++)
                     {
-                        *tempinput = *tempoutput;
+                        *tempoutput = *tempinput;
                     }
 
-                    tempinput += newStride6;
-                    tempoutput += newStride8;
+                    tempoutput += newStride6;
+                    tempinput += newStride8;
                 }
             }
 
