@@ -769,8 +769,8 @@ namespace mylib.im3
                 newStride5 = Math.Max(2 * rj * newStride1, 0), 
                 newStride6 = Math.Max(2 * ri, 0), newStride7 = Math.Max(-2 * rj * newStride1, 0), newStride8 = Math.Max(-2 * ri, 0);
 
-            int start1 = Math.Min(size[1], size[1] + 2 * rj), 
-                end1 = Math.Min(size[0], size[0] + 2 * ri), start2 = 0, start3 = 0;
+            int endRow = Math.Min(size[1], size[1] + 2 * rj), 
+                endCol = Math.Min(size[0], size[0] + 2 * ri), startRow = 0, startCol = 0;
 
             fixed (float* pres = &output[0], pimg = &input[0])
             {
@@ -788,9 +788,9 @@ namespace mylib.im3
                 tempoutput = pres + Math.Max(ri, 0) + Math.Max(rj, 0) * newStride1;
                 float* tempinput = pimg + Math.Max(-ri, 0) + Math.Max(-rj, 0) * newStride1;
 
-                for (int j = start2; j < start1; j++)
+                for (int j = startRow; j < endRow; j++)
                 {
-                    for (int i = start3; i < end1; i++, tempinput++, tempoutput++)
+                    for (int i = startCol; i < endCol; i++, tempinput++, tempoutput++)
                     {
                         *tempoutput = *tempinput;
                     }
