@@ -22,57 +22,57 @@ namespace mylib.im3
 
             int w = inputImage.Width;
             int h = inputImage.Height;
-            int i = w;
+            int rowOffset = w;
 
-            int ej;
-            int fj;
-            int bj;
-            int ek;
+            int startRow;
+            int endRow;
+            int startCol;
+            int endCol;
 
             int halfHeight = strel.Height / 2;
             int halfWidth = strel.Width / 2;
 
-            int res;
+            int boundedCols;
 
             float[] kernel = strel.Data;
-            float[] res2 = outputImage.Data;
+            float[] outputData = outputImage.Data;
 
             int cnt = 0;
 
-            fixed (float* tres = &res2[0], small = &inputImage.Data[0])
+            fixed (float* output = &outputData[0], input = &inputImage.Data[0])
             {
-                float* pres = tres;
-                float* pimg = small;
+                float* pres = output;
+                float* pimg = input;
 
                 //memcpy
-                for (int b = 0; b < res2.Length; b++, pres++, pimg++)
+                for (int b = 0; b < outputData.Length; b++, pres++, pimg++)
                 {
                     *pres = *pimg;
                 }
 
                 for (int j = -halfHeight; j < halfHeight + 1; j++)
                 {
-                    ej = Math.Max(-j, 0);
-                    fj = Math.Min(h - j, h);
+                    startRow = Math.Max(-j, 0);
+                    endRow = Math.Min(h - j, h);
 
                     for (int k = -halfWidth; k < halfWidth + 1; k++, cnt++)
                     {
-                        bj = Math.Max(-k, 0);
-                        ek = Math.Min(w - k, w);
+                        startCol = Math.Max(-k, 0);
+                        endCol = Math.Min(w - k, w);
 
-                        res = bj + w - ek;
+                        boundedCols = startCol + w - endCol;
 
                         if(kernel[cnt] == 0.0)
                         {
                             continue;
                         }
 
-                        pres = tres + ej * i + bj;
-                        pimg = small + (ej + j) * i + (bj + k);
+                        pres = output + startRow * rowOffset + startCol;
+                        pimg = input + (startRow + j) * rowOffset + (startCol + k);
 
-                        for (int jj = ej; jj < fj; jj++)
+                        for (int jj = startRow; jj < endRow; jj++)
                         {
-                            for (int kk = bj; kk < ek; kk++)
+                            for (int kk = startCol; kk < endCol; kk++)
                             {
                                 if (*pres < *pimg)
                                 {
@@ -82,8 +82,8 @@ namespace mylib.im3
                                 pres++;
                             }
 
-                            pres += res;
-                            pimg += res;
+                            pres += boundedCols;
+                            pimg += boundedCols;
                         }
                     }
                 }
@@ -104,57 +104,57 @@ namespace mylib.im3
 
             int w = inputImage.Width;
             int h = inputImage.Height;
-            int i = w;
+            int rowOffset = w;
 
-            int ej;
-            int fj;
-            int bj;
-            int ek;
+            int startRow;
+            int endRow;
+            int startCol;
+            int endCol;
 
             int halfHeight = strel.Height / 2;
             int halfWidth = strel.Width / 2;
 
-            int res;
+            int boundedCols;
 
             float[] kernel = strel.Data;
-            float[] res2 = outputImage.Data;
+            float[] outputData = outputImage.Data;
 
             int cnt = 0;
 
-            fixed (float* tres = &res2[0], small = &inputImage.Data[0])
+            fixed (float* output = &outputData[0], input = &inputImage.Data[0])
             {
-                float* pres = tres;
-                float* pimg = small;
+                float* pres = output;
+                float* pimg = input;
 
                 //memcpy
-                for (int b = 0; b < res2.Length; b++, pres++, pimg++)
+                for (int b = 0; b < outputData.Length; b++, pres++, pimg++)
                 {
                     *pres = *pimg;
                 }
 
                 for (int j = -halfHeight; j < halfHeight + 1; j++)
                 {
-                    ej = Math.Max(-j, 0);
-                    fj = Math.Min(h - j, h);
+                    startRow = Math.Max(-j, 0);
+                    endRow = Math.Min(h - j, h);
 
                     for (int k = -halfWidth; k < halfWidth + 1; k++, cnt++)
                     {
-                        bj = Math.Max(-k, 0);
-                        ek = Math.Min(w - k, w);
+                        startCol = Math.Max(-k, 0);
+                        endCol = Math.Min(w - k, w);
 
-                        res = bj + w - ek;
+                        boundedCols = startCol + w - endCol;
 
                         if (kernel[cnt] == 0.0)
                         {
                             continue;
                         }
 
-                        pres = tres + ej * i + bj;
-                        pimg = small + (ej + j) * i + (bj + k);
+                        pres = output + startRow * rowOffset + startCol;
+                        pimg = input + (startRow + j) * rowOffset + (startCol + k);
 
-                        for (int jj = ej; jj < fj; jj++)
+                        for (int jj = startRow; jj < endRow; jj++)
                         {
-                            for (int kk = bj; kk < ek; kk++)
+                            for (int kk = startCol; kk < endCol; kk++)
                             {
                                 if (*pres > *pimg)
                                 {
@@ -165,8 +165,8 @@ namespace mylib.im3
                                 pres++;
                             }
 
-                            pres += res;
-                            pimg += res;
+                            pres += boundedCols;
+                            pimg += boundedCols;
                         }
 
                     }
