@@ -445,11 +445,11 @@ namespace mylib
                 optX = (float[])newx.Clone();
                 float[] dfmdfpen = NumericUtils.Negate(newdf);
                 Bh = Matrix.Sub(BhyymatrPen, gg);
-                float residual;
+                float detBh;
                 //vyresit soustavu aktualni kvazinewtonovsky patch pro dalsi iteraci se vrati vektor
-                Matrix.Solve(Bh, dfmdfpen, out dx, out residual);
+                Matrix.Solve(Bh, dfmdfpen, out dx, out detBh);
 
-                if (Math.Abs(residual) < 0.1)
+                if (Math.Abs(detBh) < 0.1)
                 {
                     dx = dfmdfpen;
                     Bh = Matrix.Eye(dim);

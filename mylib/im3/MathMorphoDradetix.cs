@@ -602,7 +602,7 @@ namespace mylib.im3
 
             int[] size = { inputImage.Width, inputImage.Height };
 
-            int queueIdx = 0;
+            int mappingIdx = 0;
 
             borderCond = borderCond.ToLower();
 
@@ -626,8 +626,8 @@ namespace mylib.im3
             {
                 for (int x = 0; x < kernel.Width; x++)
                 {
-                    idxs[queueIdx] = x - sW + (y - sH) * pad_size[0];
-                    queueIdx++;
+                    idxs[mappingIdx] = x - sW + (y - sH) * pad_size[0];
+                    mappingIdx++;
                 }
             }
 
