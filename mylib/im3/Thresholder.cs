@@ -33,9 +33,8 @@ namespace mylib.im3
                 error = 0;
                 Array.Clear(cluCount, 0, cluCount.Length);
                 Array.Clear(cluVal, 0, cluVal.Length);
-				foreach(float val in data)
+				foreach(float currVal in data)
 				{
-					float currVal = val;
                     float currErr = Math.Abs(currVal - clu[0]);
                     int best = 0;
                     for (int cl2 = 1; cl2 < classes; cl2++)
@@ -87,9 +86,8 @@ namespace mylib.im3
                 error = 0;
                 Array.Clear(cluCount, 0, cluCount.Length);
                 Array.Clear(cluVal, 0, cluVal.Length);
-				foreach(float val in data)
+				foreach(float currVal in data)
 				{
-					float currVal = val;
                     float currErr = Math.Abs(currVal - centers[0]);
                     int best = 0;
                     for (int cl2 = 1; cl2 < classes; cl2++)
