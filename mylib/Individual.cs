@@ -91,8 +91,7 @@ namespace mylib
 
 		public override string ToString()
 		{
-			string res = StringUtils.ToString(genes.ToArray(), "\t");
-			return res;
+			return StringUtils.ToString(genes.ToArray(), "\t");
 		}
 	}
 }

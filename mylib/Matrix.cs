@@ -453,8 +453,7 @@ namespace mylib
                 inverse.Add(b);
             }
 
-            float[][] res = inverse.ToArray();
-            return Transpose(res);
+            return Transpose(inverse.ToArray());
         }
 
         public static float[][] InverseDiagonal(float[][] m)
@@ -568,8 +567,7 @@ namespace mylib
             float[][] res = new float[m.Length][];
             for (int i = 0; i < m.Length; i++)
             {
-                float[] v = NumericUtils.TranslateScale(m[i], offset, scale);
-                res[i] = v;
+                res[i] = NumericUtils.TranslateScale(m[i], offset, scale);
             }
             return res;
         }
@@ -579,8 +577,7 @@ namespace mylib
             float[][] res = new float[m.Length][];
             for (int i = 0; i < m.Length; i++)
             {
-                float[] v = NumericUtils.TranslateScale(m[i], offset, scale);
-                res[i] = v;
+                res[i] = NumericUtils.TranslateScale(m[i], offset, scale);
             }
             return res;
         }
@@ -590,15 +587,13 @@ namespace mylib
             int l = Statistics.Max(m);
             int s = Statistics.Min(m);
             float r = l - s;
-            float[][] res = Matrix.TranslateScale(m, -s / r, 1 / r);
-            return res;
+            return Matrix.TranslateScale(m, -s / r, 1 / r);
         }
 
         public static float[][] Normalize(int[][] m, float min, float max)
         {
             float l = max - min;
-            float[][] res = Matrix.TranslateScale(m, -min / l, 1 / l);
-            return res;
+            return Matrix.TranslateScale(m, -min / l, 1 / l);
         }
 
         public static T[][] AddBorders<T>(T[][] m, int border)
@@ -1035,9 +1030,8 @@ namespace mylib
             n = Matrix.Mul(n, mt);
 
             float[][] m_inv = Matrix.Inverse(m);
-            float[][] t = Matrix.Mul(n, m_inv);
 
-            return t;
+            return Matrix.Mul(n, m_inv);
         }
         #endregion
     }

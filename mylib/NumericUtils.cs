@@ -13,8 +13,7 @@ namespace mylib
             float x0 = start;
             while (x0 <= end && idx < n)
             {
-                float y0 = Sigmoid4(floor, top, shift, slope, x0);
-                res[idx] = y0;
+                res[idx] = Sigmoid4(floor, top, shift, slope, x0);
                 x0 += step;
                 idx++;
             }
@@ -34,8 +33,7 @@ namespace mylib
         /// <returns></returns>
         public static float Sigmoid4(float floor, float top, float shift, float slope, float x)
         {
-            float val = (float) (floor + top / (1 + Math.Exp(-(x - shift) / slope)));
-            return val;
+            return (float) (floor + top / (1 + Math.Exp(-(x - shift) / slope)));
         }
 
         public static double Erf(double x)
@@ -131,8 +129,7 @@ namespace mylib
 
         public static float GeomProbability(float p1, int k)
         {
-            double p2 = p1 * Math.Pow(1 - p1, k);
-            return (float)p2;
+            return (float)(p1 * Math.Pow(1 - p1, k));
         }
 
         public static float[] RandomVector(int n)
@@ -163,8 +160,7 @@ namespace mylib
         /// <returns></returns>
         public static float[] Zeros(int size)
         {
-            float[] vec = new float[size];
-            return vec;
+            return new float[size];
         }
 
         /// <summary>
@@ -1039,8 +1035,7 @@ namespace mylib
             for (int i = 0; i < n; i++)
                 for (int j = i + 1; j < n; j++)
                 {
-                    float d = EuclidianDistance(pts[i], pts[j]);
-                    distances[i][j] = distances[j][i] = d;
+                    distances[i][j] = distances[j][i] = EuclidianDistance(pts[i], pts[j]);
                 }
             return distances;
         }
