@@ -512,8 +512,8 @@ namespace Algorithms
         {
             // Sum of counts in time bins (for every pixel)
             float[][] imageBlockSum = Utils.ComputeZSumFloat(sdtData.Data.Block);
-            float imgMax = Statistics.Min(imageBlockSum);
-            float imgMin = Statistics.Max(imageBlockSum);
+            float imgMin = Statistics.Min(imageBlockSum);
+            float imgMax = Statistics.Max(imageBlockSum);
             
             // Sum of all counts in SDT data
             float[] zsums = Utils.ComputeZSums(sdtData.Data.Block);
@@ -1198,18 +1198,18 @@ namespace Algorithms
             
             foreach (var seg in alignedSegments)
             {
-                var cas = seg.Indices;
-                List<int> fuck = new List<int>();
-                for (int i = 0; i < cas.Count; ++i)
+                var indices = seg.Indices;
+                List<int> shiftedIndices = new List<int>();
+                for (int i = 0; i < indices.Count; ++i)
                 {
-                    int rr = cas[i] / w;
-                    int cc = cas[i] - rr * w;
-                    int VFUQ = (int)(cc * 1.12157f - 21.76f);
-                    if (VFUQ > 0 && VFUQ < w)
-                        fuck.Add(VFUQ + rr * w);
+                    int rr = indices[i] / w;
+                    int cc = indices[i] - rr * w;
+                    int shiftedCol = (int)(cc * 1.12157f - 21.76f);
+                    if (shiftedCol > 0 && shiftedCol < w)
+                        shiftedIndices.Add(shiftedCol + rr * w);
                 }
                 seg.Clear();
-                seg.AddIndices(fuck.ToArray(), fretData.LifetimeData.Lifetime[0].Length,
+                seg.AddIndices(shiftedIndices.ToArray(), fretData.LifetimeData.Lifetime[0].Length,
                     fretData.LifetimeData.Lifetime.Length);
             }
             
@@ -1320,15 +1320,15 @@ namespace Algorithms
                     string stmp2 = (Statistics.Median(yfpVec.ToArray()) / Statistics.Median(cfpVec.ToArray())) + "\t" + Statistics.Median(lfVec.ToArray());
                     
                     // segment's fret data
-                    var yr = new SegmentFretData();
+                    var fretSegm = new SegmentFretData();
 
-                    yr.CFPIntensity = cfpVec.Average();
-                    yr.YFPIntensity = yfpVec.Average();
-                    yr.Lifetime = lfVec.Where(lf => lf != 0).DefaultIfEmpty().Average();
+                    fretSegm.CFPIntensity = cfpVec.Average();
+                    fretSegm.YFPIntensity = yfpVec.Average();
+                    fretSegm.Lifetime = lfVec.Where(lf => lf != 0).DefaultIfEmpty().Average();
 
-                    yr.Segment = cc;
-                    yr.SegmentIdx = outIdx;
-                    res.FretResults.Add(yr);
+                    fretSegm.Segment = cc;
+                    fretSegm.SegmentIdx = outIdx;
+                    res.FretResults.Add(fretSegm);
 
                     
                 }
@@ -1817,9 +1817,9 @@ namespace Algorithms
             double[] vs = new double[256];
             for (int i = 0; i < vs.Length; ++i)
             {
-                double unused = 0;
-                Utils.SingleExGaussianNoIrf(pars3, new double[] { i * DEFAULT_DELTA_T }, ref unused, null);
-                vs[i] = unused;
+                double fVal = 0;
+                Utils.SingleExGaussianNoIrf(pars3, new double[] { i * DEFAULT_DELTA_T }, ref fVal, null);
+                vs[i] = fVal;
             }
         }
 
@@ -1829,9 +1829,9 @@ namespace Algorithms
             double[] vs = new double[256];
             for (int i = 0; i < vs.Length; ++i)
             {
-                double unused = 0;
-                Utils.SingleExGaussianNoIrfLC3(pars3, new double[] { i * DEFAULT_DELTA_T }, ref unused, null);
-                vs[i] = unused;
+                double fVal = 0;
+                Utils.SingleExGaussianNoIrfLC3(pars3, new double[] { i * DEFAULT_DELTA_T }, ref fVal, null);
+                vs[i] = fVal;
             }
         }
         public static void TestExGaussian3()
@@ -1840,9 +1840,9 @@ namespace Algorithms
             double[] vs = new double[256];
             for (int i = 0; i < vs.Length; ++i)
             {
-                double unused = 0;
-                Utils.SingleExGaussianNoIrfLC4(pars4, new double[] { i * DEFAULT_DELTA_T }, ref unused, null);
-                vs[i] = unused;
+                double fVal = 0;
+                Utils.SingleExGaussianNoIrfLC4(pars4, new double[] { i * DEFAULT_DELTA_T }, ref fVal, null);
+                vs[i] = fVal;
             }
         }
 
