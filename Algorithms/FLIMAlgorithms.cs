@@ -537,14 +537,14 @@ namespace Algorithms
                 aMap[y] = new float[sdtData.Data.BlockWidth];
                 Parallel.For(0, sdtData.Data.BlockWidth, (x) =>
                 {
-                    float[] decayTrace; // alias of input data
-                    float[] mod = Utils.GetDecayTrace(sdtData.Data.Block, x, y, lfSets.BinCount, out decayTrace);
+                    float[] sigmas; // alias of input data
+                    float[] mod = Utils.GetDecayTrace(sdtData.Data.Block, x, y, lfSets.BinCount, out sigmas);
                     float zsum = mod.Sum();
 
                     if (zsum > zsum5p)
                     {
                         mod = NumericUtils.Mul(mod, 1.0f / sdtData.Data.PhotonsPerCount);
-                        decayTrace = NumericUtils.Mul(decayTrace, 1.0f / sdtData.Data.PhotonsPerCount);
+                        sigmas = NumericUtils.Mul(sigmas, 1.0f / sdtData.Data.PhotonsPerCount);
                         float thirdModMax = Statistics.Max(mod);
                         mod = NumericUtils.Mul(mod, 1/thirdModMax);
 
@@ -850,10 +850,10 @@ namespace Algorithms
             float[] zsums = Utils.ComputeZSums(sdtData.Data.Block);
             NumericUtils.Mul(ref zsums, 1.0f / sdtData.Data.PhotonsPerCount);
 
-            float[] decayTrace1;
-            float[] decayTrace = Utils.GetDecayTrace(sdtData.Data.Block, x, y, lfSets.BinCount, out decayTrace1);
+            float[] sigmas;
+            float[] decayTrace = Utils.GetDecayTrace(sdtData.Data.Block, x, y, lfSets.BinCount, out sigmas);
             NumericUtils.Mul(ref decayTrace, 1.0f / sdtData.Data.PhotonsPerCount);
-            NumericUtils.Mul(ref decayTrace1, 1.0f / sdtData.Data.PhotonsPerCount);
+            NumericUtils.Mul(ref sigmas, 1.0f / sdtData.Data.PhotonsPerCount);
             float thirdModMax = decayTrace.Max();
             decayTrace = decayTrace.Mul(1/thirdModMax);
 
@@ -891,16 +891,16 @@ namespace Algorithms
         {
             const float TIME_STEP = 1;
 
-            float[] decayRaceFull;
-            float[] decayRace = Utils.GetDecayTrace(sdtData.Data.Block, x, y, lfSets.BinCount, out decayRaceFull);
+            float[] sigmas;
+            float[] decayRace = Utils.GetDecayTrace(sdtData.Data.Block, x, y, lfSets.BinCount, out sigmas);
             float[] irf = ComputeGaussianIRFLocal(decayRace);
             
             // normalize
             irf = irf.Mul(STRANGE_IRF_MAX / irf.Max());
             decayRace = decayRace.Mul(1.0f / sdtData.Data.PhotonsPerCount);
-            decayRaceFull = decayRaceFull.Mul(1.0f / sdtData.Data.PhotonsPerCount);
+            sigmas = sigmas.Mul(1.0f / sdtData.Data.PhotonsPerCount);
 
-            Utils.Reciprocal(decayRaceFull);
+            Utils.Reciprocal(sigmas);
 
             float[] res = EstimateLifetimeEdaLUT(decayRace, lfSets, irf, 0, expLut, null, TIME_STEP);
             LifetimeCurve lc = new LifetimeCurve();
@@ -910,7 +910,7 @@ namespace Algorithms
                 ComputeLifetimeCurve(res[0], res[1] / 1000, irf, TIME_STEP, null);
             lc.IRF = irf.Mul(1.0f / sdtData.Data.PhotonsPerCount);
             lc.DecayTrace = decayRace;
-            lc.ChiSquareValue = Utils.ComputeReducedChiSquare(lc.DecayTrace, lc.Curve, decayRaceFull, res.Length,
+            lc.ChiSquareValue = Utils.ComputeReducedChiSquare(lc.DecayTrace, lc.Curve, sigmas, res.Length,
                 out lc.ChiSquareResiduals);
 
             return lc;
@@ -921,16 +921,16 @@ namespace Algorithms
         {
             const float DELTA_T = 1;
             
-            float[] decayRaceFull;
-            float[] decayRace = Utils.GetDecayTrace(sdtData.Data.Block, x, y, lfSets.BinCount, out decayRaceFull);
+            float[] sigmas;
+            float[] decayRace = Utils.GetDecayTrace(sdtData.Data.Block, x, y, lfSets.BinCount, out sigmas);
             float[] irf = ComputeGaussianIRFLocal(decayRace);
 
             // normalize
             irf = irf.Mul(STRANGE_IRF_MAX / irf.Max());
             decayRace = decayRace.Mul(1.0f / sdtData.Data.PhotonsPerCount);
-            decayRaceFull = decayRaceFull.Mul(1.0f / sdtData.Data.PhotonsPerCount);
+            sigmas = sigmas.Mul(1.0f / sdtData.Data.PhotonsPerCount);
 
-            Utils.Reciprocal(decayRaceFull);
+            Utils.Reciprocal(sigmas);
 
             float[] res = EstimateLifetimeExGauss(decayRace);
 
@@ -941,7 +941,7 @@ namespace Algorithms
                 ComputeLifetimeCurve(res[0], res[1] / 1000, irf, DELTA_T, null);
             lc.IRF = irf.Mul(1.0f / sdtData.Data.PhotonsPerCount);
             lc.DecayTrace = decayRace;
-            lc.ChiSquareValue = Utils.ComputeReducedChiSquare(lc.DecayTrace, lc.Curve, decayRaceFull, res.Length, out lc.ChiSquareResiduals);
+            lc.ChiSquareValue = Utils.ComputeReducedChiSquare(lc.DecayTrace, lc.Curve, sigmas, res.Length, out lc.ChiSquareResiduals);
 
             return lc;
         }
@@ -999,8 +999,8 @@ namespace Algorithms
                     //
                     // "Pixel's decay trace" fitting of the convolved model
                     //
-                    float[] pts3;
-                    float[] pts = Utils.GetDecayTrace(block, x, y, bin, out pts3);
+                    float[] sigmas;
+                    float[] pts = Utils.GetDecayTrace(block, x, y, bin, out sigmas);
                     float sum = pts.Sum();
                     if (sum >= thr)
                     {

@@ -46,9 +46,9 @@ namespace Algorithms
                 {
                   point.Block[i] = dataFile.Block[y][x][i];
                 }
-              float[] block = Utils.GetDecayTrace(dataFile.Block, x, y, filterStep, out float[] timestamps);
+              float[] block = Utils.GetDecayTrace(dataFile.Block, x, y, filterStep, out float[] sigmas);
               NumericUtils.Mul(ref block, 1.0f / dataFile.PhotonsPerCount);
-              timestamps = NumericUtils.Mul(timestamps, 1.0f / dataFile.PhotonsPerCount);
+              sigmas = NumericUtils.Mul(sigmas, 1.0f / dataFile.PhotonsPerCount);
               point.Block = block;
               float maxIntensity = Statistics.Max(block);
               block = NumericUtils.Mul(block, 1.0f / maxIntensity);
@@ -117,7 +117,7 @@ namespace Algorithms
       {
         for (int x = 0; x < w; x++)
         {
-          float[] block = Utils.GetDecayTrace(dataFile.Block, x, y, offset, out float[] timestamps);
+          float[] block = Utils.GetDecayTrace(dataFile.Block, x, y, offset, out float[] sigmas);
           float sum = NumericUtils.Sum(block);
           if (asc[y][x] == 0 && sum > 0)
           {
@@ -184,10 +184,10 @@ namespace Algorithms
 
           if (corrX >= 0 && corrX < w)
           {
-            float[] details = Utils.GetDecayTrace(dataFile.Block, x, y, offset, out float[] timestamps);
+            float[] details = Utils.GetDecayTrace(dataFile.Block, x, y, offset, out float[] sigmas);
             float sumDet = NumericUtils.Sum(details);
             NumericUtils.Mul(ref details, 1.0f / dataFile.PhotonsPerCount);
-            timestamps = NumericUtils.Mul(timestamps, 1.0f / dataFile.PhotonsPerCount);
+            sigmas = NumericUtils.Mul(sigmas, 1.0f / dataFile.PhotonsPerCount);
             float maxIntensity = Statistics.Max(details);
             details = NumericUtils.Mul(details, 1.0f / maxIntensity);
             int m = 239;
