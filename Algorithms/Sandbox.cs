@@ -27,16 +27,16 @@ namespace Algorithms
 
           List<PointData> pointList = new List<PointData>();
           int x1 = 103;
-          int x2 = 135;
-          int y1 = 164;
+          int y1 = 135;
+          int x2 = 164;
           int y2 = 173;
           int offset = 25;
           int m = 239;
           int filterStep = 1;
           Utils.Lut lut = null;
-          for (int y = x2; y <= y2; y++)
+          for (int y = y1; y <= y2; y++)
           {
-            for (int x = x1; x <= y1; x++)   // loop over column
+            for (int x = x1; x <= x2; x++)   // loop over column
             {
               PointData point = new PointData();
               point.X = x;
@@ -67,7 +67,7 @@ namespace Algorithms
         } // end loop over column
       } // end loop over row
 
-      float[][] destMask2 = Matrix.Submatrix(destination, x2, y2, x1, y1);
+      float[][] destMask2 = Matrix.Submatrix(destination, y1, y2, x1, x2);
       float[] destMask = Conversion.ToVector(destMask2);
       float meanV = Statistics.Mean(destMask);
 
@@ -170,16 +170,16 @@ namespace Algorithms
 
         int noOfPoints = 0;
         double sumY = 0;
-        double sumCFP = 0;
-        double sumYFP = 0;
-        List<float> scrCFP = new List<float>();
+        double sumRatio = 0;
+        double sumFlim = 0;
+        List<float> spcValues = new List<float>();
         List<float> srcFLIM = new List<float>();
-        List<float> dstCFP = new List<float>();
+        List<float> ratios = new List<float>();
 
-        foreach (var list2 in segm.Points) // this is a coord (x,y) within a connected comp.
+        foreach (var pt in segm.Points) // this is a coord (x,y) within a connected comp.
         {
-          int x = (int)(list2[0]);
-          int y = list2[1];
+          int x = (int)(pt[0]);
+          int y = pt[1];
           int corrX = (int)(x * 1.12157f + -21.76f); // pos in scaled ltIMAGE
 
           if (corrX >= 0 && corrX < w)
@@ -201,26 +201,26 @@ namespace Algorithms
 
             int corrY = y;
             float cfpValue = cfp[corrY][corrX]; // cfp/ltImg_2x2
-            float sumYValue = lt[y][x];
+            float spcValue = lt[y][x];
             float lifetime = result0[2] * 1000;
 
-            float yfpValue;
+            float ycRatio;
             if (cfpValue != 0)
             {
-              yfpValue = yfp[corrY][corrX] / cfpValue;
+              ycRatio = yfp[corrY][corrX] / cfpValue;
             }
             else
             {
-              yfpValue = 0;
+              ycRatio = 0;
             }
-            result.Add(yfpValue + "\t" + sumYValue + "\t" + lifetime);
+            result.Add(ycRatio + "\t" + spcValue + "\t" + lifetime);
 
-            sumY = sumY + sumYValue;
-            sumCFP = sumCFP + yfpValue;
-            sumYFP = sumYFP + lifetime;
-            scrCFP.Add((float)sumYValue);
+            sumY = sumY + spcValue;
+            sumRatio = sumRatio + ycRatio;
+            sumFlim = sumFlim + lifetime;
+            spcValues.Add((float)spcValue);
             srcFLIM.Add((float)lifetime);
-            dstCFP.Add((float)yfpValue);
+            ratios.Add((float)ycRatio);
 
             noOfPoints++;
           }
@@ -228,11 +228,11 @@ namespace Algorithms
         if (noOfPoints != 0)
         { // the mean of segm
           double meanY = sumY / noOfPoints;
-          double meanCFP = sumCFP / noOfPoints;
-          double meanFLim = sumYFP / noOfPoints;
+          double meanRatio = sumRatio / noOfPoints;
+          double meanFLim = sumFlim / noOfPoints;
           result.Add("\nY/C\tSPCImage\tFLIMAnalyzer");
-          result.Add(meanCFP + "\t" + meanY + "\t" + meanFLim);
-          result.Add(Statistics.Median(dstCFP.ToArray()) + "\t" + Statistics.Median(scrCFP.ToArray()) + "\t" + Statistics.Median(srcFLIM.ToArray()));
+          result.Add(meanRatio + "\t" + meanY + "\t" + meanFLim);
+          result.Add(Statistics.Median(ratios.ToArray()) + "\t" + Statistics.Median(spcValues.ToArray()) + "\t" + Statistics.Median(srcFLIM.ToArray()));
         }
         File.WriteAllLines("CompareSegment_" + resultCounter + ".log", result.ToArray());
         resultCounter++;
@@ -264,16 +264,16 @@ namespace Algorithms
       {
         int noOfPoints = 0;
         double sumY = 0;
-        double sumCFP = 0;
-        List<float> scrCFP = new List<float>();
-        List<float> densityL = new List<float>();
+        double sumFlim = 0;
+        List<float> yfpValues = new List<float>();
+        List<float> spcValues = new List<float>();
         List<float> dstCFP = new List<float>();
-        List<float> denstiyL = new List<float>();
+        List<float> flimLifetimes = new List<float>();
 
-        foreach (var list2 in segm.Points) // this is a coord (x,y) within a connected comp.
+        foreach (var pt in segm.Points) // this is a coord (x,y) within a connected comp.
         {
-          int x = (int)(list2[0]);
-          int y = list2[1];
+          int x = (int)(pt[0]);
+          int y = pt[1];
           int corrX = (int)(x * 1.12157f + -21.76f); // pos in scaled ltIMAGE
 
           if (corrX >= 0 && corrX < w)
@@ -282,15 +282,15 @@ namespace Algorithms
             int dstY = y * 4;
 
             float lifetime = lt[y][x];
-            float session = lfMap[y][x];
+            float flimLifetime = lfMap[y][x];
 
 
             sumY += lifetime;
-            densityL.Add((float)lifetime);
-            sumCFP += session;
-            denstiyL.Add((float)session);
+            spcValues.Add((float)lifetime);
+            sumFlim += flimLifetime;
+            flimLifetimes.Add((float)flimLifetime);
             dstCFP.Add(cfpData[dstY][dstX]);
-            scrCFP.Add(yfpData[dstY][dstX]);
+            yfpValues.Add(yfpData[dstY][dstX]);
 
             noOfPoints++;
           }
@@ -298,9 +298,9 @@ namespace Algorithms
 
         if (noOfPoints != 0)
         {
-          string mean = (NumericUtils.Sum(scrCFP.ToArray()) / NumericUtils.Sum(dstCFP.ToArray())) + "\t" + (sumY / noOfPoints) + "\t" + (sumCFP / noOfPoints);
+          string mean = (NumericUtils.Sum(yfpValues.ToArray()) / NumericUtils.Sum(dstCFP.ToArray())) + "\t" + (sumY / noOfPoints) + "\t" + (sumFlim / noOfPoints);
 
-          string Median = (Statistics.Median(scrCFP.ToArray()) / Statistics.Median(dstCFP.ToArray())) + "\t" + Statistics.Median(densityL.ToArray()) + "\t" + Statistics.Median(denstiyL.ToArray());
+          string Median = (Statistics.Median(yfpValues.ToArray()) / Statistics.Median(dstCFP.ToArray())) + "\t" + Statistics.Median(spcValues.ToArray()) + "\t" + Statistics.Median(flimLifetimes.ToArray());
 
           fileMeans.Add(mean);
           fileMedians.Add(Median);
