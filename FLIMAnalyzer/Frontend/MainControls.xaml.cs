@@ -443,9 +443,9 @@ namespace Frontend
 
             //signal trace of the clicked pixel
             int[] trace = UIGlobalData.UI.SelectedFretDataSet.UISDTData.SDTData.Data.Block[(int)pos.Y][(int)pos.X];
-            float[] traceee = new float[trace.Length];
-            for (int i = 0; i < traceee.Length; i++)
-                traceee[i] = trace[i];
+            float[] floatTrace = new float[trace.Length];
+            for (int i = 0; i < floatTrace.Length; i++)
+                floatTrace[i] = trace[i];
 
 
             PlotterHelper.AddGraphToPlotter(ref lifetimeCurvePlotter, curve.ChiSquareResiduals, Brushes.Gray, "Residuals", 1);

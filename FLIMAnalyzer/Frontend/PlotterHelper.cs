@@ -12,21 +12,21 @@ namespace Frontend
 		internal static void AddToPlotter(ref ChartPlotter plotter, List<Datamodels.SegmentFretData> list,
 			SolidColorBrush solidColorBrush, string name)
 		{
-			var yData = new float[list.Count];
 			var xData = new float[list.Count];
+			var yData = new float[list.Count];
 
 
 			for (var i = 0; i < list.Count; i++)
 			{
 				var item = list[i];
-				yData[i] = item.YCValue;
-				xData[i] = item.Lifetime;
+				xData[i] = item.YCValue;
+				yData[i] = item.Lifetime;
 			}
 
-			var ds1 = new EnumerableDataSource<float>(xData);
+			var ds1 = new EnumerableDataSource<float>(yData);
 			ds1.SetYMapping(Y => Y);
 
-			var ds2 = new EnumerableDataSource<float>(yData);
+			var ds2 = new EnumerableDataSource<float>(xData);
 			ds2.SetXMapping(X => X);
 
 			ds1.AddMapping(ShapeElementPointMarker.ToolTipTextProperty,

@@ -26,10 +26,10 @@ namespace Frontend
 		{
 			if (LifetimeData != null)
 			{
-				var thisLifetimeData = Utils.ToBitmapWithPalette(LifetimeData.Lifetime, UIColorScale.LifetimePalette);
+				var bitmap = Utils.ToBitmapWithPalette(LifetimeData.Lifetime, UIColorScale.LifetimePalette);
 
 
-				_imageSource = UIImageConverting.ToImageSource(thisLifetimeData);
+				_imageSource = UIImageConverting.ToImageSource(bitmap);
 			}
 
 			return _imageSource;
