@@ -57,7 +57,7 @@ namespace Algorithms
                     float[] oimg = Thresholder.ApplyOtsuThreshold(fimg, w, h, 1, true);
                     Utils.ToBitmap(oimg, w);
 
-                    backgroundAreaRatio = (float)oimg.Sum() / (w * h);
+                    backgroundAreaRatio = oimg.Sum() / (w * h);
                 }
 
                 //
@@ -692,7 +692,7 @@ namespace Algorithms
             float d = Statistics.Max(dxs);
             float ampl = d / Statistics.Max(dys) * exprate;
             ampl = 1 / ampl;
-            return new float[] { (float)ampl, (exp) * 1000 * DEFAULT_DELTA_T };
+            return new float[] { ampl, (exp) * 1000 * DEFAULT_DELTA_T };
         }
 
         public static float[] EstimateLifetimeExGaussAlglibLUT(float[] pts, Utils.Lut expLut, int startTime = 0, float[] w = null)
@@ -767,7 +767,7 @@ namespace Algorithms
             }
             
             // time values
-            double[] pt = (double[])pts.ToDoubles();
+            double[] pt = pts.ToDoubles();
             // expected counts
             float[] startValues = new float[] { 0.02f, 30f };
             EAParameters eaPars = new EAParameters

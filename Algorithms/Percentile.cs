@@ -32,9 +32,9 @@ namespace Algorithms
             for (int i = 0; i < data.Length; ++i)
             {
                 if (data[i] < Source[0])
-                    data[i] = (float)Target[0];
+                    data[i] = Target[0];
                 else if (data[i] > Source[1])
-                    data[i] = (float)Target[1];
+                    data[i] = Target[1];
                 else
                     data[i] = scale * data[i] + offset;
             }
@@ -76,7 +76,7 @@ namespace Algorithms
 
             foreach (var v in percents)
             {
-                float perc = (float)v;
+                float perc = v;
                 if (perc < 0 || perc > 100)
                 {
                     throw new ArgumentException("percents is outside [0;100].");

@@ -178,7 +178,7 @@ namespace Algorithms
 
         foreach (var pt in segm.Points) // this is a coord (x,y) within a connected comp.
         {
-          int x = (int)(pt[0]);
+          int x = pt[0];
           int y = pt[1];
           int corrX = (int)(x * 1.12157f + -21.76f); // pos in scaled ltIMAGE
 
@@ -218,9 +218,9 @@ namespace Algorithms
             sumY = sumY + spcValue;
             sumRatio = sumRatio + ycRatio;
             sumFlim = sumFlim + lifetime;
-            spcValues.Add((float)spcValue);
-            srcFLIM.Add((float)lifetime);
-            ratios.Add((float)ycRatio);
+            spcValues.Add(spcValue);
+            srcFLIM.Add(lifetime);
+            ratios.Add(ycRatio);
 
             noOfPoints++;
           }
@@ -272,7 +272,7 @@ namespace Algorithms
 
         foreach (var pt in segm.Points) // this is a coord (x,y) within a connected comp.
         {
-          int x = (int)(pt[0]);
+          int x = pt[0];
           int y = pt[1];
           int corrX = (int)(x * 1.12157f + -21.76f); // pos in scaled ltIMAGE
 
@@ -286,9 +286,9 @@ namespace Algorithms
 
 
             sumY += lifetime;
-            spcValues.Add((float)lifetime);
+            spcValues.Add(lifetime);
             sumFlim += flimLifetime;
-            flimLifetimes.Add((float)flimLifetime);
+            flimLifetimes.Add(flimLifetime);
             dstCFP.Add(cfpData[dstY][dstX]);
             yfpValues.Add(yfpData[dstY][dstX]);
 

@@ -195,7 +195,7 @@ namespace Algorithms
 
             for (int i = 0; i < grad.Length; i++)
             {
-                grad[i] = (float)(v[i + 1] - v[i]);
+                grad[i] = v[i + 1] - v[i];
             }
             #endregion
 
@@ -376,7 +376,7 @@ namespace Algorithms
 
             foreach (float num in v)
             {
-                float n = (float)num;
+                float n = num;
                 if (n > thr)
                 {
                     l.Add(n);
@@ -410,7 +410,7 @@ namespace Algorithms
 
             foreach (float num in v)
             {
-                float n = (float)num;
+                float n = num;
                 if (n != 0)
                 {
                     l.Add(n);
@@ -755,7 +755,7 @@ namespace Algorithms
             List<float> l = new List<float>();
             foreach (float f in v)
             {
-                float n = (float)f;
+                float n = f;
                 if (n != 0)
                 {
                     l.Add(n);
@@ -859,7 +859,7 @@ namespace Algorithms
                 float sum = 0;
 
                 int count = Math.Min(irf.Length, irf.Length + start);
-                float ts_tau = (float)(timestep / tau);
+                float ts_tau = timestep / tau;
                 float argInc = start > 0 ? start * ts_tau : 0;
 
                 float ex, ex_tau;

@@ -21,7 +21,7 @@ namespace Frontend
             {
                 float[] images = new float[SegmentationData.Ccs.LabeledImage.Data.Length];
                 for (int i = 0; i < images.Length; i++)
-                    images[i] = (float)SegmentationData.Ccs.LabeledImage.Data[i] * 250.0f;
+                    images[i] = SegmentationData.Ccs.LabeledImage.Data[i] * 250.0f;
                 
                 System.Drawing.Image b = Utils.ToBitmap(images, SegmentationData.Ccs.LabeledImage.Width);
                 _imageSource = UIImageConverting.ToImageSource(b);

@@ -37,8 +37,7 @@ namespace Frontend
             var collection = new List<DataIO.FilenameSet>();
             if (dialog.ShowDialog() == true)
             {
-                collection = (List<DataIO.FilenameSet>)
-                             DataIO.FretCollectionIOManager.LoadFilenameSetsFromFile(dialog.FileName);
+                collection = DataIO.FretCollectionIOManager.LoadFilenameSetsFromFile(dialog.FileName);
                 foreach (var filenameSet in collection)
                 {
                     uiFretDataSets.Add(new UIFretDataSet(filenameSet));
