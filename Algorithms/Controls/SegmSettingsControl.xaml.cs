@@ -48,7 +48,7 @@ namespace Algorithms.Controls
         {
             get
             {
-                int retval = 5;
+                int retval = DEFAULT_SEED_RADIUS;
                 if (int.TryParse(ManualLabelSizeBox.Text, out retval))
                     return retval;
                 else
