@@ -106,7 +106,7 @@ namespace Algorithms.Controls
         }
         public SegmentationData ProcessOneSet(FretDataSet fretDataset)
         {
-            int photonModCount = fretDataset.CFPImage.Width / fretDataset.SDTData.Data.BlockWidth;
+            int sizeRatio = fretDataset.CFPImage.Width / fretDataset.SDTData.Data.BlockWidth;
             SegmentationData segData;
             switch (SrcBandCombo.SelectedIndex)
             {
@@ -115,19 +115,19 @@ namespace Algorithms.Controls
                     break;
                 case 1: //YFP
                     segData = ProcessOneSet(fretDataset.YFPImage);
-                    if (photonModCount != 0)
+                    if (sizeRatio != 0)
                     {
                         float[][] origImg = Conversion.ToMatrix(segData.Ccs.LabeledImage.Data, segData.Ccs.LabeledImage.Height);
-                        float[][] scaledImage = ImageUtils.Scale(origImg, 1.0f / photonModCount);
+                        float[][] scaledImage = ImageUtils.Scale(origImg, 1.0f / sizeRatio);
                         segData.Ccs = new ConnectedComponentSet(new Image3DStub(scaledImage), Connectivity.EIGHT, 0.0f, float.MaxValue);
                     }
                     break;
                 case 2: //CFP
                     segData = ProcessOneSet(fretDataset.CFPImage);
-                    if (photonModCount != 0)
+                    if (sizeRatio != 0)
                     {
                         float[][] origImg = Conversion.ToMatrix(segData.Ccs.LabeledImage.Data, segData.Ccs.LabeledImage.Height);
-                        float[][] scaledImage = ImageUtils.Scale(origImg, 1.0f / photonModCount);
+                        float[][] scaledImage = ImageUtils.Scale(origImg, 1.0f / sizeRatio);
                         segData.Ccs = new ConnectedComponentSet(new Image3DStub(scaledImage), Connectivity.EIGHT, 0.0f, float.MaxValue);
 
                     }
@@ -140,7 +140,7 @@ namespace Algorithms.Controls
 
         public SegmentationData ProcessOneSet(FretDataSet fretDataset, List<Point> seeds)
         {
-            int photonModCount = fretDataset.CFPImage.Width / fretDataset.SDTData.Data.BlockWidth;
+            int sizeRatio = fretDataset.CFPImage.Width / fretDataset.SDTData.Data.BlockWidth;
             SegmentationData segData;
             switch (SrcBandCombo.SelectedIndex)
             {
@@ -149,19 +149,19 @@ namespace Algorithms.Controls
                     break;
                 case 1: //YFP
                     segData = ProcessOneSet(fretDataset.YFPImage, seeds);
-                    if (photonModCount != 0)
+                    if (sizeRatio != 0)
                     {
                         float[][] origImg = Conversion.ToMatrix(segData.Ccs.LabeledImage.Data, segData.Ccs.LabeledImage.Height);
-                        float[][] scaledImage = ImageUtils.Scale(origImg, 1.0f / photonModCount);
+                        float[][] scaledImage = ImageUtils.Scale(origImg, 1.0f / sizeRatio);
                         segData.Ccs = new ConnectedComponentSet(new Image3DStub(scaledImage), Connectivity.EIGHT, 0.0f, float.MaxValue);
                     }
                     break;
                 case 2: //CFP
                     segData = ProcessOneSet(fretDataset.CFPImage, seeds);
-                    if (photonModCount != 0)
+                    if (sizeRatio != 0)
                     {
                         float[][] origImg = Conversion.ToMatrix(segData.Ccs.LabeledImage.Data, segData.Ccs.LabeledImage.Height);
-                        float[][] scaledImage = ImageUtils.Scale(origImg, 1.0f / photonModCount);
+                        float[][] scaledImage = ImageUtils.Scale(origImg, 1.0f / sizeRatio);
                         segData.Ccs = new ConnectedComponentSet(new Image3DStub(scaledImage), Connectivity.EIGHT, 0.0f, float.MaxValue);
                     }
                     break;
