@@ -199,27 +199,8 @@ namespace CYNOVIK.Lib.Mathematics
                 return 0;
 
             // determinant product of diagonal
-            float det = PermutationSign(p) * DeterminantDiagonal(l) * DeterminantDiagonal(u);
+            float det = mylib.Matrix.PermutationSign(p) * DeterminantDiagonal(l) * DeterminantDiagonal(u);
             return det;
-        }
-
-        private static float PermutationSign(float[][] p)
-        {
-            int n = p.Length;
-            int[] pi = new int[n];
-            for (int i = 0; i < n; i++)
-                for (int j = 0; j < n; j++)
-                    if (p[i][j] != 0) { pi[i] = j; break; }
-            float sign = 1;
-            bool[] seen = new bool[n];
-            for (int i = 0; i < n; i++)
-            {
-                if (seen[i]) continue;
-                int len = 0;
-                for (int j = i; !seen[j]; j = pi[j]) { seen[j] = true; len++; }
-                if (len % 2 == 0) sign = -sign;
-            }
-            return sign;
         }
 
         public static float DeterminantDiagonal(float[][] m)
@@ -1237,7 +1218,7 @@ namespace CYNOVIK.Lib.Mathematics
                 return;
             }
             Matrix.LUPSolve(l, u, p, b, out x);
-            detA = PermutationSign(p) * Matrix.DeterminantDiagonal(l) * Matrix.DeterminantDiagonal(u);
+            detA = mylib.Matrix.PermutationSign(p) * Matrix.DeterminantDiagonal(l) * Matrix.DeterminantDiagonal(u);
         }
         #region "eigenvectors"
         public static void PCASymmetric(float[][] matr, out double[] eigvalues, out double[,] eigvectors)

@@ -656,7 +656,7 @@ namespace mylib
             return det;
         }
 
-        private static float PermutationSign(float[][] p)
+        public static float PermutationSign(float[][] p)
         {
             int n = p.Length;
             int[] pV = new int[n];
