@@ -11,9 +11,9 @@ namespace mylib.im3
 
         public int[] indexes(Image3DStub Img, int idx)
         {
-            int slice = idx / Img.Width;
+            int slice = idx / (Img.Width * Img.Height);
 
-            int restOfdiv = idx - slice * Img.Width;
+            int restOfdiv = idx - slice * Img.Width * Img.Height;
 
             int line = restOfdiv / Img.Width;
             int column = restOfdiv % Img.Width;
@@ -450,7 +450,7 @@ namespace mylib.im3
 
             int idx2, idx1;
 
-            int tmp = image.Width;
+            int tmp = image.Width * image.Height;
 
             float[] k = new float[size];
 

@@ -57,6 +57,8 @@ namespace mylib.im3
 			this.imgHeight = img.Height;
 			this.imgDepth = 1;
 			this.imgSliceSize = imgWidth*imgHeight;
+			this.sliceOffset = new int[(img.Data.Length + imgSliceSize - 1) / imgSliceSize];
+			for(int k = 0; k < sliceOffset.Length; k++) { sliceOffset[k] = k*imgSliceSize; }
 			this.windowWidth = width;
 			this.windowHeight = height;
 			this.windowDepth = 1;
@@ -141,6 +143,8 @@ namespace mylib.im3
 			this.imgHeight = img.Height;
 			this.imgDepth = 1;
 			this.imgSliceSize = imgWidth*imgHeight;
+			this.sliceOffset = new int[(img.Data.Length + imgSliceSize - 1) / imgSliceSize];
+			for(int k = 0; k < sliceOffset.Length; k++) { sliceOffset[k] = k*imgSliceSize; }
 			this.windowWidth = width;
 			this.windowHeight = width;
 			this.windowDepth = 1;
