@@ -263,9 +263,10 @@ namespace CYNOVIK.Lib.ImageProcessing
             {
                 for (int j = 0; j < imgWidth; j++)  // collumns (x) loop
                 {
-                    result[0][i][j] = rgbValues[idx];
+                    // Bitmaps use BGR, not RGB
+                    result[0][i][j] = rgbValues[idx + 2];
                     result[1][i][j] = rgbValues[idx + 1];
-                    result[2][i][j] = rgbValues[idx + 2];
+                    result[2][i][j] = rgbValues[idx];
 
                     idx += 3;
                 }

@@ -102,5 +102,20 @@ namespace AlgorithmTests.ImageProcessing
             for (int i = 0; i < 30; i++) step[i] *= 2;
             Assert.AreEqual(255f, ImageUtils.Sobel8bit(step, 6, 5, 10)[2 * 6 + 2]);
         }
+
+        [TestMethod]
+        public void TestThatChannelsRebuildTheSameColours()
+        {
+            var bmp = new System.Drawing.Bitmap(2, 1);
+            bmp.SetPixel(0, 0, System.Drawing.Color.FromArgb(200, 100, 10));
+            bmp.SetPixel(1, 0, System.Drawing.Color.FromArgb(0, 0, 255));
+
+            List<float[][]> planes = ImageUtils.ToChannels(bmp);
+            var rebuilt = (System.Drawing.Bitmap)ImageUtils.ToBitmapFromRgbTables(planes);
+
+            CollectionAssert.AreEqual(new float[] { 200, 0 }, planes[0][0]);
+            Assert.AreEqual(bmp.GetPixel(0, 0).ToArgb(), rebuilt.GetPixel(0, 0).ToArgb());
+            Assert.AreEqual(bmp.GetPixel(1, 0).ToArgb(), rebuilt.GetPixel(1, 0).ToArgb());
+        }
     }
 }
