@@ -24,6 +24,15 @@ namespace AlgorithmTests.Cynovik
         }
 
         [TestMethod]
+        public void HistogramLeavesOutValuesBelowTheMinimum()
+        {
+            float[] vals = { -5, -0.5f, 0.2f, 1.5f, 1.7f, 3 };
+
+            CollectionAssert.AreEqual(new[] { 1, 2, 0, 1 }, Basic.MakeHistogram(vals, 0, 3, 1f));
+            CollectionAssert.AreEqual(new[] { 1, 2, 0, 1 }, Basic.MakeHistogram(vals.Select(v => (double)v).ToList(), 0, 3, 1));
+        }
+
+        [TestMethod]
         public void NumericalDerivatives()
         {
             Differentiation.Function f = (c, x) => c[0] * (float)Math.Sin(x[0]) * (float)Math.Exp(x[1]);

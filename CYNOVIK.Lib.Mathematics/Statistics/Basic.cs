@@ -1659,7 +1659,7 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
             for(int i = 0; i < vals.Length; i++)
             {
                 int id = (int)((vals[i] - min)/step);
-                if(id < histogram.Length) // avoid possible rounding error on i >= max-min generating new cell.
+                if(vals[i] >= min && id < histogram.Length) // avoid possible rounding error on i >= max-min generating new cell.
                 {
                     ++histogram[id];
                 }
@@ -1684,7 +1684,10 @@ namespace CYNOVIK.Lib.Mathematics.Statistics
             for(int i = 0; i < vals.Count; i++)
             {
                 int id = (int)((vals[i] - min)/step);
-                ++histogram[id];
+                if(vals[i] >= min)
+                {
+                    ++histogram[id];
+                }
             }
 
             return histogram;
