@@ -43,7 +43,7 @@ namespace CYNOVIK.Core.IO.ChemistryDB
             }
         }
 
-        public static string[] ReadChemDb(string filename)
+        public static Database.Reagent[] ReadChemDb(string filename)
         {
             List<Database.Reagent> reagents1 = new List<Database.Reagent>();
             OleDbConnection connection1 = null;
@@ -74,7 +74,7 @@ namespace CYNOVIK.Core.IO.ChemistryDB
 
                     ag1.Solubility21 = !reader1.IsDBNull(CbfDbInfo.solubility_manual_2_1FieldIndex) ? double.Parse((string)reader1["solubility_manual_2_1"]) : Double.NaN;
                     ag1.Solubility40 = !reader1.IsDBNull(CbfDbInfo.solubility_manual_4_0FieldIndex) ? double.Parse((string)reader1["solubility_manual_4_0"]) : Double.NaN;
-                    ag1.Solubility21 = !reader1.IsDBNull(CbfDbInfo.solubility_manualFieldIndex) ? double.Parse((string)reader1["solubility_manual"]) : Double.NaN;
+                    ag1.Solubility74 = !reader1.IsDBNull(CbfDbInfo.solubility_manualFieldIndex) ? double.Parse((string)reader1["solubility_manual"]) : Double.NaN;
 
                     if (!reader1.IsDBNull(CbfDbInfo.StructureFieldIndex))
                     {
@@ -84,9 +84,10 @@ namespace CYNOVIK.Core.IO.ChemistryDB
                         blob = CdxToSdf((string)evrotec + ".sdf", blob);
                         ag1.Structure = blob;
                     }
+                    reagents1.Add(ag1);
                 }
             }
-            return controlCommands1.ToArray();
+            return reagents1.ToArray();
         }
 
         private static byte[] CdxToSdf(string filename, byte[] bytes)
