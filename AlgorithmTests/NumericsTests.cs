@@ -76,5 +76,38 @@ namespace AlgorithmTests
             CollectionAssert.AreEqual(new[] { 2, 0, 1 }, s[1]);
             CollectionAssert.AreEqual(new[] { 5, 3, 4 }, s[2]);
         }
+
+        [TestMethod]
+        public void SlicesPutValuesAboveTheLastBorderInTheLastSlice()
+        {
+            float[][] m = { new float[] { 0.5f, 1.5f, 2.5f } };
+            float[] borders = { 0, 1, 2 };
+
+            foreach (var slices in new[] { Matrix.GetSlices(m, borders), Algorithms.Utils.GetSlices(m, borders) })
+            {
+                CollectionAssert.AreEqual(new[] { 0.5f, 0, 0 }, slices[0][0]);
+                CollectionAssert.AreEqual(new[] { 0, 1.5f, 2.5f }, slices[1][0]);
+            }
+        }
+
+        [TestMethod]
+        public void AscMatrixReadsDotDecimalsUnderACommaLocale()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllLines(file, new[] { "1.5 2", "1234.25 0.5" });
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                float[][] m = Algorithms.Utils.LoadMatrix(file);
+                CollectionAssert.AreEqual(new[] { 1.5f, 2 }, m[0]);
+                CollectionAssert.AreEqual(new[] { 1234.25f, 0.5f }, m[1]);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                System.IO.File.Delete(file);
+            }
+        }
     }
 }

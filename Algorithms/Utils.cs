@@ -309,7 +309,7 @@ namespace Algorithms
                 {
                     int slice = 0;
                     float val = m[y][x];
-                    for (; slice < borders.Length - 1; slice++)
+                    for (; slice < borders.Length - 2; slice++)
                     {
                         if (val <= borders[slice + 1])
                         {

@@ -68,14 +68,14 @@ namespace CYNOVIK.Core.IO
                         {
                             case FIELD:
                                 reader.ReadToFollowing(OFFSET_X);
-                                double x = double.Parse(reader.ReadString());
+                                double x = XmlConvert.ToDouble(reader.ReadString());
                                 reader.ReadToNextSibling(OFFSET_Y);
-                                double y = double.Parse(reader.ReadString());
+                                double y = XmlConvert.ToDouble(reader.ReadString());
                                 wellSampleOffsetXYs.Add(new Tuple<double, double>(x, y));
                                 break;
                             case PLANE:
                                 reader.ReadToFollowing(OFFSET_Z);
-                                double z = double.Parse(reader.ReadString());
+                                double z = XmlConvert.ToDouble(reader.ReadString());
                                 offsetZs.Add(z);
                                 break;
                             case PLATE:
@@ -88,9 +88,9 @@ namespace CYNOVIK.Core.IO
                                 break;
                             case IMAGE:
                                 reader.ReadToFollowing(IMAGE_RESOLUTION_X);
-                                resolutionX = double.Parse(reader.ReadString());
+                                resolutionX = XmlConvert.ToDouble(reader.ReadString());
                                 reader.ReadToNextSibling(IMAGE_RESOLUTION_Y);
-                                resolutionY = double.Parse(reader.ReadString());
+                                resolutionY = XmlConvert.ToDouble(reader.ReadString());
                                 break;
                             case LIGHT_SOURCE_REF:
                                 bandsCount++;

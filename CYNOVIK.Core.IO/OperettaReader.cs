@@ -67,14 +67,14 @@ namespace CYNOVIK.Core.IO
                                 break;
                             case "Field":
                                 reader.ReadToDescendant("X");
-                                double x = double.Parse(reader.ReadString());
+                                double x = XmlConvert.ToDouble(reader.ReadString());
                                 reader.ReadToNextSibling("Y");
-                                double y = double.Parse(reader.ReadString());
+                                double y = XmlConvert.ToDouble(reader.ReadString());
                                 wellSampleOffsetXYs.Add(new Tuple<double, double>(x, y));
                                 break;
                             case "Plane":
                                 reader.ReadToDescendant("Z");
-                                double z = double.Parse(reader.ReadString());
+                                double z = XmlConvert.ToDouble(reader.ReadString());
                                 offsetZs.Add(z);
                                 break;
                             case "SlowKinetic":
@@ -84,9 +84,9 @@ namespace CYNOVIK.Core.IO
                                 break;
                             case "Camera":
                                 reader.ReadToDescendant("PixelSizeX");
-                                resolutionX = double.Parse(reader.ReadString());
+                                resolutionX = XmlConvert.ToDouble(reader.ReadString());
                                 reader.ReadToNextSibling("PixelSizeY");
-                                resolutionY = double.Parse(reader.ReadString());
+                                resolutionY = XmlConvert.ToDouble(reader.ReadString());
                                 break;
                         }
 
@@ -241,14 +241,14 @@ namespace CYNOVIK.Core.IO
                                 break;
                             case "Field":
                                 reader.ReadToDescendant("X");
-                                double x = double.Parse(reader.ReadString());
+                                double x = XmlConvert.ToDouble(reader.ReadString());
                                 reader.ReadToNextSibling("Y");
-                                double y = double.Parse(reader.ReadString());
+                                double y = XmlConvert.ToDouble(reader.ReadString());
                                 wellSampleOffsetXYs.Add(new Tuple<double, double>(x, y));
                                 break;
                             case "Plane":
                                 reader.ReadToDescendant("Z");
-                                double z = double.Parse(reader.ReadString());
+                                double z = XmlConvert.ToDouble(reader.ReadString());
                                 offsetZs.Add(z);
                                 break;
                             case "Repetition":
@@ -256,9 +256,9 @@ namespace CYNOVIK.Core.IO
                                 break;
                             case "Camera":
                                 reader.ReadToDescendant("PixelSizeX");
-                                resolutionX = double.Parse(reader.ReadString());
+                                resolutionX = XmlConvert.ToDouble(reader.ReadString());
                                 reader.ReadToNextSibling("PixelSizeY");
-                                resolutionY = double.Parse(reader.ReadString());
+                                resolutionY = XmlConvert.ToDouble(reader.ReadString());
                                 break;
                         }
 

@@ -764,7 +764,7 @@ namespace mylib
                 {
                     int k = 0;
                     float v = m[i][j];
-                    for (; k < borders.Length - 1; k++)
+                    for (; k < borders.Length - 2; k++)
                     {
                         if (v <= borders[k + 1])
                             break;

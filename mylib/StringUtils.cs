@@ -78,7 +78,7 @@ namespace mylib
             foreach (string val in strSplit)
             {
                 if (val.Length > 0)
-                    vals.Add(float.Parse(val));
+                    vals.Add(float.Parse(val, System.Globalization.CultureInfo.InvariantCulture));
             }
 
             return vals.ToArray();
