@@ -52,7 +52,6 @@ namespace CYNOVIK.Core.IO.ChemistryDB
             connection1.Open();
             OleDbCommand command1 = new OleDbCommand("Select * FROM MolTable", connection1);
             reader1 = command1.ExecuteReader();
-            List<string> controlCommands1 = new System.Collections.Generic.List<string>();            
 
             while (reader1.Read())
             {
